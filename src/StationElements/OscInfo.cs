@@ -1,0 +1,56 @@
+using System;
+
+namespace KIWIMonitor.StationElements
+{
+
+    public class OscInfo
+    {
+        public int StartAddr { get; set; } = 0;
+        public string StartAddrStr
+        {
+            get
+            {
+                return "0x" + StartAddr.ToString("X4");
+            }
+            // Input containing "0x" is parsed as hex, anything else as decimal. Text that is
+            // invalid or outside the Int16 range gives 0. A negative Int16 becomes a negative
+            // StartAddr.
+            set
+            {
+                var num = (Int16)0;
+                try
+                {
+                    if (value.IndexOf("0x") >= 0)
+                        num = Convert.ToInt16(value, 16);
+                    else
+                        num = Convert.ToInt16(value);
+                }
+                catch
+                {
+                    num = 0;
+                }
+                StartAddr = num;
+            }
+        }
+        /// <summary>
+        /// Function code defaults to 3.
+        /// </summary>
+        public int Func { get; set; } = 3;
+        public int Count { get; set; } = 0;
+        public Osc LastOsc = null;
+
+        public OscInfo()
+        {
+            StartAddr = 0;
+            Count = 0;
+            Func = 3;
+        }
+
+        public OscInfo(int StartDiap, int Count, int func)
+        {
+            this.StartAddr = StartDiap;
+            this.Count = Count;
+            this.Func = func;
+        }
+    }
+}
