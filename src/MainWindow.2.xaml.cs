@@ -4,7 +4,6 @@ using KIWIMonitor.Controls;
 using KIWIMonitor.Dialogs;
 using KIWIMonitor.Models;
 using KIWIMonitor.StationElements;
-using KIWIMonitor.Utilities;
 using KIWIMonitor.ViewModels;
 using Microsoft.Win32;
 using System;

@@ -10,8 +10,6 @@ using System.Windows.Controls;
 using KIWIMonitor.Models;
 using System.IO;
 using KIWIMonitor.Helpers;
-using KIWIMonitor.WindowsView;
-using Tulpep.NotificationWindow;
 using System.Windows.Media.Animation;
 using System.Text.Json;
 using KIWIMonitor.Utility;

@@ -8,7 +8,6 @@ using System.Timers;
 using System.Windows;
 using System.Windows.Controls;
 using MySql.Data.MySqlClient;
-using Tulpep.NotificationWindow;
 
 namespace KIWIMonitor
 {
@@ -19,7 +18,6 @@ namespace KIWIMonitor
     {
         #region Переменные
         /// <summary> Массив с данными последних принятых посылок </summary>
-        private byte[] data;
         #endregion
         /// <summary>
         /// Maps a LAUREL event id and its parameter words to an operator message in Russian. The

@@ -1,9 +1,7 @@
 using KIWIMonitor.Controls;
 using KIWIMonitor.Dialogs;
-using KIWIMonitor.Mathcad.MathSolverX;
 using KIWIMonitor.Models;
 using KIWIMonitor.Modbus;
-using KIWIMonitor.Properties;
 using KIWIMonitor.StationElements;
 using KIWIMonitor.Utility;
 using KIWIMonitor.ViewModels;
@@ -35,7 +33,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Shapes;
-using Tulpep.NotificationWindow;
 
 namespace KIWIMonitor
 {

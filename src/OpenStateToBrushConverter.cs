@@ -4,6 +4,7 @@ using System.Windows.Data;
 using KIWIMonitor.ViewModels;
 using KIWIMonitor.Helpers;
 using System.Windows.Media;
+using Colors = System.Windows.Media.Colors;
 
 namespace KIWIMonitor
 {

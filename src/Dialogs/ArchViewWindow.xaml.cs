@@ -18,7 +18,6 @@ using OxyPlot.Series;
 
 using System.Text;
 
-using Tulpep.NotificationWindow;
 
 using System.Windows.Media;
 

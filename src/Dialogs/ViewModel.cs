@@ -7,7 +7,7 @@ namespace KIWIMonitor.Dialogs
 {
     public class ViewModel : INotifyPropertyChanged
     {
-        private DiagramViewModel diagram;
+        public DiagramViewModel diagram;
 
         private int bgHeight = 100;
 

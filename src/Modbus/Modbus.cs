@@ -1,4 +1,3 @@
-using KIWIMonitor.GraphicsItems;
 using KIWIMonitor.StationElements;
 using KIWIMonitor.Utility;
 using System;

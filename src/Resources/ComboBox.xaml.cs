@@ -3,7 +3,7 @@ using System.Windows.Input;
 
 namespace KIWIMonitor.Resources
 {
-    public class ComboBox : ResourceDictionary
+    public partial class ComboBox : ResourceDictionary
     {
         public void StackPanel_RequestBringIntoView(object sender, RequestBringIntoViewEventArgs e)
         {

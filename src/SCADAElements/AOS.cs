@@ -4,7 +4,6 @@ using KIWIMonitor.ViewModels;
 using KIWIMonitor.StationElements;
 using System.Xml.Linq;
 using KIWIMonitor.Helpers;
-using Tulpep.NotificationWindow;
 using System.Windows;
 using System.Windows.Media;
 using Microsoft.Win32;

@@ -5,7 +5,6 @@ using System.Xml.Linq;
 using System.Collections.Generic;
 using System.Windows;
 using KIWIMonitor.ModbusClient;
-using Microsoft.Expression.Interactivity.Core;
 using System.Windows.Input;
 using KIWIMonitor.ViewModels;
 using System.ComponentModel;
@@ -462,8 +461,8 @@ namespace KIWIMonitor.StationElements
             scanDiap = new ObservableCollection<ScanDiap>();
             manualTU = new ObservableCollection<Command>();
             privSignList = new ObservableCollection<SignItem>();
-            DeleteItemCommand = new ActionCommand(x => scanDiap.Remove((ScanDiap)x));
-            DeleteItemCommand = new ActionCommand(x => manualTU.Remove((Command)x));
+            DeleteItemCommand = new SimpleCommand(x => scanDiap.Remove((ScanDiap)x));
+            DeleteItemCommand = new SimpleCommand(x => manualTU.Remove((Command)x));
             Oscs = new ObservableCollection<Osc>();
             OscDownloading = false;
             JournalsDownloading = false;

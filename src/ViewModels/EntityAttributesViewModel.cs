@@ -1,3 +1,4 @@
+using System.Runtime.CompilerServices;
 using System.ComponentModel;
 using System.Xml.Linq;
 
@@ -17,7 +18,7 @@ namespace KIWIMonitor.ViewModels
         /// </summary>
         public DiagramEntityViewModel ParentEntity;
 
-        protected void NotifyPropertyChanged(string propertyName)
+        protected void NotifyPropertyChanged([CallerMemberName] string propertyName = null)
         {
             if (PropertyChanged != null)
             {

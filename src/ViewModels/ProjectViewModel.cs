@@ -9,7 +9,6 @@ using System.Runtime.CompilerServices;
 using KIWIMonitor;
 using KIWIMonitor.StationElements;
 
-using KIWIMonitor.TabPages;
 using System.Collections.Generic;
 using OxyPlot;
 
