@@ -5,7 +5,6 @@ using System.Data;
 using System.Data.Common;
 using System.Diagnostics;
 using System.IO;
-using System.Windows.Documents;
 
 using MySql.Data.MySqlClient;
 

@@ -1,9 +1,5 @@
+using System;
 using System.IO.Ports;
-using System.Windows.Controls;
-
-using KIWIMonitor;
-using KIWIMonitor.ViewModels;
-using KIWIMonitor.Helpers;
 
 namespace DBHelper
 {
@@ -65,5 +61,55 @@ namespace DBHelper
         FINISH              = 138,          ///< действие - завершение операции
 
         MEGGER              = 139,          ///< действие - снятие показаний с мегаомметра
+    }
+
+    /// <summary>
+    /// Operator record (table oper).
+    /// </summary>
+    public class UserInfo
+    {
+        public int ID_OPER { get; set; }
+        public int ID_DEP { get; set; }
+        public string Login { get; set; }
+        public string SurnameAndName { get; set; }
+    }
+
+    /// <summary>
+    /// Operator statistics summed over a period (table stat).
+    /// </summary>
+    public class UserStatistic
+    {
+        public int seconds_total;
+        public int seconds_idle;
+        public int cnt_test;
+        public int cnt_err_test;
+        public int cnt_device;
+    }
+
+    /// <summary>
+    /// One test session of a device: who started it and when.
+    /// </summary>
+    public class TestSession
+    {
+        public int IdOper { get; }
+        public string UserName { get; }
+        public DateTime DateTime { get; }
+
+        public TestSession(int idOper, string userName, DateTime dateTime)
+        {
+            IdOper = idOper;
+            UserName = userName;
+            DateTime = dateTime;
+        }
+    }
+
+    /// <summary>
+    /// Factory record of a device (table dev).
+    /// </summary>
+    public class DeviceInfo
+    {
+        public int Id { get; set; }
+        public string SoftwareVersion { get; set; }
+        public DateTime ProductionDate { get; set; }
     }
 }

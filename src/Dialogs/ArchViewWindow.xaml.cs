@@ -244,16 +244,23 @@ where childItem : DependencyObject
         }
 
         /// <summary>
-        /// Guarded by IsLoaded, so setting dates during start-up does not trigger a reload.
+        /// The chosen day starts the period; the reload is guarded by IsLoaded, so setting dates
+        /// during start-up does not trigger it.
         /// </summary>
         private void DPStart_SelectedDateChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
         {
-
+            if (DPStart.SelectedDate != null)
+                vm.MinTimestamp = Utility.Helper.DateTimeToUnixTimeStamp(DPStart.SelectedDate.Value);
             if (IsLoaded) UpdateValueOnly();
         }
 
+        /// <summary>
+        /// The period ends with the chosen day, at the start of the next one.
+        /// </summary>
         private void DPEnd_SelectedDateChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
         {
+            if (DPEnd.SelectedDate != null)
+                vm.MaxTimestamp = Utility.Helper.DateTimeToUnixTimeStamp(DPEnd.SelectedDate.Value.AddDays(1));
             if (IsLoaded) UpdateValueOnly();
         }
 

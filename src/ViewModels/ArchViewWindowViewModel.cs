@@ -188,7 +188,7 @@ namespace KIWIMonitor.ViewModels
                 metrics[n].GuidDev = dr["dGuid"].ToString();
                 metrics[n].Id = Convert.ToInt32(dr["Id"]);
                 metrics[n].guid = dr["mGuid"].ToString();
-                if (dr["mName"].ToString() != "")
+                if (dr["dName"].ToString() != "")
                 {
                     if (dr["dComment"].ToString()!="")
                         metrics[n].DeviceName = dr["dName"].ToString() + " - " + dr["dComment"].ToString();
@@ -299,8 +299,7 @@ namespace KIWIMonitor.ViewModels
                 jrs.Add(jr);
             }
                             
-                // Rows are matched to metrics by mName, not by id, so two metrics with the same
-                // name receive the same points.
+                // Rows are matched to metrics by id (mId), as in the filter above.
                 LineSeries[] l = new LineSeries[metrics.Count];
             // These buffers are sized to the total row count and reused for every metric. Because
             // `j` restarts per metric, it never passes that size.
@@ -318,7 +317,7 @@ namespace KIWIMonitor.ViewModels
               
                 foreach (DataRow dr in ds.Tables["Table"].Rows)
                 {
-                    if (dr["mName"].ToString() == metrics[i].Name)
+                    if (Convert.ToInt32(dr["mId"]) == metrics[i].Id)
                     {
                         values[j] = Convert.ToSingle(dr["mValue"]);
                         timestamp[j] = Convert.ToInt64(dr["TimeStamp"]);
