@@ -83,6 +83,7 @@ namespace KIWIMonitor
                 dev.Connected = false;
                 dev.DevStatus = "Отключено";
             };
+            UpdateAllPortsState();
             // PortsIsOpened is the flag StartMonitoring reads to choose between stopping and
             // running. It must be false once stopping is done.
             currdata.PortsIsOpened = false;
@@ -241,7 +242,7 @@ namespace KIWIMonitor
         }
 
         /// <summary>
-        /// Splits the string into 8-character chunks and parses each one into an int. An empty
+        /// Splits the string into 8-character chunks and parses each one as hex into an int. An empty
         /// string gives null, not an empty array.
         /// </summary>
         public static int[] PrepareLongArrFromHex(string str)
@@ -253,7 +254,7 @@ namespace KIWIMonitor
                 // string of 20 characters gives 2 values.
                 int[] retArr = new int[cstr / 8];
 
-                for (int i = 0; i < cstr; i++)
+                for (int i = 0; i < retArr.Length * 8; i++)
                 {
                     // Only every eighth index starts a chunk, so i = 0, 8 and 16 read at offsets
                     // 0, 8 and 16.
@@ -264,7 +265,7 @@ namespace KIWIMonitor
                         int dvall = 0;
                         // A chunk that does not parse becomes 0, and the remaining chunks are
                         // still read.
-                        Int32.TryParse(sval, out dvall);
+                        Int32.TryParse(sval, System.Globalization.NumberStyles.HexNumber, null, out dvall);
                         retArr[pos] = dvall;
                     }
                 }

@@ -228,22 +228,27 @@ namespace KIWIMonitor
         /// Holds the session state shared by the window's handlers: the device behind the open
         /// context menu, the current port, and the edit, super, MySQL and monitoring flags.
         /// </summary>
-        public class CurrData
+        public class CurrData : INotifyPropertyChanged
         {
             public DeviceItem currdevforcontextmenu { get; set; }
             public bool Kindex_imported;
             private bool hasUnsavedData;
             /// <summary>
-            /// Setting this flag also sets the project's HasUnsavedChanges to the same value, so
-            /// clearing it clears the project's flag too.
+            /// Setting this flag to a new value also sets the project's HasUnsavedChanges to it, so
+            /// clearing it clears the project's flag too. The project's setter sets this flag back,
+            /// which then is no change and ends there. While the Project resource is being created
+            /// there is no project yet to pass it on to.
             /// </summary>
             public bool HasUnsavedData
             {
                 get => hasUnsavedData;
                 set
                 {
+                    if (hasUnsavedData == value) return;
                     hasUnsavedData = value;
-                    (Application.Current.MainWindow as MainWindow)._project.HasUnsavedChanges = value;
+                    Changed(nameof(HasUnsavedData));
+                    var project = (Application.Current.MainWindow as MainWindow)._project;
+                    if (project != null) project.HasUnsavedChanges = value;
                 }
             }
             public PortItem currentport { get; set; }
@@ -251,9 +256,28 @@ namespace KIWIMonitor
             public bool IsEditorMode { get; set; }
             public bool IsSuperMode { get; set; }
             public bool IsMySqlMode { get; set; }
-            public bool PortsIsOpened { get; set; }
+            private bool portsIsOpened, archState, isSelectionMode;
+            private int allPortsState, allDevicesState;
+            /// <summary>
+            /// The monitoring toolbar button shows and sets this flag; StartMonitoring reads it as
+            /// the wanted state.
+            /// </summary>
+            public bool PortsIsOpened { get => portsIsOpened; set { portsIsOpened = value; Changed(nameof(PortsIsOpened)); } }
             public bool SettingsIsOpened { get; set; }
             public List<TimeSpan> ListTS = new List<TimeSpan>();
+            /// <summary>
+            /// State lights of the toolbar: 0 none, 1 some, 2 all ports open / devices connected.
+            /// </summary>
+            public int AllPortsState { get => allPortsState; set { allPortsState = value; Changed(nameof(AllPortsState)); } }
+            public int AllDevicesState { get => allDevicesState; set { allDevicesState = value; Changed(nameof(AllDevicesState)); } }
+            /// <summary>
+            /// Connected to the archive server.
+            /// </summary>
+            public bool ArchState { get => archState; set { archState = value; Changed(nameof(ArchState)); } }
+            public bool IsSelectionMode { get => isSelectionMode; set { isSelectionMode = value; Changed(nameof(IsSelectionMode)); } }
+
+            public event PropertyChangedEventHandler PropertyChanged;
+            private void Changed(string propName) => PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propName));
         }
         private void ComboBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
@@ -472,6 +496,8 @@ namespace KIWIMonitor
                 info.TmpPassword = "";
                 info.TmpURL = info.URL;
                 info.TmpURLExt = info.URLExt;
+                info.TmpPort = info.TCPPort.ToString();
+                info.TmpPortExt = info.TCPPortExt.ToString();
             }
         }
         private void BtnApplyChangePort_Click(object sender, RoutedEventArgs e)
@@ -540,23 +566,14 @@ namespace KIWIMonitor
         }
         static public async void TestTCPPort(PortItem port, bool test)
         {
-            TcpClient tcpClient = new TcpClient();
-            // Connect is synchronous and throws if the host or port cannot be reached. Inside an
-            // async void method that exception reaches the dispatcher unhandled.
-            tcpClient.Connect(port.URL, port.TCPPort);
-            NetworkStream netStream = tcpClient.GetStream();
-            byte[] data = new byte[256];
+            byte[] data = null;
             if (port.Protocol == "TCP")
             {
                 // For Modbus TCP a single holding-register read (count 1 at address 256) is sent
-                // through the shared Modbus client. The 300 ms pause gives the device time to
-                // answer before the socket is closed.
-                Exchange.modbusClient.SendRequest(null, port, 1, MB_Functions.MB_READ_HOLDING_REGISTERS, 256, 1, null, false, "");
-                Thread.Sleep(300);
+                // through the shared Modbus client, which connects to the port itself.
+                data = await System.Threading.Tasks.Task.Run(() => Exchange.modbusClient.SendRequestTCP(null, port, 1, KIWIMonitor.Modbus.MB_Functions.MB_READ_HOLDING_REGISTERS, 256, 1));
             }
-            tcpClient.Close();
-            var m1 = LogIn(port, test);
-            MessageBox.Show(await m1);
+            MessageBox.Show(data != null ? "Соединение успешно. Устройство ответило" : "Нет ответа от устройства " + port.URL + ":" + port.TCPPort);
         }
         /// <summary>
         /// This overload clears the device's IsUpdating flag once the login completes, instead of
@@ -667,6 +684,8 @@ namespace KIWIMonitor
         }
         private void TextBox_TextChanged_1(object sender, TextChangedEventArgs e)
         {
+            // The device list filter reads tbFilter; the view applies it again on each change.
+            _view?.Refresh();
         }
 
         private void TextBox_TextChanged_1(object sender, KeyEventArgs e)

@@ -497,12 +497,12 @@ namespace KIWIMonitor
         /// discrete-input reads, cWord is the number of bits to unpack, one bit per register slot
         /// holding 0 or 1.
         /// </summary>
-        public static void ReceiveDataTCP(MB_Functions mB_Functions, ushort addrData, byte[] data, ref ushort[] RegDataR, int cWord)
+        public static void ReceiveDataTCP(KIWIMonitor.Modbus.MB_Functions mB_Functions, ushort addrData, byte[] data, ref ushort[] RegDataR, int cWord)
         {
             switch (mB_Functions)
             {
-                case MB_Functions.MB_FC_READ_COILS://0x01
-                case MB_Functions.MB_FC_READ_DISCRETE_INPUT://0x02
+                case KIWIMonitor.Modbus.MB_Functions.MB_FC_READ_COILS://0x01
+                case KIWIMonitor.Modbus.MB_Functions.MB_FC_READ_DISCRETE_INPUT://0x02
                     {
                         int startAddr = addrData;
                         {
@@ -524,8 +524,8 @@ namespace KIWIMonitor
                         }
                     }
                     break;
-                case MB_Functions.MB_FC_READ_REGISTERS://0x03
-                case MB_Functions.MB_FC_READ_INPUT_REGISTER:
+                case KIWIMonitor.Modbus.MB_Functions.MB_FC_READ_REGISTERS://0x03
+                case KIWIMonitor.Modbus.MB_Functions.MB_FC_READ_INPUT_REGISTER:
                     {
                         int startAddr = addrData;
                         {
@@ -567,12 +567,12 @@ namespace KIWIMonitor
         /// <summary>
         /// Same as ReceiveDataTCP, but for RTU frames, so every offset is 6 bytes smaller.
         /// </summary>
-        public static void ReceiveDataRTU(MB_Functions mB_Functions, ushort addrData, byte[] data, ref ushort[] RegDataR, int cWord)
+        public static void ReceiveDataRTU(KIWIMonitor.Modbus.MB_Functions mB_Functions, ushort addrData, byte[] data, ref ushort[] RegDataR, int cWord)
         {
             switch (mB_Functions)
             {
-                case MB_Functions.MB_FC_READ_COILS://0x01
-                case MB_Functions.MB_FC_READ_DISCRETE_INPUT://0x02
+                case KIWIMonitor.Modbus.MB_Functions.MB_FC_READ_COILS://0x01
+                case KIWIMonitor.Modbus.MB_Functions.MB_FC_READ_DISCRETE_INPUT://0x02
                     {
                         int startAddr = addrData;
                         {
@@ -590,8 +590,8 @@ namespace KIWIMonitor
                         }
                     }
                     break;
-                case MB_Functions.MB_FC_READ_REGISTERS://0x03
-                case MB_Functions.MB_FC_READ_INPUT_REGISTER:
+                case KIWIMonitor.Modbus.MB_Functions.MB_FC_READ_REGISTERS://0x03
+                case KIWIMonitor.Modbus.MB_Functions.MB_FC_READ_INPUT_REGISTER:
                     {
                         int startAddr = addrData;
                         {
@@ -629,7 +629,7 @@ namespace KIWIMonitor
             }
         }
         /*Соединение по TCP-IP*/
-        private void ConnectTCPWithParams(PortItem port, uint addrMb)
+        internal void ConnectTCPWithParams(PortItem port, uint addrMb)
         {
             // The call does nothing unless the protocol matches. OpenState is set right after the
             // read thread starts, without waiting for the connection to succeed.
@@ -652,7 +652,7 @@ namespace KIWIMonitor
             }
         }
         /*Соединение по Serial Port*/
-        private void ConnectSerialWithParams(PortItem port, uint addrMb)
+        internal void ConnectSerialWithParams(PortItem port, uint addrMb)
         {
             Utils.AddLogRecord("RTU порт " + port.serialport.PortName + " метка 4_4");
 

@@ -54,7 +54,7 @@ namespace KIWIMonitor
 
         private const string RegPath = "Software\\MT";
 
-        public static readonly string[] JournalList = { "Журнал сообщений", "Журнал срабатываний", "Осциллограммы" };
+        public static readonly string[] JournalList = { "Журнал срабатываний", "Журнал сообщений", "Осциллограммы" };
 
         private byte[] data;
 
@@ -91,6 +91,9 @@ namespace KIWIMonitor
         public static RoutedCommand AnewCheckAllSignals = new RoutedCommand();
         public static RoutedCommand DiagramImport = new RoutedCommand();
         public static RoutedCommand DiagramCreate = new RoutedCommand();
+        public static RoutedCommand SendTUResetSign = new RoutedCommand();
+        public static RoutedCommand SendTUTurnOn = new RoutedCommand();
+        public static RoutedCommand SendTUTurnOff = new RoutedCommand();
 
 
         /// <summary>
@@ -415,6 +418,9 @@ namespace KIWIMonitor
                 // list.
                 RecentFileList.RemoveFile(fileName);
             }
+            // Loading ends once the new content is laid out, so later edits mark the project
+            // unsaved again.
+            Dispatcher.BeginInvoke(DispatcherPriority.ContextIdle, new Action(() => _project.isLoading = false));
         }
 
         public void LoadFromXMLFile(string fileName)
@@ -482,6 +488,7 @@ namespace KIWIMonitor
             {
                 RecentFileList.RemoveFile(fileName);
             }
+            Dispatcher.BeginInvoke(DispatcherPriority.ContextIdle, new Action(() => _project.isLoading = false));
         }
 
         public void updateSignList()

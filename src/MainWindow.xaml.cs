@@ -56,12 +56,42 @@ namespace KIWIMonitor
             timerArch.Start();
 
             #endregion
+
+            threads = new System.Collections.Generic.List<System.Threading.Thread>();
+            db = new DBHelper.DBHelper();
+            LoadDeviceSignalingList();
+            RecentFileList.MenuClick += (s, e) => LoadFromXMLFile(e.Filepath);
+
+            // The project of a desktop shortcut (-url="<file>", see CreateLink), else the built-in
+            // empty configuration; LoadFromXMLFile selects its first scheme for the editor.
+            LoadFromXMLFile(Array.Find(Environment.GetCommandLineArgs(), a => a.StartsWith("-url="))?.Substring(5).Trim('"'));
+
+            // Activation check once after start, and the demo time/autosave tick every 5 seconds.
+            timer = new DispatcherTimer { Interval = new TimeSpan(0, 0, 1) };
+            timer.Tick += timer_Tick;
+            timer.Start();
+            DispatcherTimer mediaTimer = new DispatcherTimer { Interval = new TimeSpan(0, 0, 5) };
+            mediaTimer.Tick += mediaTimer_Tick;
+            mediaTimer.Start();
+        }
+
+        /// <summary>
+        /// The scheme with this id in the selected device, or null.
+        /// </summary>
+        public static DiagramViewModel GetDiagByDiagId(string diagId)
+        {
+            return DeviceViewModel.GetDiagramItemByDiagramId(diagId);
         }
 
 
         //таймер для задач не связанных с опросом сигналов
         private void timerArch_Tick(object sender, EventArgs e)
         {
+            // Archives only while connected to the archive database (set by BtnConnectMySQL_Click).
+            // The connection itself may be closed by the archive view; FindScheme/FindMetric reopen it.
+            if (!currdata.ArchState)
+                return;
+
             double dvalue = 0.0;
             string sValue = "";
 
@@ -564,7 +594,8 @@ namespace KIWIMonitor
 
             if (diag.ShowDialog() == true)
             {
-                var projectElement = _project.SelectedDevice.ToXElement();
+                // Inside a project element, as LoadFromXMLFile reads the schemes back on import.
+                var projectElement = new System.Xml.Linq.XElement(ProjectViewModel.ElementName, _project.SelectedDevice.ToXElement());
                 projectElement.Save(diag.FileName);
                 _project.SelectedDevice.ResetHasUnsavedChanges();
             }
@@ -821,17 +852,20 @@ namespace KIWIMonitor
 
         private void SendTUTurnOff_Executed(object sender, ExecutedRoutedEventArgs e)
         {
-            CurrentDiagram.CentreSelectedItemsHorizontally();
+            if (CheckTULicense())
+                CurrentDiagram.SendTUCommand("Отключить");
             e.Handled = true;
         }
         private void SendTUTurnOn_Executed(object sender, ExecutedRoutedEventArgs e)
         {
-            CurrentDiagram.CentreSelectedItemsHorizontally();
+            if (CheckTULicense())
+                CurrentDiagram.SendTUCommand("Включить");
             e.Handled = true;
         }
         private void SendTUResetSign_Executed(object sender, ExecutedRoutedEventArgs e)
         {
-            CurrentDiagram.SendTUResetTU();
+            if (CheckTULicense())
+                CurrentDiagram.SendTUResetTU();
             e.Handled = true;
         }
         private void AlignRight_Executed(object sender, ExecutedRoutedEventArgs e)

@@ -76,6 +76,21 @@ namespace KIWIMonitor
             _backgroundPropertiesFloatingWindow.Show();
         }
 
+        /// <summary>
+        /// Плавающее окно свойств устройства (параметр команды - DeviceItem, BtnEditDevice_Click).
+        /// </summary>
+        private void ShowFloatingDeviceAttributeEditor_Executed(object sender, ExecutedRoutedEventArgs e)
+        {
+            DeviceItem device = e.Parameter as DeviceItem;
+            if (device == null) return;
+            _elementPropertiesFloatingWindow = new ElementPropertiesDialog();
+            _elementPropertiesFloatingWindow.Owner = this;
+            _elementPropertiesFloatingWindow.Left = Left + 50;
+            _elementPropertiesFloatingWindow.Top = Top + 150;
+            _elementPropertiesFloatingWindow.DataContext = device;
+            _elementPropertiesFloatingWindow.Show();
+        }
+
         // журнал
 
         private void CmbJournal1_SelectionChanged(object sender, SelectionChangedEventArgs e)
@@ -120,11 +135,10 @@ namespace KIWIMonitor
             ResponseJsonGetJournalResultItem lines = ((System.Windows.FrameworkElement)sender as Button).Tag as ResponseJsonGetJournalResultItem;
             string url = lines.devref.portref.URL + "files/" + lines.id;
             string responsestring = Exchange.SendRequestAgave(lines.devref.portref, "GET", url);
-            // The parsed response is kept on the device, replacing the previous osclist.
-            lines.devref.osclist = JsonSerializer.Deserialize<ResponseJsonGetJournalResultMain>(responsestring);
+            ResponseJsonGetJournalResultMain fileReply = JsonSerializer.Deserialize<ResponseJsonGetJournalResultMain>(responsestring);
             // The oscillogram arrives as base64 in the journal result; invalid text throws here
             // before any folder is created.
-            byte[] buffer = Convert.FromBase64String(lines.devref.osclist.result.base64);
+            byte[] buffer = Convert.FromBase64String(fileReply.result.base64);
             string sDir1csv = Environment.GetFolderPath(System.Environment.SpecialFolder.MyDocuments);
             string sDir1 = sDir1csv + @"\KIWI-Monitor\Oscs\";
             if (!Directory.Exists(sDir1))
@@ -235,7 +249,7 @@ namespace KIWIMonitor
         private void BtnRefresh_Click(object sender, RoutedEventArgs e)
         {
             DeviceItem device = JournalDev;
-           
+            Exchange.GetJournal(device);
             ShowJournal(device);
         }
 

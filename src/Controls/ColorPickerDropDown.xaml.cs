@@ -100,6 +100,11 @@ namespace KIWIMonitor.Controls
         /// HSV must be derived first, since the map is drawn from Hue and the cursor from
         /// Saturation and Value.
         /// </summary>
+        public ColorPickerDropDown()
+        {
+            InitializeComponent();
+        }
+
         private void OnLoaded(object sender, RoutedEventArgs e) { UpdateFromRGB(); CreateColorMapImage(); UpdateColorMapCursor(); }
 
         private static void OnSelectedColorChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)

@@ -65,6 +65,11 @@ namespace KIWIMonitor.Controls
             set { SetValue(WatermarkProperty, value); }
         }
 
+        public DecimalUpDown()
+        {
+            InitializeComponent();
+        }
+
         private void OnLoaded(object sender, RoutedEventArgs e)
         {
             UpdateTextBoxFromValue();

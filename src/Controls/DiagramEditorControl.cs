@@ -10,6 +10,8 @@ namespace KIWIMonitor.Controls
         public DiagramEditorControl()
         {
             InitializeComponent();
+            // The zoom box needs its scroll viewer before its template is applied.
+            DiagramEditorZoomBox.ScrollViewer = EditorScrollViewer;
         }
 
         private void EditorCanvas_Loaded(object sender, RoutedEventArgs e)

@@ -21,6 +21,42 @@ namespace KIWIMonitor.Controls
         /// <summary>
         /// Only selected entities react. Handled stops the drag from bubbling to enclosing thumbs.
         /// </summary>
+        /// <summary>
+        /// A click selects the item: without Ctrl it becomes the only selection (a click inside an
+        /// existing selection keeps it, so the group can be dragged); with Ctrl it toggles. The
+        /// property editor then shows it.
+        /// </summary>
+        protected override void OnMouseLeftButtonDown(MouseButtonEventArgs e)
+        {
+            Select(Keyboard.IsKeyDown(Key.LeftCtrl) || Keyboard.IsKeyDown(Key.RightCtrl));
+            base.OnMouseLeftButtonDown(e);
+        }
+
+        /// <summary>
+        /// A right click selects the item for its context menu (the TU commands act on the
+        /// selection).
+        /// </summary>
+        protected override void OnMouseRightButtonDown(MouseButtonEventArgs e)
+        {
+            Select(false);
+            base.OnMouseRightButtonDown(e);
+        }
+
+        private void Select(bool toggle)
+        {
+            DiagramEntityViewModel vm = DataContext as DiagramEntityViewModel;
+            if (vm == null) return;
+            if (toggle)
+                vm.IsSelected = !vm.IsSelected;
+            else if (!vm.IsSelected)
+            {
+                foreach (var item in vm.Parent.Items)
+                    item.IsSelected = false;
+                vm.IsSelected = true;
+            }
+            MainWindow.UpdateItemAttributeEditor.Execute(vm, this);
+        }
+
         private void DragThumb_DragStarted(object sender, DragStartedEventArgs e)
         {
             DiagramEntityViewModel vm = DataContext as DiagramEntityViewModel;

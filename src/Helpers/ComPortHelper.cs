@@ -26,8 +26,9 @@ namespace KIWIMonitor.Helpers
         private const byte SP = 32;
 
         /// <summary>
-        /// Configures the port as 8N1 with DTR and RTS cleared, then opens it; returns false on any
-        /// exception, including a port name that is already in use.
+        /// Configures the port for 8 data bits with DTR and RTS cleared, keeping the parity and stop
+        /// bits already set on it, then opens it; returns false on any exception, including a port
+        /// name that is already in use.
         /// </summary>
         static public bool open( string  portName, SerialPort  comPort, int  baudRate )
         {
@@ -35,8 +36,6 @@ namespace KIWIMonitor.Helpers
             {
                 comPort.PortName  = portName;
                 comPort.BaudRate  = baudRate;
-                comPort.Parity    = Parity.None;
-                comPort.StopBits  = StopBits.One;
                 comPort.DataBits  = 8;
                 // DTR and RTS are forced low here; the FTDI_ helpers below drive these same lines
                 // to switch the device into bootloader mode and reset it.

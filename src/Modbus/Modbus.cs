@@ -225,7 +225,7 @@ namespace KIWIMonitor.Modbus {
 				///<summary>Расчет индекса осциллограм</summary>
 				ushort idx =(ushort)( idxBaseOscil + cur);
 				///<summary>Расчет количества (10 шт) или остаток от 10 шт</summary>
-				ushort num = (ushort)( (count - cur)/10 < 0 ? count%10 : 10);
+				ushort num = (ushort)( count - cur < 10 ? count - cur : 10);
 
                 byte[] ii = ModbusConverter.GetByte(idx);
 				byte[] num1= ModbusConverter.GetByte(num);
@@ -280,6 +280,7 @@ namespace KIWIMonitor.Modbus {
                 res[i] = System.UInt16.Parse(res11[i], NumberStyles.HexNumber);
                 _adu[n++] = (byte)(res[i] & 0xFF);
 			}
+			MbCount = ManualReplyLength(res);
 
 			
 			var crc = new Crc();
@@ -290,6 +291,20 @@ namespace KIWIMonitor.Modbus {
 			return _adu;
 		}
 		#endregion
+
+		/// <summary>
+		/// Expected RTU reply length of a manual request (function, register, count or value): a
+		/// read returns its data, a write echoes 8 bytes.
+		/// </summary>
+		private static int ManualReplyLength(ushort[] req)
+		{
+			int cnt = req.Length >= 5 ? (req[3] << 8) | req[4] : 0;
+			switch(req.Length > 0 ? req[0] : 0) {
+				case 1: case 2: return (cnt + 7) / 8 + 5;
+				case 3: case 4: return cnt * 2 + 5;
+				default: return 8;
+			}
+		}
 
 		#region GenerateRequestManualTCP
 		public byte[] GenerateRequestManualTCP(uint addrMb, string manualRequest)
@@ -314,6 +329,8 @@ namespace KIWIMonitor.Modbus {
 				_pdu[n11++] = (byte)(res[i] & 0xFF);
 
 			}
+			// The TCP reply has the 7-byte header in place of the address and the CRC.
+			MbCount = ManualReplyLength(res) + 4;
 
 			var headerTCP = new byte[7];
 
@@ -357,8 +374,9 @@ namespace KIWIMonitor.Modbus {
 		public byte[] GenerateRequest(uint addrMb, MB_Functions mB_Functions,
 									  ushort addrMM, int count, ushort[] val = null) {
 			// The RTU frame is address, function, 4 bytes of address/count or address/value, and a
-			// 2-byte CRC, which makes 8. Writing multiple registers adds count * 2 data bytes.
-			int lenBuff =  8 + ((mB_Functions == MB_Functions.MB_WRITE_MULTIPLE_REGISTERS) ? (count*2) : 0);
+			// 2-byte CRC, which makes 8. Writing multiple registers adds the byte count and count * 2
+			// data bytes.
+			int lenBuff =  8 + ((mB_Functions == MB_Functions.MB_WRITE_MULTIPLE_REGISTERS) ? (1 + count*2) : 0);
             // The function-65 frame built below is address, function, 3 bytes and CRC, so 7.
             if (mB_Functions == MB_Functions.MB_USER_FUNCTION_65) lenBuff = 7;
 			byte[] _adu = new byte[lenBuff];
@@ -390,9 +408,8 @@ namespace KIWIMonitor.Modbus {
 				} break;
 			}
 			
-			// A multiple-register write reply is counted like a read. The default branch above
-			// already gives the same value.
-			if(MB_Functions.MB_WRITE_MULTIPLE_REGISTERS == mB_Functions) MbCount = count * 2 + 5;
+			// A multiple-register write reply echoes address, function, register and count: 8 bytes.
+			if(MB_Functions.MB_WRITE_MULTIPLE_REGISTERS == mB_Functions) MbCount = 8;
 			
 			// These fields are shared state for the next SendRequestToPort. They are not protected
 			// by the mutex here, because generation happens after WaitOne.
@@ -447,6 +464,7 @@ namespace KIWIMonitor.Modbus {
 						_adu[n++] = (byte)((count & 0xFF00) >> 8);
 						_adu[n++] = (byte)((count & 0x00FF) >> 0);
 					}
+					_adu[n++] = (byte)(count * 2); //byte count
 					// val.Length must not exceed count, or the writes run past the buffer sized
 					// from count.
 					for(int i = 0; i < val.Length; i++) {
@@ -502,7 +520,7 @@ namespace KIWIMonitor.Modbus {
 									  ushort addrMM, int count, ushort[] val = null) {
 			// The same RTU-sized buffer is built here first, and a PDU that is 3 bytes shorter
 			// than it (no address, no CRC) is taken from it.
-			int lenBuff = 8 + ((mB_Functions == MB_Functions.MB_WRITE_MULTIPLE_REGISTERS) ? (count*2) : 0);
+			int lenBuff = 8 + ((mB_Functions == MB_Functions.MB_WRITE_MULTIPLE_REGISTERS) ? (1 + count*2) : 0);
             if (mB_Functions == MB_Functions.MB_USER_FUNCTION_65) lenBuff = 7;
 			byte[] _adu = new byte[lenBuff];
 			byte[] _pdu = new byte[lenBuff-3];
@@ -534,9 +552,9 @@ namespace KIWIMonitor.Modbus {
 					break;
 			}
 
-			if(MB_Functions.MB_WRITE_MULTIPLE_REGISTERS == mB_Functions) MbCount = count * 2 + 9;
-			// A single-coil write reply is the 5 echoed PDU bytes plus the 7-byte header, which
-			// gives 12.
+			// A write reply is the 5 echoed PDU bytes (function, register, value or count) plus the
+			// 7-byte header, which gives 12.
+			if(MB_Functions.MB_WRITE_MULTIPLE_REGISTERS == mB_Functions || MB_Functions.MB_WRITE_SINGLE_REGISTER == mB_Functions) MbCount = 12;
 			if(MB_Functions.MB_WRITE_SINGLE_COIL == mB_Functions) MbCount = 12;
 			MbFuncReq = mB_Functions;
 			AddrMMReq = addrMM;
@@ -600,6 +618,8 @@ namespace KIWIMonitor.Modbus {
 						_pdu[n11++] = (byte)((count & 0xFF00) >> 8);
 						_pdu[n11++] = (byte)((count & 0x00FF) >> 0);
 					}
+					_adu[n++] = (byte)(count * 2); //byte count
+					_pdu[n11++] = (byte)(count * 2);
 					for (int i=0;i<val.Length;i++)  {
 						_adu[n++] =(byte)((val[i] & 0xFF00) >> 8);
 						_adu[n++] = (byte)((val[i] & 0x00FF) >> 0);
@@ -1121,7 +1141,7 @@ namespace KIWIMonitor.Modbus {
 				catch(System.TimeoutException) { }
 				catch(System.IO.IOException) { }
 			}
-            else return result;
+            else { MutexIOMb_.Set(); return result; }
 
             counterSend++;
 
@@ -1284,8 +1304,7 @@ namespace KIWIMonitor.Modbus {
 			MutexIOMb_.WaitOne();
 			byte[] adu;
 
-			// A manual request does not update MbCount, so the expected reply length is whatever
-			// the previous generated request set.
+			// A manual request sets MbCount from its own function code.
 			if(!hasManualRequest) adu = GenerateRequest(addrMb, mB_Functions, addrMM, count, val);
 			else adu = GenerateRequestManual(addrMb, manualRequest);
 
@@ -1309,7 +1328,7 @@ namespace KIWIMonitor.Modbus {
 				catch(System.TimeoutException) { }
 				catch(System.IO.IOException) { }
 			}
-			else return result;
+			else { MutexIOMb_.Set(); return result; }
 
 			counterSend++;
 			

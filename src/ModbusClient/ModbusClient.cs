@@ -38,22 +38,16 @@ namespace KIWIMonitor.ModbusClient
         }
 
         #region PublicMethods
-        /// <summary>
-        /// The addrMb argument is ignored, and the stored address is used.
-        /// </summary>
         public byte[] GetOscCount(DeviceItem dev, PortItem port, uint addrMb)
         {
-            return modbus_.GetOscCount(dev, port, AddrMb_);
+            return modbus_.GetOscCount(dev, port, addrMb);
         }
 
         public byte[] GetNOscInfo(DeviceItem dev, PortItem port, uint addrMb, short N)
         {
-            return modbus_.GetNOscInfo(dev, port, AddrMb_, N);
+            return modbus_.GetNOscInfo(dev, port, addrMb, N);
         }
 
-        /// <summary>
-        /// Unlike the neighbouring calls, this one passes the caller's address through.
-        /// </summary>
         public ObservableCollection<Osc> GetOscillsList(DeviceItem dev, PortItem port, uint addMb, ushort count, ushort idxBaseOscil)
         {
             return modbus_.GetOscillsList(dev, port, addMb, count, idxBaseOscil, false);
@@ -149,7 +143,7 @@ namespace KIWIMonitor.ModbusClient
 
         public byte[] OpenFile(DeviceItem dev, PortItem port, uint addrMb, string path, byte typeOpen)
         {
-            return modbus_.OpenFile(dev, port, AddrMb_, path, typeOpen);
+            return modbus_.OpenFile(dev, port, addrMb, path, typeOpen);
         }
 
         /// <summary>
@@ -157,7 +151,7 @@ namespace KIWIMonitor.ModbusClient
         /// </summary>
         public FileInfomations OpenFileOsc(DeviceItem dev, PortItem port, ushort addrMM, byte typeOpen, string pathFile)
         {
-            var resArr = modbus_.OpenFile(dev, port, AddrMb_, pathFile, typeOpen);
+            var resArr = modbus_.OpenFile(dev, port, addrMM, pathFile, typeOpen);
             return resArr != null ? new FileInfomations(resArr) : null;
         }
 
@@ -169,7 +163,7 @@ namespace KIWIMonitor.ModbusClient
 
         public byte[] SendRequest_fun65(DeviceItem dev, PortItem port, Modbus.MB_Functions mB_Functions, ushort addrMM, int count, byte[] val = null)
         {
-            return modbus_.SendRequest_fun65(dev, port, AddrMb_, mB_Functions, addrMM, count, val);
+            return modbus_.SendRequest_fun65(dev, port, (uint)dev.ModbusAddr, mB_Functions, addrMM, count, val);
         }
 
         public byte[] SendRequest(DeviceItem dev, PortItem port, ushort addr, Modbus.MB_Functions mB_Functions, ushort addrMM, int count, ushort[] val = null, bool hasManualRequest = false, string manualRequest = "")

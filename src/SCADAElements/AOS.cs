@@ -180,9 +180,6 @@ namespace KIWIMonitor.SCADAElements
 
                     count = count + str.Where(c => c == '0').Count();
                     count = count + str.Where(c => c == '#').Count();
-
-                    count = count + str.Where(c => c == '0').Count();
-                    count = count + str.Where(c => c == '#').Count();
                 }
                 else
                 {
@@ -204,6 +201,8 @@ namespace KIWIMonitor.SCADAElements
                 // negative value builds "0".
                 if (value < 100)
                 {
+                    ParentEntity.NotifyPropertyChanging(FloatFormatAttribute);
+                    ParentEntity.NotifyPropertyChanging("DecimalsCount");
                     decimalsCount = value;
 
                     string str = "0";
@@ -222,9 +221,6 @@ namespace KIWIMonitor.SCADAElements
 
                     NotifyPropertyChanged(FloatFormatAttribute);
                     NotifyPropertyChanged("DecimalsCount");
-
-                    ParentEntity.NotifyPropertyChanging(FloatFormatAttribute);
-                    ParentEntity.NotifyPropertyChanging("DecimalsCount");
                 }
             }
         }
@@ -294,10 +290,10 @@ namespace KIWIMonitor.SCADAElements
                 {
                     // Writes the field directly, bypassing the AddrModbus setter, so listeners get
                     // the AddrModbus notification raised below instead.
+                    ParentEntity.NotifyPropertyChanging("AddrModbusHex");
                     addrModbus = newAddrModbus;
-                    ParentEntity.NotifyPropertyChanging("AddrModbusHEX");
                     NotifyPropertyChanged(AddrModbusAttribute);
-                    NotifyPropertyChanged("AddrModbusHEX");
+                    NotifyPropertyChanged("AddrModbusHex");
                 }
             }
         }
@@ -486,16 +482,9 @@ namespace KIWIMonitor.SCADAElements
             {
                 if (idDev >= 0)
                 {
-                    // Unlike SchemeName, this uses idDev as a position in DevicesCollection rather
-                    // than matching IdDev. Ids past the end give false.
-                    if (DevicesViewModel.DevicesCollection.Count > idDev)
-                    {
-                        return DevicesViewModel.DevicesCollection[idDev].IsArch;
-                    }
-                    else
-                    {
-                        return false;
-                    }
+                    foreach (DeviceItem devItem in DevicesViewModel.DevicesCollection)
+                        if (devItem.IdDev == IdDev) return devItem.IsArch;
+                    return false;
                 }
                 else
                 {
@@ -510,14 +499,9 @@ namespace KIWIMonitor.SCADAElements
             {
                 if (idDev >= 0)
                 {
-                    if (DevicesViewModel.DevicesCollection.Count > idDev)
-                    {
-                        return DevicesViewModel.DevicesCollection[idDev].IsArchPeriodic;
-                    }
-                    else
-                    {
-                        return false;
-                    }
+                    foreach (DeviceItem devItem in DevicesViewModel.DevicesCollection)
+                        if (devItem.IdDev == IdDev) return devItem.IsArchPeriodic;
+                    return false;
                 }
                 else
                 {
@@ -532,16 +516,9 @@ namespace KIWIMonitor.SCADAElements
             {
                 if (idDev >= 0)
                 {
-                    if (DevicesViewModel.DevicesCollection.Count > idDev)
-                    {
-                        // Same positional lookup as IsArch. Unbound or out-of-range ids give 0
-                        // seconds.
-                        return DevicesViewModel.DevicesCollection[idDev].ArchPeriodicTotalS;
-                    }
-                    else
-                    {
-                        return 0;
-                    }
+                    foreach (DeviceItem devItem in DevicesViewModel.DevicesCollection)
+                        if (devItem.IdDev == IdDev) return devItem.ArchPeriodicTotalS;
+                    return 0;
                 }
                 else
                 {

@@ -106,10 +106,10 @@ namespace KIWIMonitor.SCADAElements
                 int src = Utils.CheckHex(value, addrModbusWork);
                 if (AddrModbusWork != src)
                 {
-                    addrModbusWork = src;
                     ParentEntity.NotifyPropertyChanging(nameof(AddrModbusWork));
+                    addrModbusWork = src;
                     NotifyPropertyChanged(nameof(AddrModbusWork));
-                    NotifyPropertyChanged("AddrModbusWorkHEX");
+                    NotifyPropertyChanged("AddrModbusWorkHex");
                 }
             }
         }
@@ -121,12 +121,10 @@ namespace KIWIMonitor.SCADAElements
                 int src = Utils.CheckHex(value, addrModbusControl);
                 if (AddrModbusControl != src)
                 {
+                    ParentEntity.NotifyPropertyChanging("AddrModbusControlHex");
                     addrModbusControl = src;
-                    // The parent's change-notice comes after the field is already overwritten, and
-                    // it uses a name that differs in case from the property.
-                    ParentEntity.NotifyPropertyChanging("AddrModbusControlHEX");
                     NotifyPropertyChanged(nameof(AddrModbusControl));
-                    NotifyPropertyChanged("AddrModbusControlHEX");
+                    NotifyPropertyChanged("AddrModbusControlHex");
                 }
             }
         }
@@ -143,11 +141,10 @@ namespace KIWIMonitor.SCADAElements
                 ParentEntity.NotifyPropertyChanging(nameof(Work));
                 work = value;
                 NotifyPropertyChanged(nameof(Work));
-                // isNotRepair and isControl depend on Work as well as isWork. Only the names
-                // listed here are refreshed.
+                // isNotRepair and isControl depend on Work as well as isWork.
                 NotifyPropertyChanged(nameof(isNotRepair));
                 NotifyPropertyChanged(nameof(isWork));
-                NotifyPropertyChanged(nameof(isNotRepair));
+                NotifyPropertyChanged(nameof(isControl));
             }
         }
         /// <summary>
@@ -165,7 +162,7 @@ namespace KIWIMonitor.SCADAElements
                 NotifyPropertyChanged(nameof(Control));
                 NotifyPropertyChanged(nameof(isNotRepair));
                 NotifyPropertyChanged(nameof(isWork));
-                NotifyPropertyChanged(nameof(isNotRepair));
+                NotifyPropertyChanged(nameof(isControl));
             }
         }
         /// <summary>

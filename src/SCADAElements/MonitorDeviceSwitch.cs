@@ -176,10 +176,8 @@ namespace KIWIMonitor.SCADAElements {
                 // is compared with it, so only a changed value is stored and notified.
                 int newVal = Utils.CheckHex(value, addrModbusRPO);
                 if (AddrModbusRPO != newVal) {
-                    // Unlike the int setter, this writes the field before NotifyPropertyChanging.
-                    // Moving that call alters what the parent sees as the old value.
-                    addrModbusRPO = newVal;
                     ParentEntity.NotifyPropertyChanging(nameof(AddrModbusRPO));
+                    addrModbusRPO = newVal;
                     NotifyPropertyChanged(nameof(AddrModbusRPO));
                     NotifyPropertyChanged(nameof(AddrModbusRPOHex));
                 }
@@ -190,8 +188,8 @@ namespace KIWIMonitor.SCADAElements {
             set {
                 int newVal = Utils.CheckHex(value, addrModbusRPV);
                 if (AddrModbusRPV != newVal) {
-                    addrModbusRPV = newVal;
                     ParentEntity.NotifyPropertyChanging(nameof(AddrModbusRPV));
+                    addrModbusRPV = newVal;
                     NotifyPropertyChanged(nameof(AddrModbusRPV));
                     NotifyPropertyChanged(nameof(AddrModbusRPVHex));
                 }
@@ -219,6 +217,11 @@ namespace KIWIMonitor.SCADAElements {
                 }
             }
         }
+        /// <summary>
+        /// Direction 0 keeps the dhm by dwm shape, any other index swaps it (see DirectionIndex).
+        /// </summary>
+        public bool IsHorizontal => directionIndex == 0;
+        public bool IsVertical => directionIndex != 0;
         public int ColorIndex {
             get => colorIndex;
             set {

@@ -362,10 +362,10 @@ namespace KIWIMonitor.SCADAElements
                 int n_hex = Utils.CheckHex(value, addrModbus);
                 if (AddrModbus != n_hex)
                 {
+                    ParentEntity.NotifyPropertyChanging("AddrModbusHex");
                     addrModbus = n_hex;
-                    ParentEntity.NotifyPropertyChanging("AddrModbusHEX");
                     NotifyPropertyChanged(AddrModbusAttribute);
-                    NotifyPropertyChanged("AddrModbusHEX");
+                    NotifyPropertyChanged("AddrModbusHex");
                 }
             }
         }
@@ -446,6 +446,7 @@ namespace KIWIMonitor.SCADAElements
                 if (blinkMode != value)
                 {
                     ParentEntity.NotifyPropertyChanging(BlinkModeAttribute);
+                    ParentEntity.NotifyPropertyChanging(nameof(IsBlink));
                     blinkMode = value;
                     // A positive mode arms blinking immediately, but it shows only while Value is
                     // true. Zero or less clears the flag without raising the IsBlink setter's own
@@ -456,7 +457,6 @@ namespace KIWIMonitor.SCADAElements
                         isBlink = false;
                     NotifyPropertyChanged(BlinkModeAttribute);
                     NotifyPropertyChanged(nameof(IsBlink));
-                    ParentEntity.NotifyPropertyChanging(nameof(IsBlink));
                 }
             }
         }

@@ -198,12 +198,10 @@ namespace KIWIMonitor.SCADAElements
                 int check = Utils.CheckHex(value, addrModbusState);
                 if (AddrModbusState != check)
                 {
-                    // Writes the field directly, so the change notification uses the name
-                    // "AddrModbusStateHEX", which differs in case from this property.
+                    ParentEntity.NotifyPropertyChanging("AddrModbusStateHex");
                     addrModbusState = check;
-                    ParentEntity.NotifyPropertyChanging("AddrModbusStateHEX");
                     NotifyPropertyChanged(nameof(AddrModbusState));
-                    NotifyPropertyChanged("AddrModbusStateHEX");
+                    NotifyPropertyChanged("AddrModbusStateHex");
                 }
             }
         }

@@ -196,10 +196,10 @@ namespace KIWIMonitor.SCADAElements
                 {
                     // Writes the field directly instead of going through AddrModbusState, so that
                     // property's setter notifications are not raised here.
+                    this.ParentEntity.NotifyPropertyChanging("AddrModbusStateHex");
                     this.addrModbusState = addr;
-                    this.ParentEntity.NotifyPropertyChanging("AddrModbusStateHEX");
                     this.NotifyPropertyChanged("AddrModbusState");
-                    this.NotifyPropertyChanged("AddrModbusStateHEX");
+                    this.NotifyPropertyChanged("AddrModbusStateHex");
                 }
             }
         }
@@ -300,10 +300,10 @@ namespace KIWIMonitor.SCADAElements
                 int addr = Utils.CheckHex(value, this.addrModbusAlarm);
                 if (this.AddrModbusAlarm != addr)
                 {
+                    this.ParentEntity.NotifyPropertyChanging("AddrModbusAlarmHex");
                     this.addrModbusAlarm = addr;
-                    this.ParentEntity.NotifyPropertyChanging("AddrModbusAlarmHEX");
                     this.NotifyPropertyChanged("AddrModbusAlarm");
-                    this.NotifyPropertyChanged("AddrModbusAlarmHEX");
+                    this.NotifyPropertyChanged("AddrModbusAlarmHex");
                 }
             }
         }

@@ -187,8 +187,8 @@ namespace KIWIMonitor.SCADAElements
                 var tempModbus = Utils.CheckHex(value, addrModbusState);
                 if (AddrModbusState != tempModbus)
                 {
-                    addrModbusState = tempModbus;
-                    ParentEntity.NotifyPropertyChanging("AddrModbusStateHEX"); NotifyPropertyChanged("AddrModbusState"); NotifyPropertyChanged("AddrModbusStateHEX");
+                    ParentEntity.NotifyPropertyChanging("AddrModbusStateHex");
+                    addrModbusState = tempModbus; NotifyPropertyChanged("AddrModbusState"); NotifyPropertyChanged("AddrModbusStateHex");
                 }
             }
         }
@@ -305,7 +305,7 @@ namespace KIWIMonitor.SCADAElements
         {
             /// по состоянию true
             (((Device as DiagramSOPTContactorViewModel).Attributes as SOPTContactor)).Connected = true;        //Для проверки
-            var addr_Modbus = (Device as DiagramSOPTContactorViewModel).Attributes.AddrModbusState;
+            var addr_Modbus = ((Device as DiagramSOPTContactorViewModel).Attributes as SOPTContactor).AddrModbusState;
             var bitModbus = ((Device as DiagramSOPTContactorViewModel).Attributes as SOPTContactor).BitModbusState;
 
             if (addr_Modbus >= dev.regdatar.Length) return;
@@ -314,7 +314,7 @@ namespace KIWIMonitor.SCADAElements
             var valueDataR = dev.regdatar[addr_Modbus];
             var value = (((valueDataR >> bitModbus) & 0x01) == 1) ? true : false;
 
-            var num = (Device as DiagramSOPTContactorViewModel).Attributes.SourceTypeState;
+            var num = ((Device as DiagramSOPTContactorViewModel).Attributes as SOPTContactor).SourceTypeState;
             if (num == 0) (((Device as DiagramSOPTContactorViewModel).Attributes as SOPTContactor)).State = false;
             else if (num == 1) (((Device as DiagramSOPTContactorViewModel).Attributes as SOPTContactor)).State = true;
             else ((Device as DiagramSOPTContactorViewModel).Attributes as SOPTContactor).State = value;

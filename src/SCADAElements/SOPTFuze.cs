@@ -196,8 +196,8 @@ namespace KIWIMonitor.SCADAElements
                 var tempModbus = Utils.CheckHex(value, addrModbusState);
                 if (AddrModbusState != tempModbus)
                 {
-                    addrModbusState = tempModbus;
-                    ParentEntity.NotifyPropertyChanging("AddrModbusStateHEX");                    NotifyPropertyChanged("AddrModbusState");                    NotifyPropertyChanged("AddrModbusStateHEX");
+                    ParentEntity.NotifyPropertyChanging("AddrModbusStateHex");
+                    addrModbusState = tempModbus;                    NotifyPropertyChanged("AddrModbusState");                    NotifyPropertyChanged("AddrModbusStateHex");
                 }
             }
         }
@@ -284,10 +284,10 @@ namespace KIWIMonitor.SCADAElements
                 var tempModbus = Utils.CheckHex(value, addrModbusAlarm);
                 if (AddrModbusAlarm != tempModbus)
                 {
+                    ParentEntity.NotifyPropertyChanging("AddrModbusAlarmHex");
                     addrModbusAlarm = tempModbus;
-                    ParentEntity.NotifyPropertyChanging("AddrModbusAlarmHEX");
                     NotifyPropertyChanged("AddrModbusAlarm");
-                    NotifyPropertyChanged("AddrModbusAlarmHEX");
+                    NotifyPropertyChanged("AddrModbusAlarmHex");
                 }
             }
         }
@@ -413,7 +413,7 @@ namespace KIWIMonitor.SCADAElements
         {
             /// по состоянию true
             (((Device as DiagramSOPTFuzeViewModel).Attributes as SOPTFuze)).Connected = true;        //Для проверки
-            var addr_Modbus = (Device as DiagramSOPTFuzeViewModel).Attributes.AddrModbusState;
+            var addr_Modbus = ((Device as DiagramSOPTFuzeViewModel).Attributes as SOPTFuze).AddrModbusState;
             var bitModbus = ((Device as DiagramSOPTFuzeViewModel).Attributes as SOPTFuze).BitModbusState;
 
             // An address past the end of the register array ends the update without touching State
@@ -426,12 +426,12 @@ namespace KIWIMonitor.SCADAElements
             // with bit 2 gives (0x14 >> 2) & 1 = 1, so the value is true.
             var value = (((valueDataR >> bitModbus) & 0x01) == 1) ? true : false;
 
-            var num = (Device as DiagramSOPTFuzeViewModel).Attributes.SourceTypeState;
+            var num = ((Device as DiagramSOPTFuzeViewModel).Attributes as SOPTFuze).SourceTypeState;
             if (num == 0) (((Device as DiagramSOPTFuzeViewModel).Attributes as SOPTFuze)).State = false;
             else if (num == 1) (((Device as DiagramSOPTFuzeViewModel).Attributes as SOPTFuze)).State = true;
             else ((Device as DiagramSOPTFuzeViewModel).Attributes as SOPTFuze).State = value;
 
-            addr_Modbus = (Device as DiagramSOPTFuzeViewModel).Attributes.AddrModbusAlarm;
+            addr_Modbus = ((Device as DiagramSOPTFuzeViewModel).Attributes as SOPTFuze).AddrModbusAlarm;
             bitModbus = ((Device as DiagramSOPTFuzeViewModel).Attributes as SOPTFuze).BitModbusAlarm;
             // The alarm register is range-checked on its own. An out-of-range alarm address keeps
             // the State that was already set above.
@@ -439,7 +439,7 @@ namespace KIWIMonitor.SCADAElements
             valueDataR = dev.regdatar[addr_Modbus];
             value = (((valueDataR >> bitModbus) & 0x01) == 1) ? true : false;
 
-            var numy = (Device as DiagramSOPTFuzeViewModel).Attributes.SourceTypeAlarm;
+            var numy = ((Device as DiagramSOPTFuzeViewModel).Attributes as SOPTFuze).SourceTypeAlarm;
             if (numy == 0) (((Device as DiagramSOPTFuzeViewModel).Attributes as SOPTFuze)).Alarm = false;
             else if (numy == 1) (((Device as DiagramSOPTFuzeViewModel).Attributes as SOPTFuze)).Alarm = true;
             else ((Device as DiagramSOPTFuzeViewModel).Attributes as SOPTFuze).Alarm = value;

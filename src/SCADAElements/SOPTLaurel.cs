@@ -145,10 +145,10 @@ namespace KIWIMonitor.SCADAElements
                 var val = Utils.CheckHex(value, addrModbusWork);
                 if (AddrModbusWork != val)
                 {
+                    ParentEntity.NotifyPropertyChanging("AddrModbusWorkHex");
                     addrModbusWork = val;
-                    ParentEntity.NotifyPropertyChanging("AddrModbusWorkHEX");
                     NotifyPropertyChanged("AddrModbusWork");
-                    NotifyPropertyChanged("AddrModbusWorkHEX");
+                    NotifyPropertyChanged("AddrModbusWorkHex");
                 }
             }
         }
@@ -192,10 +192,10 @@ namespace KIWIMonitor.SCADAElements
                 var val = Utils.CheckHex(value, addrModbusStop);
                 if (AddrModbusStop != val)
                 {
+                    ParentEntity.NotifyPropertyChanging("AddrModbusStopHex");
                     addrModbusStop = val;
-                    ParentEntity.NotifyPropertyChanging("AddrModbusStopHEX");
                     NotifyPropertyChanged("AddrModbusStop");
-                    NotifyPropertyChanged("AddrModbusStopHEX");
+                    NotifyPropertyChanged("AddrModbusStopHex");
                 }
             }
         }
@@ -239,10 +239,10 @@ namespace KIWIMonitor.SCADAElements
                 var val = Utils.CheckHex(value, addrModbusBlock);
                 if (AddrModbusBlock != val)
                 {
+                    ParentEntity.NotifyPropertyChanging("AddrModbusBlockHex");
                     addrModbusBlock = val;
-                    ParentEntity.NotifyPropertyChanging("AddrModbusBlockHEX");
                     NotifyPropertyChanged("AddrModbusBlock");
-                    NotifyPropertyChanged("AddrModbusBlockHEX");
+                    NotifyPropertyChanged("AddrModbusBlockHex");
                 }
             }
         }
@@ -285,10 +285,10 @@ namespace KIWIMonitor.SCADAElements
                 var val = Utils.CheckHex(value, addrModbusReady);
                 if (AddrModbusReady != val)
                 {
+                    ParentEntity.NotifyPropertyChanging("AddrModbusReadyHex");
                     addrModbusReady = val;
-                    ParentEntity.NotifyPropertyChanging("AddrModbusReadyHEX");
                     NotifyPropertyChanged("AddrModbusReady");
-                    NotifyPropertyChanged("AddrModbusReadyHEX");
+                    NotifyPropertyChanged("AddrModbusReadyHex");
                 }
             }
         }

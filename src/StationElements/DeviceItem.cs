@@ -533,7 +533,7 @@ namespace KIWIMonitor.StationElements
                         string deKrakoziabra = xa.Value.Replace("$", "0x");
                         nValue = Convert.ToInt32(deKrakoziabra, 16);
                     }
-                    if (xa.Value.IndexOf("0x") >= 0)
+                    else if (xa.Value.IndexOf("0x") >= 0)
                     {
                         string hex = xa.Value;
                         nValue = Convert.ToInt32(hex, 16);
@@ -1834,9 +1834,8 @@ namespace KIWIMonitor.StationElements
         private int portId;
 
         /// <summary>
-        /// The setter picks the port by list position, PortsCollection[portId], while IsWEB, IsTCP
-        /// and IsRTU match on PortItem.Group. Both find the same port only while each port's Group
-        /// equals its index. A negative or out-of-range id skips the port-type detection.
+        /// The setter picks the port whose Group equals the id, as IsWEB, IsTCP and IsRTU do. An id
+        /// that matches no port skips the port-type detection.
         /// </summary>
         public int PortId
         {
@@ -1856,27 +1855,26 @@ namespace KIWIMonitor.StationElements
                     // TypeConnection follows the port type only while FacilityCollection is empty:
                     // a web port gives 1, serial gives 0 and TCP gives 2. Once facilities are
                     // loaded, TypeConnection is left to the FacilityId and ThingId setters.
-                    if (portId >= 0)
-                        if (DevicesViewModel.PortsCollection.Count > portId)
-                            if (DevicesViewModel.PortsCollection[portId] != null)
+                    PortItem port = DevicesViewModel.GetPortItemByPortId(portId);
+                            if (port != null)
                             {
-                                if (DevicesViewModel.PortsCollection[portId].IsWEB)
+                                if (port.IsWEB)
                                     if (DevicesViewModel.FacilityCollection.Count == 0)
                                     {
                                         // IsUpdating is set to true here, and this setter never
                                         // sets it back to false.
                                         IsUpdating = true;
                                         TypeConnection = 1;
-                                        MainWindow.TestWebPort(DevicesViewModel.PortsCollection[portId], this, true);
+                                        MainWindow.TestWebPort(port, this, true);
                                     }
 
-                                if (DevicesViewModel.PortsCollection[portId].IsRTU)
+                                if (port.IsRTU)
                                     if (DevicesViewModel.FacilityCollection.Count == 0)
                                     {
                                         IsUpdating = true;
                                         TypeConnection = 0;
                                     }
-                                if (DevicesViewModel.PortsCollection[portId].IsTCP)
+                                if (port.IsTCP)
                                     if (DevicesViewModel.FacilityCollection.Count == 0)
                                     {
                                         IsUpdating = true;
@@ -2059,6 +2057,9 @@ namespace KIWIMonitor.StationElements
                         int thingnum = -1;
                         int facilitynum = -1;
                         int num = -1;
+                        // ThingCollection holds the things of the facility looked up last; this
+                        // points it at the device's own facility.
+                        DevicesViewModel.GetFacilityItemByFacilityId(FacilityId);
                         if (DevicesViewModel.ThingCollection != null)
                         {
                             foreach (ResponseJsonEquipmentsResultItem rjsonequipres in DevicesViewModel.ThingCollection)

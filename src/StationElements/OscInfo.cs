@@ -3,7 +3,7 @@ using System;
 namespace KIWIMonitor.StationElements
 {
 
-    public class OscInfo
+    public class ScanDiap
     {
         public int StartAddr { get; set; } = 0;
         public string StartAddrStr
@@ -39,14 +39,14 @@ namespace KIWIMonitor.StationElements
         public int Count { get; set; } = 0;
         public Osc LastOsc = null;
 
-        public OscInfo()
+        public ScanDiap()
         {
             StartAddr = 0;
             Count = 0;
             Func = 3;
         }
 
-        public OscInfo(int StartDiap, int Count, int func)
+        public ScanDiap(int StartDiap, int Count, int func)
         {
             this.StartAddr = StartDiap;
             this.Count = Count;

@@ -255,11 +255,12 @@ namespace KIWIMonitor.ViewModels
         /// <param name="xelement">Тег xml-модели.</param>
         public bool ReadFromXElement(XElement xelement)
         {
-            // Signatures are rebuilt first, then devices, then ports. The method returns true
-            // whenever it returns, and failures surface only as exceptions.
+            // Signatures are rebuilt first, then ports, then devices, whose PortId setter looks up
+            // their port. The method returns true whenever it returns, and failures surface only
+            // as exceptions.
             CreateSignatureCollection();
-            ReadDevices(xelement);
             ReadAllPorts(xelement);
+            ReadDevices(xelement);
             return true;
         }
         /// <summary>

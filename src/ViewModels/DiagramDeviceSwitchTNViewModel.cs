@@ -997,8 +997,7 @@ namespace KIWIMonitor.ViewModels
         /// </summary>
         public override XElement ToXElement()
         {
-            // The tag "Knife" is also written by DiagramSeparatorViewModel, so a saved separator
-            // reloads as whatever type the loader maps to "Knife".
+            // The tag "Knife" identifies the type on load.
             var xelement = new XElement(ItemName);
             return base.ToXElement(xelement);
         }
@@ -1075,7 +1074,7 @@ namespace KIWIMonitor.ViewModels
         /// <summary>  
         /// Имя элемента.
         /// </summary>
-        private const string ItemName = "Knife";
+        private const string ItemName = "Separator";
 
         #endregion
 
@@ -1116,8 +1115,7 @@ namespace KIWIMonitor.ViewModels
         /// </summary>
         public override XElement ToXElement()
         {
-            // ItemName here is "Knife", not a separator-specific name, so on save this element is
-            // indistinguishable from DiagramKnifeViewModel.
+            // The tag "Separator" identifies the type on load.
             var xelement = new XElement(ItemName);
             return base.ToXElement(xelement);
         }

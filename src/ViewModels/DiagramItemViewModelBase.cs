@@ -86,13 +86,13 @@ namespace KIWIMonitor.ViewModels
         private bool _isSelected;
         public bool IsSelected
         {
-            // Selection shows only in EditorMode.None or TextDrawingMode, and never when no WPF
+            // Selection shows only in EditorMode.SelectionMode or TextDrawingMode, and never when no WPF
             // Application is running. MainWindow must be of type MainWindow, or the cast throws.
             get
             {
                 if (System.Windows.Application.Current != null)
                 {
-                    if (((MainWindow)System.Windows.Application.Current.MainWindow).Mode != EditorMode.None
+                    if (((MainWindow)System.Windows.Application.Current.MainWindow).Mode != EditorMode.SelectionMode
                         &&
                         ((MainWindow)System.Windows.Application.Current.MainWindow).Mode != EditorMode.TextDrawingMode)
                             return false;

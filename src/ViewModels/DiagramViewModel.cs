@@ -1273,8 +1273,32 @@ namespace KIWIMonitor.ViewModels
                 foreach (PortItem item2 in DevicesViewModel.PortsCollection)
                     if (item2 == device.portref) port = item2;
 
-                packet = Exchange.modbusClient.SendRequest(device, port, (ushort)device.ModbusAddr, MB_Functions.MB_WRITE_SINGLE_REGISTER, (ushort)1, 1, new ushort[] { 41089 }, false, "");
+                packet = Exchange.modbusClient.SendRequest(device, port, (ushort)device.ModbusAddr, KIWIMonitor.Modbus.MB_Functions.MB_WRITE_SINGLE_REGISTER, (ushort)1, 1, new ushort[] { 41089 }, false, "");
             }
+        }
+
+        /// <summary>
+        /// Sends the TU command named requestName ("Включить", "Отключить") of the device bound to
+        /// the selected element (the last selected element with an IdDev wins) as the device's TU
+        /// menu does. Nothing is sent when the element has no device or the device has no such
+        /// command.
+        /// </summary>
+        public void SendTUCommand(string requestName)
+        {
+            int idDevice = -1;
+            foreach (var item in this.SelectedItems.OfType<DiagramEntityViewModel>())
+            {
+                var idDevProperty = item.Attributes?.GetType().GetProperty("IdDev");
+                if (idDevProperty != null && idDevProperty.PropertyType == typeof(int))
+                    idDevice = (int)idDevProperty.GetValue(item.Attributes);
+            }
+            if (idDevice < 0) return;
+
+            DeviceItem device = DevicesViewModel.DevicesCollection.LastOrDefault(d => d.IdDev == idDevice);
+            Command command = device?.manualTU?.FirstOrDefault(c => c.RequestName == requestName);
+            if (command == null) return;
+
+            SelectionProps.SendTU(device, command);
         }
         /// <summary>
         /// метод выравнивания выделенных элементов по горизонтали
@@ -1891,10 +1915,10 @@ namespace KIWIMonitor.ViewModels
                             }
                             else if (this._pasteListElementsVM[s * XCount + k].Attributes is KIWIMonitor.SCADAElements.PowerArrow)
                             {
-                                (this._pasteListElementsVM[s * XCount + k].Attributes as KIWIMonitor.SCADAElements.PowerArrow).BitModbusRNMf = (Bit1 + (s * XCount + k) * BitOffset) % 16;
-                                (this._pasteListElementsVM[s * XCount + k].Attributes as KIWIMonitor.SCADAElements.PowerArrow).AddrModbusRNMf = Addr1 + (s * XCount + k) * AddrOffset + (int)System.Math.Floor((float)((Bit1 + (s * XCount + k) * BitOffset) / 16));
-                                (this._pasteListElementsVM[s * XCount + k].Attributes as KIWIMonitor.SCADAElements.PowerArrow).BitModbusRNMb = (Bit2 + (s * XCount + k) * BitOffset) % 16;
-                                (this._pasteListElementsVM[s * XCount + k].Attributes as KIWIMonitor.SCADAElements.PowerArrow).AddrModbusRNMb = Addr2 + (s * XCount + k) * AddrOffset + (int)System.Math.Floor((float)((Bit2 + (s * XCount + k) * BitOffset) / 16));
+                                (this._pasteListElementsVM[s * XCount + k].Attributes as KIWIMonitor.SCADAElements.PowerArrow).BitModbusRNMb = (Bit1 + (s * XCount + k) * BitOffset) % 16;
+                                (this._pasteListElementsVM[s * XCount + k].Attributes as KIWIMonitor.SCADAElements.PowerArrow).AddrModbusRNMb = Addr1 + (s * XCount + k) * AddrOffset + (int)System.Math.Floor((float)((Bit1 + (s * XCount + k) * BitOffset) / 16));
+                                (this._pasteListElementsVM[s * XCount + k].Attributes as KIWIMonitor.SCADAElements.PowerArrow).BitModbusRNMf = (Bit2 + (s * XCount + k) * BitOffset) % 16;
+                                (this._pasteListElementsVM[s * XCount + k].Attributes as KIWIMonitor.SCADAElements.PowerArrow).AddrModbusRNMf = Addr2 + (s * XCount + k) * AddrOffset + (int)System.Math.Floor((float)((Bit2 + (s * XCount + k) * BitOffset) / 16));
                                 (this._pasteListElementsVM[s * XCount + k].Attributes as KIWIMonitor.SCADAElements.PowerArrow).SignValueAddrModbus = Addr3 + (s * XCount + k) * AddrOffset;
                             }
                             else if (this._pasteListElementsVM[s * XCount + k].Attributes is KIWIMonitor.SCADAElements.AOS)
@@ -2139,17 +2163,20 @@ namespace KIWIMonitor.ViewModels
         }
 
         /// <summary>
-        /// Appends an entry to the undo history. _actionsPtr counts the entries currently applied,
-        /// so entries at or above it form the redo tail. Below capacity, the redo tail is dropped,
-        /// the pointer advances and the entry is added. At 100 entries the oldest entry is removed
-        /// instead and the pointer stays where it is. If the pointer was at the end, it again
-        /// equals Count after the add.
+        /// Appends an entry to the undo history, only in editor mode. _actionsPtr counts the
+        /// entries currently applied, so entries at or above it form the redo tail, which is
+        /// dropped first. Below capacity the pointer advances; at 100 entries the oldest entry is
+        /// removed instead. Either way the pointer equals Count after the add.
         /// </summary>
         private void FixAction(DiagramActionUnit action)
         {
-            Application.Current.Dispatcher.Invoke(new Action(() => {
-                if (!((MainWindow)System.Windows.Application.Current.MainWindow).currdata.IsEditorMode) return;
-            }));
+            bool isEditorMode = (bool)Application.Current.Dispatcher.Invoke(new Func<bool>(() =>
+                ((MainWindow)System.Windows.Application.Current.MainWindow).currdata.IsEditorMode));
+            if (!isEditorMode) return;
+            while (this._actions.Count != this._actionsPtr)
+            {
+                this._actions.Remove(this._actions.Last());
+            }
             // The capacity here comes from _actionsCountMax, not from Scale.
             if (this._actions.Count == _actionsCountMax)
             {
@@ -2158,10 +2185,6 @@ namespace KIWIMonitor.ViewModels
             }
             else
             {
-                while (this._actions.Count != this._actionsPtr)
-                {
-                    this._actions.Remove(this._actions.Last());
-                }
                 ++this._actionsPtr;
             }
             this._actions.Add(action);

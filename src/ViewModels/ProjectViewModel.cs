@@ -42,10 +42,18 @@ namespace KIWIMonitor.ViewModels
 		public static long lastArchStampKM = 0;
 		public static long archPeriodicTotalSKM = 0;
 
-		public static string ArchHost_Project = "192.168.1.1";
-		public static int ArchPort_Project = 3306;
-		public static string ArchDataBaseName_Project = "DB";
-		public static string ArchLogin_Project = "Login";
+		// Properties, so that the archive panel of the main window binds to them; each change is
+		// announced through StaticPropertyChanged, also when a project file sets them.
+		private static string archHost_Project = "192.168.1.1";
+		private static int archPort_Project = 3306;
+		private static string archDataBaseName_Project = "DB";
+		private static string archLogin_Project = "Login";
+		public static event EventHandler<PropertyChangedEventArgs> StaticPropertyChanged;
+		public static string ArchHost_Project { get => archHost_Project; set { archHost_Project = value; StaticChanged(nameof(ArchHost_Project)); } }
+		public static int ArchPort_Project { get => archPort_Project; set { archPort_Project = value; StaticChanged(nameof(ArchPort_Project)); } }
+		public static string ArchDataBaseName_Project { get => archDataBaseName_Project; set { archDataBaseName_Project = value; StaticChanged(nameof(ArchDataBaseName_Project)); } }
+		public static string ArchLogin_Project { get => archLogin_Project; set { archLogin_Project = value; StaticChanged(nameof(ArchLogin_Project)); } }
+		private static void StaticChanged(string propName) => StaticPropertyChanged?.Invoke(null, new PropertyChangedEventArgs(propName));
 		public static string ArchPass_Project = "Password";
 
 		public const string ArchHost_ProjectAttributeName = "ArchHost_Project";
@@ -283,10 +291,9 @@ namespace KIWIMonitor.ViewModels
 					// catch below then reports it and the method returns false.
 					long archPeriodicTotalSS_ProjectVal = int.Parse(apdTSSAttribute.Value);
 					ArchPeriodicTotalSS_Project = int.Parse(apdTSSAttribute.Value);
-					// Splits the stored total back into parts, for example 3725 gives 1 h, 2 min,
-					// 5 s. Each part setter recomputes the total from all four parts, so after
-					// these three lines it equals DD*86400 + HH*3600 + MM*60 + SS, with DD kept at
-					// its current value.
+					// Splits the stored total back into parts, for example 90125 gives 1 d, 1 h,
+					// 2 min, 5 s. Each part setter recomputes the total from all four parts.
+					ArchPeriodicDD_Project = archPeriodicTotalSS_ProjectVal / 60 / 60 / 24;
 					ArchPeriodicHH_Project = archPeriodicTotalSS_ProjectVal / 60 / 60 % 24;
 					ArchPeriodicMM_Project = archPeriodicTotalSS_ProjectVal / 60 % 60;
 					ArchPeriodicSS_Project = archPeriodicTotalSS_ProjectVal % 60;
@@ -395,9 +402,9 @@ namespace KIWIMonitor.ViewModels
 				project = ToXElement();
 			else
 				project = autoSave ? ToXElement() : XElement.Load(fileName);
-			// Total seconds from the hour, minute and second parts, for example 1 h 2 min 5 s
-			// gives 3725.
-			long ArchPeriodicSSTotal = ProjectViewModel.ArchPeriodicHH_Project * 3600 + ProjectViewModel.ArchPeriodicMM_Project * 60 + ProjectViewModel.ArchPeriodicSS_Project;
+			// Total seconds from the day, hour, minute and second parts, for example 1 d 1 h 2 min
+			// 5 s gives 90125.
+			long ArchPeriodicSSTotal = ProjectViewModel.ArchPeriodicDD_Project * 86400 + ProjectViewModel.ArchPeriodicHH_Project * 3600 + ProjectViewModel.ArchPeriodicMM_Project * 60 + ProjectViewModel.ArchPeriodicSS_Project;
 			project.SetAttributeValue(ArchPeriodicTotalSS_ProjectAttributeName, ArchPeriodicSSTotal);
 			project.SetAttributeValue(ArchHost_ProjectAttributeName, ArchHost_Project);
 			project.SetAttributeValue(ArchPort_ProjectAttributeName, ArchPort_Project);
@@ -708,6 +715,23 @@ namespace KIWIMonitor.ViewModels
             return DeviceCollection.FirstOrDefault(d => d.Id == deviceId);
         }
         #endregion
+		/// <summary>
+		/// On the first start the user is asked to accept the licence terms; the acceptance is kept
+		/// under HKCU\Software\MT\KIWIMonitor (value EULA). Declining ends the program.
+		/// </summary>
+		public void CheckEULAState()
+		{
+			using (var key = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(@"Software\MT\KIWIMonitor"))
+			{
+				if (key.GetValue("EULA") != null)
+					return;
+				if (MessageBox.Show("Для работы с KIWI-Monitor необходимо принять условия лицензионного соглашения.\nВы принимаете условия лицензионного соглашения?",
+					"Лицензионное соглашение", MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes)
+					key.SetValue("EULA", 1, Microsoft.Win32.RegistryValueKind.DWord);
+				else
+					Environment.Exit(0);
+			}
+		}
         #region UnsavedChanges
         private bool hasUnsavedChange = false;
 		public bool isLoading = false;
