@@ -110,11 +110,9 @@ namespace KIWIMonitor
             {
                 try
                 {
-                    // The project is read before FileName and the selection change. If loading
-                    // throws, the old FileName is kept and the error dialog is shown. An empty
-                    // DeviceCollection throws at the index below and is reported the same way.
-                    _project.ReadFromXElement(XElement.Load(openFileDialog.FileName));
-                    _project.FileName = openFileDialog.FileName;
+                    // Loaded as from the menu: monitoring stops and the port, device and signal
+                    // lists are rebuilt. An empty DeviceCollection throws at the index below.
+                    LoadFromXMLFile(openFileDialog.FileName);
                     _project.SelectedDevice = _project.DeviceCollection[0];
                     DeviceEditor.SelectedIndex = 0;
                     FillHeaderToolBar.Visibility = Visibility.Visible;

@@ -18,6 +18,7 @@ namespace KIWIMonitor
     {
         #region Переменные
         /// <summary> Массив с данными последних принятых посылок </summary>
+        private byte[] data;
         #endregion
         /// <summary>
         /// Maps a LAUREL event id and its parameter words to an operator message in Russian. The

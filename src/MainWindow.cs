@@ -56,8 +56,6 @@ namespace KIWIMonitor
 
         public static readonly string[] JournalList = { "Журнал срабатываний", "Журнал сообщений", "Осциллограммы" };
 
-        private byte[] data;
-
         public static RoutedCommand SignalsExpandAll = new RoutedCommand();
         public static RoutedCommand SignalsCollapseAll = new RoutedCommand();
 
@@ -359,6 +357,7 @@ namespace KIWIMonitor
                     _project.ReadFromXElementEmpty(X);
                     _project.HasUnsavedChanges = false;
                 }
+                _project.SelectedDevice = _project.DeviceCollection[0];
 
                 DeviceEditor.SelectedIndex = 0;
                 FillHeaderToolBar.Visibility = Visibility.Visible;

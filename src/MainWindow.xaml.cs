@@ -63,7 +63,7 @@ namespace KIWIMonitor
             RecentFileList.MenuClick += (s, e) => LoadFromXMLFile(e.Filepath);
 
             // The project of a desktop shortcut (-url="<file>", see CreateLink), else the built-in
-            // empty configuration; LoadFromXMLFile selects its first scheme for the editor.
+            // empty configuration.
             LoadFromXMLFile(Array.Find(Environment.GetCommandLineArgs(), a => a.StartsWith("-url="))?.Substring(5).Trim('"'));
 
             // Activation check once after start, and the demo time/autosave tick every 5 seconds.
@@ -76,7 +76,7 @@ namespace KIWIMonitor
         }
 
         /// <summary>
-        /// The scheme with this id in the selected device, or null.
+        /// The scheme with this id, or null.
         /// </summary>
         public static DiagramViewModel GetDiagByDiagId(string diagId)
         {

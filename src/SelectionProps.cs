@@ -20,7 +20,6 @@ namespace KIWIMonitor
         {
             MainWindow mainWindow = (MainWindow)Application.Current.MainWindow;
             DeviceItem dev = mainWindow.currdata.currdevforcontextmenu;
-            if (dev == null) return;
             if (!Exchange.GetJournal(dev))
             {
                 MessageBox.Show("Не удалось получить журнал устройства \"" + dev.HintToView + "\"", "KIWI-Monitor");
@@ -37,11 +36,9 @@ namespace KIWIMonitor
         {
             MainWindow mainWindow = (MainWindow)Application.Current.MainWindow;
             DeviceItem dev = mainWindow.currdata.currdevforcontextmenu;
-            if (dev == null) return;
             PortItem port = DevicesViewModel.GetPortItemByPortId(dev.PortId);
-            if (port == null || port.IsWEB) return;
             mainWindow.currdata.currentport = port;
-            if (port.OpenStateExchange) return;
+            if (port.OpenState) return;
             if (port.IsRTU) mainWindow.ConnectSerialWithParams(port, 1u);
             if (port.IsTCP) mainWindow.ConnectTCPWithParams(port, 1u);
         }
@@ -57,7 +54,6 @@ namespace KIWIMonitor
                 item.Header = command.RequestName;
                 item.Click += (s, e) =>
                 {
-                    // Лицензия ТУ проверяется перед каждой командой.
                     if (MainWindow.CheckTULicense())
                         SendTU(device, command);
                 };
@@ -70,9 +66,8 @@ namespace KIWIMonitor
         /// </summary>
         public static void SendTU(DeviceItem dev, Command command)
         {
-            PortItem port = dev.portref ?? DevicesViewModel.GetPortItemByPortId(dev.PortId);
+            PortItem port = dev.portref = DevicesViewModel.GetPortItemByPortId(dev.PortId);
             if (port == null) return;
-            dev.portref = port;
             bool done;
             if (port.IsWEB)
             {

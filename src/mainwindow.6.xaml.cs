@@ -81,13 +81,11 @@ namespace KIWIMonitor
         /// </summary>
         private void ShowFloatingDeviceAttributeEditor_Executed(object sender, ExecutedRoutedEventArgs e)
         {
-            DeviceItem device = e.Parameter as DeviceItem;
-            if (device == null) return;
             _elementPropertiesFloatingWindow = new ElementPropertiesDialog();
             _elementPropertiesFloatingWindow.Owner = this;
             _elementPropertiesFloatingWindow.Left = Left + 50;
             _elementPropertiesFloatingWindow.Top = Top + 150;
-            _elementPropertiesFloatingWindow.DataContext = device;
+            _elementPropertiesFloatingWindow.DataContext = e.Parameter;
             _elementPropertiesFloatingWindow.Show();
         }
 

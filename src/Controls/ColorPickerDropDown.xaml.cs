@@ -96,15 +96,15 @@ namespace KIWIMonitor.Controls
             }
         }
 
-        /// <summary>
-        /// HSV must be derived first, since the map is drawn from Hue and the cursor from
-        /// Saturation and Value.
-        /// </summary>
         public ColorPickerDropDown()
         {
             InitializeComponent();
         }
 
+        /// <summary>
+        /// HSV must be derived first, since the map is drawn from Hue and the cursor from
+        /// Saturation and Value.
+        /// </summary>
         private void OnLoaded(object sender, RoutedEventArgs e) { UpdateFromRGB(); CreateColorMapImage(); UpdateColorMapCursor(); }
 
         private static void OnSelectedColorChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)

@@ -19,15 +19,14 @@ namespace KIWIMonitor.Controls
         }
 
         /// <summary>
-        /// Only selected entities react. Handled stops the drag from bubbling to enclosing thumbs.
-        /// </summary>
-        /// <summary>
         /// A click selects the item: without Ctrl it becomes the only selection (a click inside an
         /// existing selection keeps it, so the group can be dragged); with Ctrl it toggles. The
-        /// property editor then shows it.
+        /// property editor then shows it. In line mode the click is left to the canvas, so a line
+        /// can start on an element.
         /// </summary>
         protected override void OnMouseLeftButtonDown(MouseButtonEventArgs e)
         {
+            if (((MainWindow)Application.Current.MainWindow).Mode == EditorMode.LineDrawingMode) return;
             Select(Keyboard.IsKeyDown(Key.LeftCtrl) || Keyboard.IsKeyDown(Key.RightCtrl));
             base.OnMouseLeftButtonDown(e);
         }
@@ -57,6 +56,9 @@ namespace KIWIMonitor.Controls
             MainWindow.UpdateItemAttributeEditor.Execute(vm, this);
         }
 
+        /// <summary>
+        /// Only selected entities react. Handled stops the drag from bubbling to enclosing thumbs.
+        /// </summary>
         private void DragThumb_DragStarted(object sender, DragStartedEventArgs e)
         {
             DiagramEntityViewModel vm = DataContext as DiagramEntityViewModel;

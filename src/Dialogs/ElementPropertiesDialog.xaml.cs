@@ -23,7 +23,6 @@ namespace KIWIMonitor.Dialogs
             InitializeComponent();
             SignatureBox.ItemsSource = DevicesViewModel.SignatureCollection;
             PortBox.ItemsSource = DevicesViewModel.PortsCollection;
-            DiagBox.ItemsSource = DeviceViewModel.PublicDiagramCollection;
             FacilityBox.ItemsSource = DevicesViewModel.FacilityCollection;
         }
     }

@@ -773,8 +773,8 @@ namespace KIWIMonitor.Modbus {
 		/// <returns>сообщается об успешном подключении по протоколу</returns>
 		public bool ConnectWithTimeout(ref TcpClient tcpClient, string host, int port, int timeoutMs = 1000)
 		{
-			//Если аргумент отсутствует, создается объект TcpClient;
-			if(tcpClient == null) tcpClient = new TcpClient();
+			//Если аргумент отсутствует или закрыт, создается объект TcpClient;
+			if(tcpClient == null || tcpClient.Client == null || !tcpClient.Connected) tcpClient = new TcpClient();
 
 			try
 			{
@@ -1304,7 +1304,6 @@ namespace KIWIMonitor.Modbus {
 			MutexIOMb_.WaitOne();
 			byte[] adu;
 
-			// A manual request sets MbCount from its own function code.
 			if(!hasManualRequest) adu = GenerateRequest(addrMb, mB_Functions, addrMM, count, val);
 			else adu = GenerateRequestManual(addrMb, manualRequest);
 

@@ -14,6 +14,8 @@ namespace KIWIMonitor.SCADAElements
 
         protected NonInteractiveElement(DiagramNonInteractiveElementViewModel parent) : base(parent)
         {
+            Hint = "Подсказка";
+            ColorIndex = 5;
         }
 
         public int ColorIndex
@@ -77,69 +79,69 @@ namespace KIWIMonitor.SCADAElements
     internal sealed class Truck : NonInteractiveElement
     {
         public static readonly string TypeName = "Тележка";
-        public Truck(DiagramTruckViewModel parent) : base(parent) { Hint = "Подсказка"; ColorIndex = 5; }
+        public Truck(DiagramTruckViewModel parent) : base(parent) { }
     }
 
     /// <summary>Стрелка.</summary>
     internal sealed class ArrowOT : NonInteractiveElement
     {
         public static readonly string TypeName = "Стрелка";
-        public ArrowOT(DiagramArrowOTViewModel parent) : base(parent) { Hint = "Подсказка"; ColorIndex = 5; }
+        public ArrowOT(DiagramArrowOTViewModel parent) : base(parent) { }
     }
 
     /// <summary>Стрелка-треугольник.</summary>
     internal sealed class ArrowTriangle : NonInteractiveElement
     {
         public static readonly string TypeName = "Стрелка-треугольник";
-        public ArrowTriangle(DiagramArrowTriangleViewModel parent) : base(parent) { Hint = "Подсказка"; ColorIndex = 5; }
+        public ArrowTriangle(DiagramArrowTriangleViewModel parent) : base(parent) { }
     }
 
     /// <summary>Однофазный двигатель.</summary>
     internal sealed class Engine1Phase : NonInteractiveElement
     {
         public static readonly string TypeName = "Однофазный двигатель";
-        public Engine1Phase(DiagramEngine1PhaseViewModel parent) : base(parent) { Hint = "Подсказка"; ColorIndex = 5; }
+        public Engine1Phase(DiagramEngine1PhaseViewModel parent) : base(parent) { }
     }
 
     /// <summary>Трёхфазный двигатель.</summary>
     internal sealed class Engine3Phase : NonInteractiveElement
     {
         public static readonly string TypeName = "Трёхфазный двигатель";
-        public Engine3Phase(DiagramEngine3PhaseViewModel parent) : base(parent) { Hint = "Подсказка"; ColorIndex = 5; }
+        public Engine3Phase(DiagramEngine3PhaseViewModel parent) : base(parent) { }
     }
 
     /// <summary>Генератор.</summary>
     internal sealed class EngineGen : NonInteractiveElement
     {
         public static readonly string TypeName = "Генератор";
-        public EngineGen(DiagramEngineGenViewModel parent) : base(parent) { Hint = "Подсказка"; ColorIndex = 5; }
+        public EngineGen(DiagramEngineGenViewModel parent) : base(parent) { }
     }
 
     /// <summary>Синхронный компенсатор.</summary>
     internal sealed class EngineS : NonInteractiveElement
     {
         public static readonly string TypeName = "Синхронный компенсатор";
-        public EngineS(DiagramEngineSViewModel parent) : base(parent) { Hint = "Подсказка"; ColorIndex = 5; }
+        public EngineS(DiagramEngineSViewModel parent) : base(parent) { }
     }
 
     /// <summary>Асинхронный компенсатор.</summary>
     internal sealed class EngineA : NonInteractiveElement
     {
         public static readonly string TypeName = "Асинхронный компенсатор";
-        public EngineA(DiagramEngineAViewModel parent) : base(parent) { Hint = "Подсказка"; ColorIndex = 5; }
+        public EngineA(DiagramEngineAViewModel parent) : base(parent) { }
     }
 
     /// <summary>ОПН.</summary>
     internal sealed class OPN : NonInteractiveElement
     {
         public static readonly string TypeName = "ОПН";
-        public OPN(DiagramOPNViewModel parent) : base(parent) { Hint = "Подсказка"; ColorIndex = 5; }
+        public OPN(DiagramOPNViewModel parent) : base(parent) { }
     }
 
     /// <summary>Заземление.</summary>
     internal sealed class Ground : NonInteractiveElement
     {
         public static readonly string TypeName = "Заземление";
-        public Ground(DiagramGroundViewModel parent) : base(parent) { Hint = "Подсказка"; ColorIndex = 5; }
+        public Ground(DiagramGroundViewModel parent) : base(parent) { }
     }
 }

@@ -4,16 +4,15 @@ using System.Xml.Linq;
 namespace KIWIMonitor.SCADAElements
 {
     /// <summary>
-    /// Power direction arrow: the forward (RNMf) and backward (RNMb) bits of the bound device set
-    /// Forward and Backward; the signed register at SignValueAddrModbus is shown as SignValue.
+    /// Power direction arrow: the backward bit (RNMb) of the bound device sets Backward, which
+    /// turns the arrow round.
     /// </summary>
     internal sealed class PowerArrow : MonitorDeviceSwitch
     {
         public static readonly string TypeName = "Направление мощности";
 
         private int addrModbusRNMb, bitModbusRNMb, addrModbusRNMf, bitModbusRNMf, signValueAddrModbus;
-        private bool forward, backward;
-        private int signValue;
+        private bool backward;
 
         public PowerArrow(DiagramPowerArrowViewModel parent) : base(parent)
         {
@@ -40,9 +39,7 @@ namespace KIWIMonitor.SCADAElements
         public int SignValueAddrModbus { get => signValueAddrModbus; set => Set(ref signValueAddrModbus, value, nameof(SignValueAddrModbus)); }
 
         /// <summary>Live state, not saved and not recorded for undo.</summary>
-        public bool Forward { get => forward; set { forward = value; NotifyPropertyChanged(nameof(Forward)); } }
         public bool Backward { get => backward; set { backward = value; NotifyPropertyChanged(nameof(Backward)); } }
-        public int SignValue { get => signValue; set { signValue = value; NotifyPropertyChanged(nameof(SignValue)); } }
 
         public override XElement ToXElement(XElement xelement)
         {

@@ -23,15 +23,13 @@ namespace KIWIMonitor
         private const byte OscBlockLength = 64;
 
         /// <summary>
-        /// После цикла опроса устройства: сигналы устройства из его регистров, затем журналы
-        /// (JournalsDownloading, WEB) и новые осциллограммы (OscDownloading, RTU/TCP) в
-        /// Документы\KIWI-Monitor\Oscillograms\&lt;Hint&gt;\.
+        /// После цикла опроса устройства: журналы (JournalsDownloading, WEB) и новые осциллограммы
+        /// (OscDownloading, RTU/TCP) в Документы\KIWI-Monitor\Oscillograms\&lt;Hint&gt;\.
         /// </summary>
         public static void DownloadFiles(PortItem port, DeviceItem dev)
         {
             try
             {
-                UpdateSignals(dev);
                 if (dev.JournalsDownloading && port.IsWEB)
                     GetJournal(dev);
                 if (dev.OscDownloading && (port.IsRTU || port.IsTCP))
@@ -88,10 +86,7 @@ namespace KIWIMonitor
         /// </summary>
         public static bool GetJournal(DeviceItem dev)
         {
-            if (dev.portref == null)
-                dev.portref = DevicesViewModel.GetPortItemByPortId(dev.PortId);
-            if (dev.portref == null)
-                return false;
+            dev.portref = DevicesViewModel.GetPortItemByPortId(dev.PortId);
             string reply = SendRequestAgave(dev.portref, "GET", dev.portref.URL + "things/" + dev.ThingId + "/journal");
             if (reply == null)
                 return false;

@@ -55,12 +55,7 @@ namespace KIWIMonitor
                                 if (truck.SourceTypeControl == 2) truck.Control = Bit(dev, truck.AddrModbusControl, truck.BitModbusControl);
                             }
                             if (sw is PowerArrow arrow)
-                            {
-                                arrow.Forward = Bit(dev, arrow.AddrModbusRNMf, arrow.BitModbusRNMf);
                                 arrow.Backward = Bit(dev, arrow.AddrModbusRNMb, arrow.BitModbusRNMb);
-                                if (arrow.SignValueAddrModbus >= 0 && arrow.SignValueAddrModbus < dev.regdatar.Length)
-                                    arrow.SignValue = (short)dev.regdatar[arrow.SignValueAddrModbus];
-                            }
                             break;
                         case AOS aos when aos.IdDev == dev.IdDev:
                             aos.Connected = dev.Connected;

@@ -86,6 +86,7 @@ namespace KIWIMonitor
                     }
                     foreach (DiagramViewModel diag in DeviceViewModel.PublicDiagramCollection.ToArray())
                         if (diag != null) RefreshItemsData(diag, dev);
+                    UpdateSignals(dev);
                     DownloadFiles(port, dev);
                 }
                 MainWindow.UpdateAllPortsState();

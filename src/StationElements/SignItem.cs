@@ -12,7 +12,7 @@ namespace KIWIMonitor.StationElements
     {
         public string Caption { get; set; } = "";
         public int Addr { get; set; }
-        public ushort Bit { get; set; }
+        public int Bit { get; set; }
         public string Ttype { get; set; } = "";
         public string Source { get; set; } = "";
 
@@ -25,11 +25,11 @@ namespace KIWIMonitor.StationElements
         /// </summary>
         public SignItem(XElement sign)
         {
-            Caption = (string)sign.Attribute("Caption") ?? "";
-            Addr = Convert.ToInt32((string)sign.Attribute("Addr") ?? "0", 16);
-            Bit = (ushort)Convert.ToInt32((string)sign.Attribute("Bit") ?? "0", 16);
-            Ttype = (string)sign.Attribute("Ttype") ?? "";
-            Source = (string)sign.Attribute("Source") ?? "";
+            Caption = (string)sign.Attribute("Caption");
+            Addr = Convert.ToInt32((string)sign.Attribute("Addr"), 16);
+            Bit = Convert.ToInt32((string)sign.Attribute("Bit"), 16);
+            Ttype = (string)sign.Attribute("Ttype");
+            Source = (string)sign.Attribute("Source");
         }
     }
 }

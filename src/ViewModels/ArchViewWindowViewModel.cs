@@ -299,7 +299,6 @@ namespace KIWIMonitor.ViewModels
                 jrs.Add(jr);
             }
                             
-                // Rows are matched to metrics by id (mId), as in the filter above.
                 LineSeries[] l = new LineSeries[metrics.Count];
             // These buffers are sized to the total row count and reused for every metric. Because
             // `j` restarts per metric, it never passes that size.

@@ -997,7 +997,6 @@ namespace KIWIMonitor.ViewModels
         /// </summary>
         public override XElement ToXElement()
         {
-            // The tag "Knife" identifies the type on load.
             var xelement = new XElement(ItemName);
             return base.ToXElement(xelement);
         }
@@ -1115,7 +1114,6 @@ namespace KIWIMonitor.ViewModels
         /// </summary>
         public override XElement ToXElement()
         {
-            // The tag "Separator" identifies the type on load.
             var xelement = new XElement(ItemName);
             return base.ToXElement(xelement);
         }

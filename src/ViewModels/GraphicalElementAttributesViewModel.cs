@@ -111,33 +111,21 @@ namespace KIWIMonitor.ViewModels
         public bool IsUnderline { get => isUnderline; set => Set(ref isUnderline, value); }
         public int TextColorIndex { get => textColorIndex; set => Set(ref textColorIndex, value); }
 
+        private DiagramLabelEViewModel Label => (DiagramLabelEViewModel)ParentEntity;
+
         /// <summary>
         /// The label's own text, edited here with the look; the label saves it.
         /// </summary>
         public string Text
         {
-            get => ((DiagramLabelEViewModel)ParentEntity).Text;
-            set
-            {
-                var label = (DiagramLabelEViewModel)ParentEntity;
-                if (label.Text == value) return;
-                ParentEntity.NotifyPropertyChanging(nameof(Text));
-                label.Text = value;
-                NotifyPropertyChanged();
-            }
+            get => Label.Text;
+            set { if (Label.Text != value) { ParentEntity.NotifyPropertyChanging(nameof(Text)); Label.Text = value; NotifyPropertyChanged(); } }
         }
 
         public int TextDirectionIndex
         {
-            get => ((DiagramLabelEViewModel)ParentEntity).TextDirectionIndex;
-            set
-            {
-                var label = (DiagramLabelEViewModel)ParentEntity;
-                if (label.TextDirectionIndex == value) return;
-                ParentEntity.NotifyPropertyChanging(nameof(TextDirectionIndex));
-                label.TextDirectionIndex = value;
-                NotifyPropertyChanged();
-            }
+            get => Label.TextDirectionIndex;
+            set { if (Label.TextDirectionIndex != value) { ParentEntity.NotifyPropertyChanging(nameof(TextDirectionIndex)); Label.TextDirectionIndex = value; NotifyPropertyChanged(); } }
         }
 
         public override void FromXElement(XElement xelement)

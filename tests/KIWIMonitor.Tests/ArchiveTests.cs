@@ -100,6 +100,8 @@ namespace KIWIMonitor.Tests
             Assert.False(db.FindDevice(d));
             Assert.True(db.FindScheme(s, "S"));
             Assert.True(db.IsConnect());
+            db.getJournal(0, 1);
+            Assert.True(db.FindMetric(m, "U", "В", d, ""));
 
             db.Disconnect();
             Assert.False(db.IsConnect());

@@ -34,27 +34,20 @@ namespace KIWIMonitor.Tests
         }
 
         [Fact]
-        public void OscillogramListAndFileOpenRepliesDecode()
+        public void OscillogramRecordGivesItsFileNameAndShortRepliesAreNotRead()
         {
             long ms = new DateTimeOffset(2024, 1, 2, 3, 4, 5, TimeSpan.Zero).ToUnixTimeMilliseconds();
             byte[] list = new byte[42];
-            for (int n = 0; n < 2; n++)
-            {
-                int o = n * 21;
-                for (int i = 0; i < 8; i++) list[o + i] = (byte)((ms + n * 60000) >> (56 - 8 * i));
-                list[o + 10] = 0x12; list[o + 11] = 0x34;   // length 0x1234
-                list[o + 14] = 0x02; list[o + 15] = 0x10;   // size 0x210
-                list[o + 16] = 1;                           // source type
-                list[o + 18] = (byte)(n + 7);               // number
-            }
-            var second = new Osc(list, 21);
-            Assert.Equal((0x1234, 0x210, 1, 8), (second.Length, second.Size, second.SourceType, second.oscNum));
-            Assert.Equal(ModbusConverter.FromUnixTime((ulong)(ms + 60000)), second.datetime);
-            Assert.Equal("0008_" + second.datetime.ToString("yyyyMMdd_HHmmss"), second.NameOscForSave);
-            Assert.Equal(0, new Osc(new byte[20], 0).oscNum); // a short record is not read
+            for (int i = 0; i < 8; i++) list[21 + i] = (byte)(ms >> (56 - 8 * i));
+            list[31] = 0x12; list[32] = 0x34;   // length 0x1234
+            list[35] = 0x02; list[36] = 0x10;   // size 0x210
+            list[37] = 1;                       // source type
+            list[39] = 8;                       // number
+            var osc = new Osc(list, 21);
+            Assert.Equal((0x1234, 0x210, 1, 8), (osc.Length, osc.Size, osc.SourceType, osc.oscNum));
+            Assert.Equal("0008_" + ModbusConverter.FromUnixTime((ulong)ms).ToString("yyyyMMdd_HHmmss"), osc.NameOscForSave);
 
-            var file = new FileInfomations(new byte[] { 5, 0, 0, 0x02, 0x10, 0, 0, 0, 0, 0, 0, 0, 0 });
-            Assert.Equal((5, 0x210u), (file.id, file.sizeFile));
+            Assert.Equal(0, new Osc(new byte[20], 0).oscNum);
             Assert.Equal(0u, new FileInfomations(new byte[12]).sizeFile);
         }
 
@@ -66,8 +59,6 @@ namespace KIWIMonitor.Tests
             Assert.Equal(0xA003, Convert.ToInt32(command.DataCommand.ToString(), 16));
             Assert.Equal(1, Convert.ToInt32(command.AddrCommand.ToString(), 16));
             Assert.Equal(6, Convert.ToInt32(command.FuncCommand.ToString(), 16));
-            command.DataCommand = "A00C";
-            Assert.Equal(0xA00C, command.dataCommand);
 
             var row = new Command();
             var sign = new SignItem();

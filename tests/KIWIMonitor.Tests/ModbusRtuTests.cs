@@ -58,8 +58,12 @@ namespace KIWIMonitor.Tests
 
         public RtuFixture()
         {
-            Device.ServeRtu(Pty.DevicePath);
-            Port = Pty.OpenPort();
+            try
+            {
+                Device.ServeRtu(Pty.DevicePath);
+                Port = Pty.OpenPort();
+            }
+            catch { Pty.Dispose(); throw; }
         }
 
         public void Dispose()
@@ -90,6 +94,17 @@ namespace KIWIMonitor.Tests
             Assert.NotNull(client.SendRequest(dev, f.Port, 1, MB_Functions.MB_WRITE_SINGLE_REGISTER, 0x200, 1, new ushort[] { 5 }));
             Assert.NotNull(client.SendRequest(dev, f.Port, 1, MB_Functions.MB_WRITE_MULTIPLE_REGISTERS, 0x201, 2, new ushort[] { 6, 7 }));
             Assert.Equal(new ushort[] { 5, 6, 7 }, f.Device.Registers.Skip(0x200).Take(3));
+        }
+
+        [Fact]
+        public void AccessLevelIsReadThroughTheSharedClient()
+        {
+            Exchange.modbusClient = new Client();
+            var bzp = new DeviceItem { portref = f.Port, DeviceNameString = "БЗП-02" };
+            f.Device.Registers[0x400] = 3;
+            Assert.True(Exchange.modbusClient.GetAccessFromReg(bzp, 0x400));
+            f.Device.Registers[0x400] = 0x1FF; // БЗП: 255 and above is refused
+            Assert.False(Exchange.modbusClient.GetAccessFromReg(bzp, 0x400));
         }
 
         [Fact]

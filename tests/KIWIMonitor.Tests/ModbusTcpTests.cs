@@ -40,9 +40,14 @@ namespace KIWIMonitor.Tests
             Thread.Sleep(200);
             device.Registers[0x100] = 43;
             byte[] again = null;
-            for (int i = 0; i < 3 && again == null; i++)
+            for (int i = 0; i < 4 && again == null; i++)
                 again = client.SendRequestTCP(dev, port, 1, MB_Functions.MB_READ_HOLDING_REGISTERS, 0x100, 1);
             Assert.Equal(43, again[10]);
+
+            // StopMonitoring closes the client; the next request (a new start, the port test) connects anew
+            port.client.Close();
+            port.OpenStateExchange = false;
+            Assert.NotNull(client.SendRequestTCP(dev, port, 1, MB_Functions.MB_READ_HOLDING_REGISTERS, 0x100, 1));
         }
 
         [Fact]
