@@ -102,19 +102,24 @@ namespace KIWIMonitor.ModbusClient
 
         }
         /// <summary>
-        /// Always goes over serial, even for TCP devices. Its result is read at serial offset 3.
+        /// Writes 1 to the password register, over TCP or serial like GetAccessFromReg. The device
+        /// echoes the write; its value follows the register address.
         /// </summary>
         public bool TrySetAccessToReg(DeviceItem dev, int reg)
         {
             int Res = -1;
-            byte[] resArr = Exchange.modbusClient.SendRequest(dev, dev.portref, (ushort)dev.ModbusAddr, Modbus.MB_Functions.MB_WRITE_SINGLE_REGISTER, (ushort)reg, 1);
+            ushort[] val = new ushort[] { 1 };
+            byte[] resArr = null;
+            if(dev.IsTCP) resArr = Exchange.modbusClient.SendRequestTCP(dev, dev.portref, (ushort)dev.ModbusAddr, Modbus.MB_Functions.MB_WRITE_SINGLE_REGISTER, (ushort)reg, 1, val);
+            else resArr = Exchange.modbusClient.SendRequest(dev, dev.portref, (ushort)dev.ModbusAddr, Modbus.MB_Functions.MB_WRITE_SINGLE_REGISTER, (ushort)reg, 1, val);
             if (resArr == null)
             {
                 return false;
             }
             else
             {
-                Res = ModbusConverter.getInt16(resArr, 3);
+                if (dev.IsTCP) Res = ModbusConverter.getInt16(resArr, 10);
+                else Res = ModbusConverter.getInt16(resArr, 4);
                 switch (dev.DeviceNameString)
                 {
                     case "ЛАЙМ-Плюс":

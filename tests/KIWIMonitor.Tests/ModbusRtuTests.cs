@@ -97,7 +97,7 @@ namespace KIWIMonitor.Tests
         }
 
         [Fact]
-        public void AccessLevelIsReadThroughTheSharedClient()
+        public void AccessLevelIsReadAndSetThroughTheSharedClient()
         {
             Exchange.modbusClient = new Client();
             var bzp = new DeviceItem { portref = f.Port, DeviceNameString = "БЗП-02" };
@@ -105,6 +105,9 @@ namespace KIWIMonitor.Tests
             Assert.True(Exchange.modbusClient.GetAccessFromReg(bzp, 0x400));
             f.Device.Registers[0x400] = 0x1FF; // БЗП: 255 and above is refused
             Assert.False(Exchange.modbusClient.GetAccessFromReg(bzp, 0x400));
+            // the password write sets 1 and is judged by the echoed value
+            Assert.True(Exchange.modbusClient.TrySetAccessToReg(bzp, 0x410));
+            Assert.Equal(1, f.Device.Registers[0x410]);
         }
 
         [Fact]

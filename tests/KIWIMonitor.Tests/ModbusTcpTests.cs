@@ -35,6 +35,11 @@ namespace KIWIMonitor.Tests
             Assert.NotNull(client.SendRequestTCP(dev, port, 1, MB_Functions.MB_WRITE_SINGLE_REGISTER, 0x101, 1, new ushort[] { 9 }));
             Assert.NotNull(client.SendRequestTCP(dev, port, 1, MB_Functions.MB_WRITE_MULTIPLE_REGISTERS, 0x102, 2, new ushort[] { 10, 11 }));
             Assert.Equal(new ushort[] { 9, 10, 11 }, device.Registers.Skip(0x101).Take(3));
+            // the TU password goes over TCP for a TCP device
+            Exchange.modbusClient = client;
+            dev.portref = port;
+            Assert.True(client.TrySetAccessToReg(dev, 0x104));
+            Assert.Equal(1, device.Registers[0x104]);
 
             device.DropClients();
             Thread.Sleep(200);
