@@ -121,7 +121,7 @@ namespace KIWIMonitor
                 string cfg = folder + osc.NameOscForSave + ".cfg";
                 if (File.Exists(cfg))
                     continue;
-                byte[] data = ReadOscFile(port, dev, OscFilePath(osc));
+                byte[] data = ReadOscFile(port, dev, "Oscill/" + osc.oscNum.ToString("0000") + ".osc");
                 if (data == null)
                     continue;
                 var oscill = new DeviceItem.IvaOscill();
@@ -129,14 +129,6 @@ namespace KIWIMonitor
                 OscillogramToComtradeConverter.CreateComtradeFiles(oscill, cfg, folder + osc.NameOscForSave + ".dat");
                 dev.LastOsc = osc;
             }
-        }
-
-        /// <summary>
-        /// Имя файла осциллограммы на устройстве.
-        /// </summary>
-        public static string OscFilePath(Osc osc)
-        {
-            return "Oscill/" + osc.oscNum.ToString("0000") + ".osc";
         }
 
         /// <summary>
