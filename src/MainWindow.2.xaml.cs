@@ -612,7 +612,7 @@ namespace KIWIMonitor
                 {
                     // For a project with a real file, the question is asked only when there are
                     // unsaved changes.
-                    if ((Application.Current.MainWindow as MainWindow).currdata.HasUnsavedData)
+                    if (_project.HasUnsavedChanges)
                     {
                         MessageBoxResult result = MessageBox.Show(this, "Вы хотите сохранить внесенные изменения?", "Предупреждение", MessageBoxButton.YesNoCancel, MessageBoxImage.Exclamation);
                         if (result == MessageBoxResult.Yes)

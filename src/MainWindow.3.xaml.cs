@@ -103,6 +103,9 @@ namespace KIWIMonitor
             // The list is emptied only after every thread has been aborted, so aborted threads are
             // never held here afterwards.
             threads.Clear();
+            // A thread aborted in the middle of a request never frees the shared client's line, so
+            // TU commands and port tests get a new client.
+            Exchange.modbusClient = new ModbusClient.ModbusClient();
         }
 
         /// <summary>

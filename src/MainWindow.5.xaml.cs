@@ -171,9 +171,8 @@ namespace KIWIMonitor
             if (CurrentDiagram.Items == null) CurrentDiagram.Items = new ObservableCollection<DiagramItemViewModelBase>();
             CurrentDiagram.Items.Clear();
             DeviceViewModel.PublicDiagramCollection.Clear();
+            // A new project starts with the one empty scheme of EmptyConfig.xml, with an Id of its own.
             LoadFromXMLFileEmpty(null);
-            // A new project starts with one empty diagram attached to the selected device.
-            _project.SelectedDevice.AddDiagram(new DiagramViewModel(_project.SelectedDevice.Id));
         }
         private void BtnDelPort_Click_1(object sender, RoutedEventArgs e)
         {
@@ -302,7 +301,6 @@ namespace KIWIMonitor
             CurrentDiagram.Items.Clear();
             DeviceViewModel.PublicDiagramCollection.Clear();
             LoadFromXMLFileEmpty(null);
-            _project.SelectedDevice.AddDiagram(new DiagramViewModel(_project.SelectedDevice.Id));
         }
         private void MenuItemOpen_Click(object sender, RoutedEventArgs e)
         {

@@ -76,11 +76,12 @@ namespace KIWIMonitor
         }
 
         /// <summary>
-        /// The scheme with this id, or null.
+        /// The scheme with this id, or null; null also while no scheme list is selected yet (the
+        /// devices of the first load).
         /// </summary>
         public static DiagramViewModel GetDiagByDiagId(string diagId)
         {
-            return DeviceViewModel.GetDiagramItemByDiagramId(diagId);
+            return DeviceViewModel.PublicDiagramCollection == null ? null : DeviceViewModel.GetDiagramItemByDiagramId(diagId);
         }
 
 
@@ -853,13 +854,13 @@ namespace KIWIMonitor
         private void SendTUTurnOff_Executed(object sender, ExecutedRoutedEventArgs e)
         {
             if (CheckTULicense())
-                CurrentDiagram.SendTUCommand("Отключить");
+                CurrentDiagram.SendTUCommand(0xA00C);
             e.Handled = true;
         }
         private void SendTUTurnOn_Executed(object sender, ExecutedRoutedEventArgs e)
         {
             if (CheckTULicense())
-                CurrentDiagram.SendTUCommand("Включить");
+                CurrentDiagram.SendTUCommand(0xA003);
             e.Handled = true;
         }
         private void SendTUResetSign_Executed(object sender, ExecutedRoutedEventArgs e)

@@ -57,15 +57,6 @@ namespace KIWIMonitor.Helpers
         private static RoutedUICommand removeDiagram = new RoutedUICommand("Удалить схему", "RemoveDiagram", typeof(DiagramCommands));
 
         public static RoutedUICommand fullScreen = new RoutedUICommand("Полноэкранный режим", "FullScreen", typeof(DiagramCommands));
-
-        /// <summary>
-        /// Static field initializers run before this body, so renameDiagram already exists here.
-        /// </summary>
-        static DiagramCommands()
-        {
-            // A left double-click fires RenameDiagram wherever an element binds this command.
-            renameDiagram.InputGestures.Add(new MouseGesture(MouseAction.LeftDoubleClick));           
-        }
       
         public static RoutedUICommand Group {
             get { return group; }

@@ -7,6 +7,7 @@ using System.Diagnostics;
 using System.Globalization;
 using System.IO;
 using System.IO.Ports;
+using System.Linq;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
@@ -702,7 +703,7 @@ namespace KIWIMonitor.Modbus {
 		/// <param name="count"></param>
 		/// <param name="val"></param>
 		/// <returns></returns>
-		public byte[] GenerateRequest_Fun65(uint addrMb, MB_Functions mB_Functions, ushort numSybFunction, int count, byte[] val) {
+		public byte[] GenerateRequest_Fun65(uint addrMb, MB_Functions mB_Functions, ushort numSybFunction, int count, byte[] val, bool tcp = false) {
 			// The frame is 5 header bytes, count payload bytes and 2 CRC bytes, so 7 + count. val
 			// must hold at least count bytes, and count must fit in one byte because it is written
 			// as a single length byte.
@@ -723,6 +724,10 @@ namespace KIWIMonitor.Modbus {
 			_adu[n++] = (byte)count;
 
 			for(int i = 0; i < count; i++) { _adu[n++] = val[i]; }
+
+			// Over TCP the same frame without its CRC follows the MBAP header: packet number,
+			// protocol 0 and the length of the unit id and PDU, as in GenerateRequestTCP.
+			if(tcp) return new byte[] { (byte)(counterSend >> 8), (byte)counterSend, 0, 0, (byte)(n >> 8), (byte)n }.Concat(_adu.Take(n)).ToArray();
 
 			var crc = new Crc();
 			ushort crcadu = crc.crc16(_adu, (uint)n);
@@ -814,7 +819,7 @@ namespace KIWIMonitor.Modbus {
 		/// <param name="val"></param>
 		/// <returns></returns>
 		public byte[] SendRequestToTCPPort(ref DeviceItem dev, ref PortItem port, uint addrMb, MB_Functions mB_Functions,
-									ushort addrMM, int count, ushort[] val = null, bool hasManualRequest = false, string manualRequest = "")
+									ushort addrMM, int count, ushort[] val = null, bool hasManualRequest = false, string manualRequest = "", byte[] val65 = null)
 		{
 			if(port.Protocol != "TCP") return null;
 
@@ -823,7 +828,8 @@ namespace KIWIMonitor.Modbus {
 			MutexIOMb_.WaitOne();
 			byte[] address;
 
-			if(!hasManualRequest) address = GenerateRequestTCP(addrMb, mB_Functions, addrMM, count, val);
+			if(mB_Functions == MB_Functions.MB_USER_FUNCTION_65) address = GenerateRequest_Fun65(addrMb, mB_Functions, addrMM, count, val65, true);
+			else if(!hasManualRequest) address = GenerateRequestTCP(addrMb, mB_Functions, addrMM, count, val);
 			else address = GenerateRequestManualTCP(addrMb, manualRequest);
 
 			//копия массива для логирования
@@ -1070,8 +1076,9 @@ namespace KIWIMonitor.Modbus {
 
                     // Only a reply whose last read chunk length equals MbCount counts as success.
                     // No CRC check applies to TCP, and a mismatch returns null without counting an
-                    // error.
-                    if(MbCount == bytesRed)
+                    // error. A function-65 reply has no length known beforehand (as over RTU): it is
+                    // taken as it came, and SendRequest_fun65 judges it by its status.
+                    if(MbCount == bytesRed || (mB_Functions == MB_Functions.MB_USER_FUNCTION_65 && bytesRed > 0))
                     {
                         //разбор ответа
                         counterSucc++;
@@ -1498,8 +1505,8 @@ namespace KIWIMonitor.Modbus {
 					uint countComBytes = 0;
 					if(port.serialport.IsOpen) countComBytes = (uint)port.serialport.BytesToRead;
 					if(countComBytes != 0) {
+						byte[] res = new byte[countComBytes];
 						try {
-							byte[] res = new byte[countComBytes];
 							int countBytes = port.serialport.Read(res, 0, (int)countComBytes);
 							// Only the CRC is checked here. MbCount is not compared, because
 							// GenerateRequest_Fun65 never sets it.
@@ -1530,10 +1537,8 @@ namespace KIWIMonitor.Modbus {
 							}
 						}
 						catch(Exception) {
-	                        // The log prints result here, which is still null, not the received
-	                        // bytes.
 	                        counterErr++;
-	                        string directionStr = $"<--From_{port.serialport.PortName}_{port.serialport.BaudRate}_{DateTime.Now.ToLongTimeString()}." + DateTime.Now.Millisecond.ToString("000") + ": " + "fault " + MainWindow.ByteArrayToString(result);
+	                        string directionStr = $"<--From_{port.serialport.PortName}_{port.serialport.BaudRate}_{DateTime.Now.ToLongTimeString()}." + DateTime.Now.Millisecond.ToString("000") + ": " + "fault " + MainWindow.ByteArrayToString(res);
 	                        ModbusLogger.WriteLine(port, directionStr);
 	                    }
 					}
@@ -1557,6 +1562,12 @@ namespace KIWIMonitor.Modbus {
 
 		public byte[] SendRequest_fun65(DeviceItem dev, PortItem port, uint addrMb, MB_Functions mB_Functions, ushort addrMM, int count, byte[] val = null) {
 			byte[] result;
+			// Over TCP the reply is the RTU one after 6 MBAP bytes and without its CRC: the length
+			// at 10, the status at 11, the data from 12.
+			if(port.IsTCP) {
+				result = SendRequestToTCPPort(ref dev, ref port, addrMb, mB_Functions, addrMM, count, null, false, "", val);
+				return result != null && result.Length > 11 && result[11] == 0 ? result.Skip(12).Take(result[10] - 1).ToArray() : null;
+			}
 			result = SendRequestToPort_fun65(ref dev,ref port,addrMb, mB_Functions, addrMM, count, val);
 			return result;
 		}

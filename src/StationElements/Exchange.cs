@@ -35,8 +35,8 @@ namespace KIWIMonitor
 
         public Exchange(PortItem port, uint addrMb)
         {
-            // A poll thread that StopMonitoring aborted in the middle of a request leaves the
-            // shared client locked, so a new start of monitoring takes a new client.
+            // StopMonitoring already leaves a new client after its aborts; a start with no poll
+            // thread left alive takes a new one as well.
             lock (pollThreads)
             {
                 pollThreads.RemoveAll(t => !t.IsAlive);
@@ -73,21 +73,29 @@ namespace KIWIMonitor
                         KIWIMonitor.Helpers.Utils.AddLogRecord("Опрос " + dev.Hint + ": " + e.Message);
                         ok = false;
                     }
-                    if (ok)
+                    try
                     {
-                        dev.TryCount = 0;
-                        dev.Connected = true;
-                        dev.DevStatus = "Подключено";
+                        if (ok)
+                        {
+                            dev.TryCount = 0;
+                            dev.Connected = true;
+                            dev.DevStatus = "Подключено";
+                        }
+                        else if (++dev.TryCount >= MaxTryCount)
+                        {
+                            dev.Connected = false;
+                            dev.DevStatus = "Нет связи";
+                        }
+                        // Схемы принадлежат окну: их список берётся в потоке окна.
+                        foreach (DiagramViewModel diag in Application.Current.Dispatcher.Invoke(() => DeviceViewModel.PublicDiagramCollection.ToArray()))
+                            if (diag != null) RefreshItemsData(diag, dev);
+                        UpdateSignals(dev);
+                        DownloadFiles(port, dev);
                     }
-                    else if (++dev.TryCount >= MaxTryCount)
+                    catch (Exception e) when (!(e is ThreadAbortException))
                     {
-                        dev.Connected = false;
-                        dev.DevStatus = "Нет связи";
+                        KIWIMonitor.Helpers.Utils.AddLogRecord("Опрос " + dev.Hint + ": " + e.Message);
                     }
-                    foreach (DiagramViewModel diag in DeviceViewModel.PublicDiagramCollection.ToArray())
-                        if (diag != null) RefreshItemsData(diag, dev);
-                    UpdateSignals(dev);
-                    DownloadFiles(port, dev);
                 }
                 MainWindow.UpdateAllPortsState();
                 Thread.Sleep(port.ScanRate);

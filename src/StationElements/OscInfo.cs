@@ -12,18 +12,17 @@ namespace KIWIMonitor.StationElements
             {
                 return "0x" + StartAddr.ToString("X4");
             }
-            // Input containing "0x" is parsed as hex, anything else as decimal. Text that is
-            // invalid or outside the Int16 range gives 0. A negative Int16 becomes a negative
-            // StartAddr.
+            // Input containing "0x" is parsed as hex, anything else as decimal. A Modbus address
+            // is 16 bits unsigned: text that is invalid or outside 0..0xFFFF gives 0.
             set
             {
-                var num = (Int16)0;
+                var num = (UInt16)0;
                 try
                 {
                     if (value.IndexOf("0x") >= 0)
-                        num = Convert.ToInt16(value, 16);
+                        num = Convert.ToUInt16(value, 16);
                     else
-                        num = Convert.ToInt16(value);
+                        num = Convert.ToUInt16(value);
                 }
                 catch
                 {

@@ -295,9 +295,20 @@ namespace KIWIMonitor.ViewModels
         }
 
         /// <summary>
-        /// Получает или задает значение, определяющее наличие несохраненных изменений
+        /// Получает или задает значение, определяющее наличие несохраненных изменений. A change
+        /// also sets the main window's "Изменен" mark, which Save and the exit question follow.
         /// </summary>
-        public bool HasUnsavedChanges { get; private set; }
+        public bool HasUnsavedChanges
+        {
+            get { return hasUnsavedChanges; }
+            private set
+            {
+                hasUnsavedChanges = value;
+                if (value && ((MainWindow)System.Windows.Application.Current.MainWindow).currdata != null)
+                    ((MainWindow)System.Windows.Application.Current.MainWindow).currdata.HasUnsavedData = true;
+            }
+        }
+        private bool hasUnsavedChanges;
 
         /// <summary>
         /// Получает или задает координаты клика мышки на Canvas, при перемещении элементов (вставке скопированных)
@@ -422,10 +433,12 @@ namespace KIWIMonitor.ViewModels
             if (xattr != null)
             {
                 // Parsing and re-formatting normalizes the Id to the lowercase hyphenated form,
-                // and a malformed value throws FormatException. With no Id attribute, Id stays
-                // null.
+                // and a malformed value throws FormatException. With no Id attribute (the scheme
+                // of EmptyConfig.xml, so of every new project) it gets a new Id, as an added one.
                 this.Id = new Guid(xattr.Value).ToString();
             }
+            else
+                this.Id = Guid.NewGuid().ToString();
 
             xattr = xelement.Attribute(NumberAttributeName);
             if (xattr != null)
@@ -1278,12 +1291,12 @@ namespace KIWIMonitor.ViewModels
         }
 
         /// <summary>
-        /// Sends the TU command named requestName ("Включить", "Отключить") of the device bound to
-        /// the selected element (the last selected element with an IdDev wins) as the device's TU
-        /// menu does. Nothing is sent when the element has no device or the device has no such
-        /// command.
+        /// Sends the TU command with the code data (0xA003 on, 0xA00C off, whatever name the device's
+        /// defaults give it) of the device bound to the selected element (the last selected element
+        /// with an IdDev wins) as the device's TU menu does. Nothing is sent when the element has no
+        /// device or the device has no such command.
         /// </summary>
-        public void SendTUCommand(string requestName)
+        public void SendTUCommand(ushort data)
         {
             int idDevice = -1;
             foreach (var item in this.SelectedItems.OfType<DiagramEntityViewModel>())
@@ -1295,7 +1308,7 @@ namespace KIWIMonitor.ViewModels
             if (idDevice < 0) return;
 
             DeviceItem device = DevicesViewModel.DevicesCollection.LastOrDefault(d => d.IdDev == idDevice);
-            Command command = device?.manualTU?.FirstOrDefault(c => c.RequestName == requestName);
+            Command command = device?.manualTU?.FirstOrDefault(c => c.dataCommand == data);
             if (command == null) return;
 
             SelectionProps.SendTU(device, command);

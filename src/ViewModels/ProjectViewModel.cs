@@ -738,12 +738,13 @@ namespace KIWIMonitor.ViewModels
 
 		public bool HasUnsavedChanges
 		{
-			// True when any device is dirty or the project flag is set. The setter touches only
-			// the project flag, so setting false can still read back true.
+			// True when any device is dirty or the project flag is set. Setting false (after a
+			// load or a save) also clears the devices' and their schemes' flags.
 			get { return DeviceCollection.Count(device => device.HasUnsavedChanges) != 0 || this.hasUnsavedChange; }
 			set
 			{
 				this.hasUnsavedChange = value;
+				if (!value) foreach (DeviceViewModel device in DeviceCollection) device.ResetHasUnsavedChanges();
 				// Assumes the application's main window is a MainWindow; any other window type
 				// throws on the cast.
 				if(((MainWindow)Application.Current.MainWindow).currdata != null)

@@ -12,6 +12,7 @@
 //                                                     path is the oscillogram number
 //   0x21 block  payload id(1) offset(4) length(1)  -> the file's bytes from offset, up to length
 //   0x22 close  payload id(1)                      -> nothing
+//   any other subfunction                          -> exception reply addr 0xC1 1 (illegal function) crc
 using System.IO.Ports;
 using System.Net;
 using System.Net.Sockets;
@@ -155,8 +156,7 @@ public class Device
                 status = files.Remove(p[0]) ? (byte)0 : (byte)2;
                 break;
             default:
-                status = 1;
-                break;
+                return Ex(65, 1);
         }
         return new byte[] { 65, sub, 0, (byte)(1 + data.Count), status }.Concat(data).ToArray();
     }

@@ -49,12 +49,12 @@ namespace KIWIMonitor.Tests
         }
     }
 
-    /// <summary>The device stand-in (unit 1, 12 oscillograms) on a pty, and the program's port.</summary>
+    /// <summary>The device stand-in (unit 1, 12 oscillograms) on a pty and on loopback TCP, and the program's ports.</summary>
     public sealed class RtuFixture : IDisposable
     {
         public readonly PtyPair Pty = new PtyPair();
         public readonly ModbusDevice.Device Device = new ModbusDevice.Device(1, 12);
-        public readonly PortItem Port;
+        public readonly PortItem Port, TcpPort;
 
         public RtuFixture()
         {
@@ -62,6 +62,8 @@ namespace KIWIMonitor.Tests
             {
                 Device.ServeRtu(Pty.DevicePath);
                 Port = Pty.OpenPort();
+                Device.ServeTcp("127.0.0.1", 0);
+                TcpPort = new PortItem(XElement.Parse($"<Port Protocol=\"TCP\" Group=\"2\" URL=\"127.0.0.1\" TCPPort=\"{Device.TcpPort}\" />"));
             }
             catch { Pty.Dispose(); throw; }
         }
@@ -126,27 +128,31 @@ namespace KIWIMonitor.Tests
             var client = new Client();
             Assert.Null(client.SendRequest(dev, f.Port, 1, MB_Functions.MB_READ_HOLDING_REGISTERS, 0xFFFF, 2)); // past the table
             Assert.Null(client.SendRequest(dev, f.Port, 7, MB_Functions.MB_READ_HOLDING_REGISTERS, 0x100, 1)); // nobody at 7
+            Assert.Null(client.SendRequest_fun65(dev, f.Port, MB_Functions.MB_USER_FUNCTION_65, 0x30, 0)); // unknown subfunction: addr C1 01 crc
             f.Device.Registers[0x102] = 99;
             Assert.Equal(99, client.SendRequest(dev, f.Port, 1, MB_Functions.MB_READ_HOLDING_REGISTERS, 0x102, 1)[4]);
         }
 
-        [Fact]
-        public void Function65CountsListsOpensReadsAndClosesOscillograms()
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void Function65CountsListsOpensReadsAndClosesOscillograms(bool tcp)
         {
             var client = new Client(); // SetHandlePort never ran: the calls go to the address they are given
-            Assert.Equal(12, ModbusConverter.GetWord(client.GetOscCount(dev, f.Port, 1), 0));
+            PortItem port = tcp ? f.TcpPort : f.Port;
+            Assert.Equal(12, ModbusConverter.GetWord(client.GetOscCount(dev, port, 1), 0));
 
-            var list = client.GetOscillsList(dev, f.Port, 1, 12, 0); // ten, then the remaining two
+            var list = client.GetOscillsList(dev, port, 1, 12, 0); // ten, then the remaining two
             Assert.Equal(Enumerable.Range(1, 12), list.Select(o => o.oscNum));
             Assert.InRange((DateTime.Now - list[11].datetime).TotalMinutes, -1, 1);
-            Assert.Equal(3, client.GetOscillsList(dev, f.Port, 1, 3, 0).Count);
+            Assert.Equal(3, client.GetOscillsList(dev, port, 1, 3, 0).Count);
 
-            FileInfomations file = client.OpenFileOsc(dev, f.Port, 1, 0, "Oscill/0002.osc");
+            FileInfomations file = client.OpenFileOsc(dev, port, 1, 0, "Oscill/0002.osc");
             Assert.Equal((uint)list[1].Size, file.sizeFile);
-            Assert.Equal(0x05C17700u, BitConverter.ToUInt32(client.GetBlockFile(dev, f.Port, 1, file.id, 0, 64), 0));
-            Assert.Equal(new byte[] { 0xCD, 0xAB }, client.GetBlockFile(dev, f.Port, 1, file.id, (int)file.sizeFile - 2, 64));
-            Assert.NotNull(client.CloseFile(dev, f.Port, 1, file.id));
-            Assert.Null(client.GetBlockFile(dev, f.Port, 1, file.id, 0, 64));
+            Assert.Equal(0x05C17700u, BitConverter.ToUInt32(client.GetBlockFile(dev, port, 1, file.id, 0, 64), 0));
+            Assert.Equal(new byte[] { 0xCD, 0xAB }, client.GetBlockFile(dev, port, 1, file.id, (int)file.sizeFile - 2, 64));
+            Assert.NotNull(client.CloseFile(dev, port, 1, file.id));
+            Assert.Null(client.GetBlockFile(dev, port, 1, file.id, 0, 64));
         }
 
         [Fact]
