@@ -31,17 +31,9 @@ namespace KIWIMonitor
         /// </summary>
         private const int MaxTryCount = 3;
         private static readonly HttpClient http = new HttpClient { Timeout = TimeSpan.FromSeconds(10) };
-        private static readonly List<Thread> pollThreads = new List<Thread>();
 
         public Exchange(PortItem port, uint addrMb)
         {
-            // StopMonitoring already leaves a new client after its aborts; a start with no poll
-            // thread left alive takes a new one as well.
-            lock (pollThreads)
-            {
-                pollThreads.RemoveAll(t => !t.IsAlive);
-                if (pollThreads.Count == 0) modbusClient = new ModbusClient.ModbusClient();
-            }
         }
 
         /// <summary>
@@ -51,7 +43,6 @@ namespace KIWIMonitor
         {
             Thread thread = new Thread(() => ThreadRead(port)) { IsBackground = true };
             ((MainWindow)Application.Current.MainWindow).AddThread(thread);
-            lock (pollThreads) pollThreads.Add(thread);
             thread.Start();
         }
 
