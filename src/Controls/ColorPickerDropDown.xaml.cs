@@ -89,7 +89,7 @@ namespace KIWIMonitor.Controls
                         // Only six hex digits are accepted, e.g. "#FF8000", not "#F80". The result
                         // is opaque, and any parse failure leaves SelectedColor unchanged.
                         if (h.Length == 6 && int.TryParse(h, System.Globalization.NumberStyles.HexNumber, null, out _))
-                        { var c = (Color)ColorConverter.ConvertFromString(value); if (c != SelectedColor) SelectedColor = c; }
+                        { var c = (Color)ColorConverter.ConvertFromString("#" + h); if (c != SelectedColor) SelectedColor = c; }
                     }
                 }
                 catch { }
@@ -110,7 +110,7 @@ namespace KIWIMonitor.Controls
         private static void OnSelectedColorChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             var cp = d as ColorPickerDropDown;
-            if (cp != null && !cp._isUpdating) { cp.UpdateFromRGB(); cp.UpdateColorMapCursor(); cp.OnPropertyChanged("R"); cp.OnPropertyChanged("G"); cp.OnPropertyChanged("B"); cp.OnPropertyChanged("HexColor"); }
+            if (cp != null && !cp._isUpdating) { var oldHue = cp._hue; cp.UpdateFromRGB(); if (cp._hue != oldHue) cp.UpdateColorMapImage(); cp.UpdateColorMapCursor(); cp.OnPropertyChanged("R"); cp.OnPropertyChanged("G"); cp.OnPropertyChanged("B"); cp.OnPropertyChanged("HexColor"); }
         }
 
         private void UpdateFromRGB()
