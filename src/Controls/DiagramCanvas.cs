@@ -258,13 +258,14 @@ namespace KIWIMonitor.Controls
                         _newGraphicalElement =
                             DiagramGraphicalElementViewModel.CreateLine((DiagramViewModel)DataContext);
                     }
+                    else
+                        return;
 
                     // these are used when dragging an arrow or rectangle
                     _startLeft = _diagramViewModel.MouseClickPoint.X;
                     _startTop = _diagramViewModel.MouseClickPoint.Y;
 
-                    // If Mode is none of the three drawing modes, _newGraphicalElement still holds
-                    // the last element or null. For null this line throws.
+                    // Only the three drawing modes reach this point, each with a new element.
                     _newGraphicalElement.Left = _startLeft;
                     _newGraphicalElement.Top = _startTop;
                     // The element count is used as the new ZIndex, which puts the element above
@@ -310,12 +311,14 @@ namespace KIWIMonitor.Controls
             {
                 if (mw.Mode == EditorMode.TextDrawingMode)
                 {
-                    // Throws if mouse move has already fixed the element and nulled it, which
-                    // happens when the button was released outside the canvas.
+                    // Nothing is left to fix if mouse move has already fixed the element and nulled
+                    // it, which happens when the button was released outside the canvas.
+                    if (_newGraphicalElement == null) return;
                     diagramViewModel.FixAddAction(_newGraphicalElement.Id);
                 }
                 else if (mw.Mode == EditorMode.RectangleDrawingMode)
                 {
+                    if (_newGraphicalElement == null) return;
                     // A rectangle smaller than its minimum in either dimension is treated as a
                     // stray click and removed. No add is fixed for it.
                     if (_newGraphicalElement.Height < _newGraphicalElement.MinHeight ||
