@@ -40,7 +40,7 @@ namespace KIWIMonitor.Controls
                 ctrl.MoveFocus(new TraversalRequest(FocusNavigationDirection.Next));
 
                 double result = 0;
-                if ((!double.TryParse(text, NumberStyles.Any, CultureInfo.InvariantCulture, out result))
+                if ((!double.TryParse(text.Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out result))
                     || (result < min) || (result > max))
                 {
                     if (textBox.ToolTip != null && textBox.ToolTip.ToString().Contains("Область допустимых значений: 0"))
