@@ -120,8 +120,10 @@ namespace KIWIMonitor.Controls
             _CurrentDiagramViewModel = ((FrameworkElement)(mw.CurrentEditor)).DataContext as DiagramViewModel;
 
             // Items come from the main window's current editor, not from this canvas's
-            // DataContext, so the two are expected to be the same diagram. This throws when there
-            // is no current editor.
+            // DataContext, so the two are expected to be the same diagram. Nothing is selected
+            // when there is no current editor.
+            if (_CurrentDiagramViewModel == null)
+                return;
             foreach (DiagramItemViewModelBase item in _CurrentDiagramViewModel.Items)
             {
                 if (item != null)
