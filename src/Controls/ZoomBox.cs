@@ -123,12 +123,16 @@ namespace KIWIMonitor.Controls
             zoomSlider.MouseUp += ZoomSlider_MouseUp;
 
             scaleTransform = new ScaleTransform();
+            if (EditorCanvas != null)
+                EditorCanvas.LayoutTransform = scaleTransform;
             
             // The slider starts from the diagram's stored Scale when there is one, and the value
             // is then written back truncated to int.
             if (((MainWindow)Application.Current.MainWindow).CurrentDiagram != null)
+            {
                 zoomSlider.Value = ((MainWindow)Application.Current.MainWindow).CurrentDiagram.Scale;
-            ((MainWindow)Application.Current.MainWindow).CurrentDiagram.Scale = (int)zoomSlider.Value;
+                ((MainWindow)Application.Current.MainWindow).CurrentDiagram.Scale = (int)zoomSlider.Value;
+            }
         }
 
         /// <summary>
@@ -239,6 +243,7 @@ namespace KIWIMonitor.Controls
         /// </summary>
         private void EditorCanvas_LayoutUpdated(object sender, EventArgs e)
         {
+            if (scaleTransform == null) return;
             double scale, xOffset, yOffset;
             InvalidateScale(out scale, out xOffset, out yOffset);
             zoomThumb.Width = ScrollViewer.ViewportWidth * scale;
