@@ -89,7 +89,6 @@ namespace KIWIMonitor
         private void timerArch_Tick(object sender, EventArgs e)
         {
             // Archives only while connected to the archive database (set by BtnConnectMySQL_Click).
-            // The connection itself may be closed by the archive view; FindScheme/FindMetric reopen it.
             if (!currdata.ArchState)
                 return;
 

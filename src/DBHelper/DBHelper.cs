@@ -179,8 +179,7 @@ namespace DBHelper
 
     /// <summary>
     /// Inner join through WHERE: metrics whose device is missing or has no scheme are left out. The
-    /// connection is closed afterwards. Methods that only check State then return false until it is
-    /// reopened, while FindMetric and FindScheme reopen it themselves.
+    /// connection is closed afterwards only if it was not open before the call.
     /// </summary>
     public DataSet getMetricList()
     {
@@ -188,8 +187,10 @@ namespace DBHelper
       MySqlDataAdapter adapter = new MySqlDataAdapter("SELECT metrics.Id, metrics.Guid as mGuid, metrics.Comment as mComment, metrics.Id as mId, metrics.Units as mUnits, metrics.DevRef mDevRef, metrics.Name as mName," +
         "devices.Id as dId,devices.Guid as dGuid,devices.Name as dName, devices.Comment as dComment, devices.schemeId as dSchemeRef," +
         "schemes.Name as sName,schemes.Guid as sGuid,schemes.Id as sId FROM metrics, devices, schemes where devices.Id = metrics.DevRef and devices.schemeId = schemes.Id ", conn);
+      bool wasOpen = conn.State == ConnectionState.Open;
       adapter.Fill(ds);
-      conn.Close();
+      if (!wasOpen)
+        conn.Close();
 
       return ds;
     }
@@ -219,9 +220,11 @@ namespace DBHelper
                 + s1 + " and journal.TimeStamp < " + s2 + ") " +
                 " order by Id DESC ", conn);
       
-      // The connection is closed after the fill, the same as in getMetricList.
+      // The connection is closed after the fill only if it was not open before, the same as in getMetricList.
+      bool wasOpen = conn.State == ConnectionState.Open;
       adapter.Fill(ds);
-      conn.Close();
+      if (!wasOpen)
+        conn.Close();
 
       return ds;
     }

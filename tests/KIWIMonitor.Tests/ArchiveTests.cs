@@ -84,13 +84,18 @@ namespace KIWIMonitor.Tests
         }
 
         [Fact]
-        public void Archive_ClosedConnection_WritesFailFindSchemeAndFindMetricReopen()
+        public void Archive_ReadsKeepTheConnection_ClosedOneFailsWritesFindSchemeReopens()
         {
             var db = Open();
             Guid s = Guid.NewGuid(), d = Guid.NewGuid(), m = Guid.NewGuid();
             Assert.True(db.addScheme(s, "S") && db.addDevice(d, "D", "", s) && db.addMetric(m, "U", "В", d, ""));
 
-            db.getMetricList(); // closes the connection
+            db.getMetricList();
+            db.getJournal(0, 1);
+            Assert.True(db.IsConnect()); // the reads leave an open connection open
+            Assert.True(db.addRecord(d, m, "U", 1, 1, 0));
+
+            db.Disconnect();
             Assert.False(db.IsConnect());
             Assert.False(db.addScheme(Guid.NewGuid(), "S2"));
             Assert.False(db.updateScheme(s, "S2"));
@@ -100,7 +105,6 @@ namespace KIWIMonitor.Tests
             Assert.False(db.FindDevice(d));
             Assert.True(db.FindScheme(s, "S"));
             Assert.True(db.IsConnect());
-            db.getJournal(0, 1);
             Assert.True(db.FindMetric(m, "U", "В", d, ""));
 
             db.Disconnect();
