@@ -197,6 +197,7 @@ where childItem : DependencyObject
             {
 
                 var lbi = (ListViewItem)lbMetrics.ItemContainerGenerator.ContainerFromItem(metric);
+                if (lbi == null) continue;
                 ContentPresenter myContentPresenter = FindVisualChild<ContentPresenter>(lbi);
                 DataTemplate myDataTemplate = myContentPresenter.ContentTemplate;
                 System.Windows.Controls.CheckBox myCheckBox = (System.Windows.Controls.CheckBox)myDataTemplate.FindName("ChChanelEnable", myContentPresenter);
@@ -219,6 +220,7 @@ where childItem : DependencyObject
             {
 
                 var lbi = (ListViewItem)lbMetrics.ItemContainerGenerator.ContainerFromItem(metric);
+                if (lbi == null) continue;
                 ContentPresenter myContentPresenter = FindVisualChild<ContentPresenter>(lbi);
                 DataTemplate myDataTemplate = myContentPresenter.ContentTemplate;
                 System.Windows.Controls.CheckBox myCheckBox = (System.Windows.Controls.CheckBox)myDataTemplate.FindName("ChChanelEnable", myContentPresenter);
@@ -281,6 +283,7 @@ where childItem : DependencyObject
                 if (metric.DeviceName == (sender as CheckBox).Content.ToString())
                 {
                     var lbi = (ListViewItem)lbMetrics.ItemContainerGenerator.ContainerFromItem(metric);
+                    if (lbi == null) continue;
                     ContentPresenter myContentPresenter = FindVisualChild<ContentPresenter>(lbi);
                     DataTemplate myDataTemplate = myContentPresenter.ContentTemplate;
                     System.Windows.Controls.CheckBox myCheckBox = (System.Windows.Controls.CheckBox)myDataTemplate.FindName("ChChanelEnable", myContentPresenter);
@@ -306,9 +309,9 @@ where childItem : DependencyObject
             saveFileDialog.Filter = "Files (*.csv)|*.csv|All Files (*.*)|*.*";
             if (saveFileDialog.ShowDialog() == true)
             {
-                // Opened in append mode, so exporting to an existing file adds a second header and
-                // more rows after the old content. Text is encoded in code page 1251.
-                StreamWriter myEx = new StreamWriter(saveFileDialog.FileName, true, Encoding.GetEncoding(1251));
+                // Opened in overwrite mode, so exporting to an existing file replaces its old
+                // content. Text is encoded in code page 1251.
+                StreamWriter myEx = new StreamWriter(saveFileDialog.FileName, false, Encoding.GetEncoding(1251));
                 byte[] bom = { 0xEF, 0xBB, 0xBF };
                 string br = "";
 
