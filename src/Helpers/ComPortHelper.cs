@@ -287,6 +287,7 @@ namespace KIWIMonitor.Helpers
                     if (val == prompt_symbol) state = BtldrParseState.PROMPT_FOUND;
                     else if (val == '*') { rd_buffer.Clear(); rd_buffer.Append(val); state = BtldrParseState.MSG_FOUND; }
                     else if (val == '>') { rd_buffer.Clear(); rd_buffer.Append(val); state = BtldrParseState.LOG_FOUND; }
+                    else if (val == CR) state = BtldrParseState.WAIT_LF;
                     else state = BtldrParseState.WAIT_CR;
                 }
                 else if (state == BtldrParseState.PROMPT_FOUND)
