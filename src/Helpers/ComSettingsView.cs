@@ -550,7 +550,7 @@ namespace KIWIMonitor.Helpers
                 tmpBr.Fill = BrushColors[i];
                 System.Windows.Media.Color c = ((System.Windows.Media.SolidColorBrush)tmpBr.Fill).Color;
                 // проверим цвет светодиода
-                if ((R == c.R) & (G == c.G) & (B == c.B))
+                if ((c.A == 255) & (R == c.R) & (G == c.G) & (B == c.B))
                 {
                     return i;
                 }
