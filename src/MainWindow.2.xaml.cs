@@ -578,7 +578,15 @@ namespace KIWIMonitor
                         }
                         // This is reached only after the save above threw and its error was shown.
                         // It repeats the save with the chosen path as both source and target.
-                        _project.SaveDevice(_project.FileName, _project.FileName, _project.SelectedDevice, false);
+                        try
+                        {
+                            _project.SaveDevice(_project.FileName, _project.FileName, _project.SelectedDevice, false);
+                        }
+                        catch (Exception ex)
+                        {
+                            MessageBox.Show(ex.StackTrace, ex.Message, MessageBoxButton.OK, MessageBoxImage.Error);
+                            return false;
+                        }
                         _project.HasUnsavedChanges = false;
                         flag = true;
                         return true;
@@ -844,7 +852,8 @@ namespace KIWIMonitor
                     if (port.resultAuthorizationPsw.result.accessKeyId != null)
                     {
                         string strResult = Exchange.SendRequestAgave(port, "GET", sURL + "facilities", "", null);
-                        Exchange.resultFacilities = JsonSerializer.Deserialize<ResponseJson_facilities>(strResult);
+                        if (strResult != null)
+                            Exchange.resultFacilities = JsonSerializer.Deserialize<ResponseJson_facilities>(strResult);
                     }
                     else
                     {

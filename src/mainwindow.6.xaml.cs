@@ -133,6 +133,8 @@ namespace KIWIMonitor
             ResponseJsonGetJournalResultItem lines = ((System.Windows.FrameworkElement)sender as Button).Tag as ResponseJsonGetJournalResultItem;
             string url = lines.devref.portref.URL + "files/" + lines.id;
             string responsestring = Exchange.SendRequestAgave(lines.devref.portref, "GET", url);
+            if (responsestring == null)
+                return;
             ResponseJsonGetJournalResultMain fileReply = JsonSerializer.Deserialize<ResponseJsonGetJournalResultMain>(responsestring);
             // The oscillogram arrives as base64 in the journal result; invalid text throws here
             // before any folder is created.
