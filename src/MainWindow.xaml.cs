@@ -112,7 +112,11 @@ namespace KIWIMonitor
             bool changes = false; 
 
             // Only items of the diagram in the currently shown editor tab are scanned.
-            foreach (var item in ((MainWindow)Application.Current.MainWindow).CurrentDiagram.Items)
+            DiagramViewModel currentDiagram = ((MainWindow)Application.Current.MainWindow).CurrentDiagram;
+            if (currentDiagram == null)
+                return;
+
+            foreach (var item in currentDiagram.Items)
             {
                 if (item is DiagramAOSViewModel)
                 {
