@@ -32,7 +32,7 @@ namespace KIWIMonitor
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
             double? delta = parameter as double?;
-            double inputsHeight = (int) value;
+            double inputsHeight = System.Convert.ToDouble(value);
             if (delta != null) {
                 inputsHeight -= (double)delta;
             }
