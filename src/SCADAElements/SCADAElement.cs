@@ -146,6 +146,7 @@ namespace KIWIMonitor.SCADAElements
         {
             // Name must not be null here, since string.Copy throws on null.
             obj.Name = string.Copy(Name);
+            obj.Hint = Hint;
 
             if (Notes == null)
             {
