@@ -223,10 +223,8 @@ namespace KIWIMonitor.SCADAElements
             ((Device as DiagramSOPTABViewModel).Attributes as SOPTAB).Connected = true;
             //Обрыв AddrBreak / BitBreak
             int AData = 325; int BData = 11;
-            // The guard uses ">" where the read uses index 325, so a buffer of exactly 326
-            // registers passes and smaller ones return early; later reads reach index 635, and a
-            // shorter buffer throws.
-            if (AData > dev.regdatar.Length) return;
+            // Later reads reach index 635, so a buffer shorter than 636 registers returns early.
+            if (636 > dev.regdatar.Length) return;
             var Data = dev.regdatar[AData];
             // Bit 11 of register 325 is read again below for the alarm list, so Break and the
             // "circuit break" alarm always agree.
@@ -340,8 +338,7 @@ namespace KIWIMonitor.SCADAElements
 
         /// <summary>
         /// Rebuilds the state flags from the latest Connected, Break, Recharge and Value_Mode.
-        /// Everything is cleared first, so exactly one fill state wins per pass, apart from the
-        /// mode 5–7 block below.
+        /// Everything is cleared first, so exactly one fill state wins per pass.
         /// </summary>
         public void UpdateAB()
         {
@@ -373,14 +370,11 @@ namespace KIWIMonitor.SCADAElements
                             IsCharge = true;
                     }
                     else if (Value_Mode == 4) IsEqCharge = true;
+                    else if (Value_Mode == 5) IsEqDischarge = true;
+                    else if (Value_Mode == 6) IsControlAB = true;
+                    else if (Value_Mode == 7) IsDischarge = true;
                 }
             }
-            // This block sits outside the Connected and Break checks, so modes 5–7 set their flag
-            // even when the device is disconnected or broken. The gray or red flag then stays set
-            // too.
-            if (Value_Mode == 5) IsEqDischarge = true;
-            else if (Value_Mode == 6) IsControlAB = true;
-            else if (Value_Mode == 7) IsDischarge = true;
             // The per-flag setters raise no change events, so this single full refresh is what
             // updates the view.
             NotifyPropertyChanged("");
