@@ -340,11 +340,11 @@ namespace KIWIMonitor.SCADAElements
             var Data = dev.regdatar[AData];
             // The register is read even when the source is fixed at 0 or 1, so an out-of-range
             // address returns early before the fixed state is applied.
-            bool State = (((Data >> BData) & 1) == 1);
+            bool State = (((Data >> BData) & 1) == 1) ^ ((Device as DiagramSOPTBreakerViewModel).Attributes as SOPTBreaker).StateInverse;
 
             int st = (((Device as DiagramSOPTBreakerViewModel).Attributes as SOPTBreaker).SourceTypeState);
-            // StateInverse is not applied here or in UpdateBreaker, so the shown state is the raw
-            // bit.
+            // StateInverse is applied to the Modbus bit above. The fixed sources 0 and 1 are not
+            // inverted.
             if (st == 0)  ((Device as DiagramSOPTBreakerViewModel).Attributes as SOPTBreaker).State = false;
             else if (st == 1) ((Device as DiagramSOPTBreakerViewModel).Attributes as SOPTBreaker).State = true;
             else  (((Device as DiagramSOPTBreakerViewModel).Attributes as SOPTBreaker).State) = State;
@@ -437,6 +437,8 @@ namespace KIWIMonitor.SCADAElements
             if (attribute != null) ColorIndexTrue = int.Parse(attribute.Value);
             attribute = xelement.Attribute("ColorIndexUnknown");
             if (attribute != null) ColorIndexUnknown = int.Parse(attribute.Value);
+            attribute = xelement.Attribute("StateInverse");
+            if (attribute != null) StateInverse = bool.Parse(attribute.Value);
             int i = 1;
             // Reads only into the existing three slots. Missing attributes keep -1.
             foreach (int item in IdDevReserve)
@@ -458,6 +460,7 @@ namespace KIWIMonitor.SCADAElements
             xelement.SetAttributeValue("ColorIndexTrue", ColorIndexTrue);
             xelement.SetAttributeValue("ColorIndexUnknown", ColorIndexUnknown);
             xelement.SetAttributeValue("DirectionIndex", DirectionIndex);
+            xelement.SetAttributeValue("StateInverse", StateInverse);
             int i = 1;
             foreach (int item in IdDevReserve)
             {

@@ -312,7 +312,7 @@ namespace KIWIMonitor.SCADAElements
 
 
             var valueDataR = dev.regdatar[addr_Modbus];
-            var value = (((valueDataR >> bitModbus) & 0x01) == 1) ? true : false;
+            var value = ((((valueDataR >> bitModbus) & 0x01) == 1) ? true : false) ^ ((Device as DiagramSOPTContactorViewModel).Attributes as SOPTContactor).StateInverse;
 
             var num = ((Device as DiagramSOPTContactorViewModel).Attributes as SOPTContactor).SourceTypeState;
             if (num == 0) (((Device as DiagramSOPTContactorViewModel).Attributes as SOPTContactor)).State = false;
@@ -413,6 +413,9 @@ namespace KIWIMonitor.SCADAElements
             attribute = xelement.Attribute("ColorIndexUnknown");
             if (attribute != null) ColorIndexUnknown = Int32.Parse(attribute.Value);
 
+            attribute = xelement.Attribute("StateInverse");
+            if (attribute != null) StateInverse = bool.Parse(attribute.Value);
+
             // Fills the three existing reserve slots in place from IdDevReserve1 to IdDevReserve3.
             int i = 1;
             foreach (var _ in IdDevReserve)
@@ -431,6 +434,7 @@ namespace KIWIMonitor.SCADAElements
             xelement.SetAttributeValue("BitModbusState", BitModbusState);
             xelement.SetAttributeValue("AddrModbusStateHex", AddrModbusStateHex);
             xelement.SetAttributeValue("SourceTypeState", SourceTypeState);
+            xelement.SetAttributeValue("StateInverse", StateInverse);
             xelement.SetAttributeValue("ColorIndexFalse", ColorIndexFalse);
             xelement.SetAttributeValue("ColorIndexTrue", ColorIndexTrue);
             xelement.SetAttributeValue("ColorIndexUnknown", ColorIndexUnknown);

@@ -424,7 +424,7 @@ namespace KIWIMonitor.SCADAElements
             var valueDataR = dev.regdatar[addr_Modbus];
             // Takes bit number bitModbus of the register. For example, a register value of 0x0014
             // with bit 2 gives (0x14 >> 2) & 1 = 1, so the value is true.
-            var value = (((valueDataR >> bitModbus) & 0x01) == 1) ? true : false;
+            var value = ((((valueDataR >> bitModbus) & 0x01) == 1) ? true : false) ^ ((Device as DiagramSOPTFuzeViewModel).Attributes as SOPTFuze).StateInverse;
 
             var num = ((Device as DiagramSOPTFuzeViewModel).Attributes as SOPTFuze).SourceTypeState;
             if (num == 0) (((Device as DiagramSOPTFuzeViewModel).Attributes as SOPTFuze)).State = false;
@@ -570,6 +570,9 @@ namespace KIWIMonitor.SCADAElements
             attribute = xelement.Attribute("ColorIndexUnknown");
             if (attribute != null) ColorIndexUnknown = Int32.Parse(attribute.Value);
 
+            attribute = xelement.Attribute("StateInverse");
+            if (attribute != null) StateInverse = bool.Parse(attribute.Value);
+
             // Fills the existing three-slot array in place, using 1-based attribute names. Any
             // extra IdDevReserve attributes are ignored.
             int i = 1;
@@ -593,6 +596,7 @@ namespace KIWIMonitor.SCADAElements
             xelement.SetAttributeValue("BitModbusState", BitModbusState);
             xelement.SetAttributeValue("AddrModbusStateHex", AddrModbusStateHex);
             xelement.SetAttributeValue("SourceTypeState", SourceTypeState);
+            xelement.SetAttributeValue("StateInverse", StateInverse);
             xelement.SetAttributeValue("BitModbusAlarm", BitModbusAlarm);
             xelement.SetAttributeValue("AddrModbusAlarmHex", AddrModbusAlarmHex);
             xelement.SetAttributeValue("SourceTypeAlarm", SourceTypeAlarm);
