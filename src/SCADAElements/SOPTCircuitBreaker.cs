@@ -510,7 +510,7 @@ namespace KIWIMonitor.SCADAElements
 
             int addr = breaker.AddrModbusState;
             int bit = breaker.BitModbusState;
-            // Only the state address is checked against the register array. When it is out of
+            // The state address is checked against the register array. When it is out of
             // range the method returns before State or Alarm is assigned, so both keep their
             // previous values even though Connected has already been set to true.
             if (addr >= dev.regdatar.Length)
@@ -534,6 +534,8 @@ namespace KIWIMonitor.SCADAElements
 
             addr = breaker.AddrModbusAlarm;
             bit = breaker.BitModbusAlarm;
+            if (addr >= dev.regdatar.Length)
+                return;
             reg = dev.regdatar[addr];
             bitValue = ((reg >> bit) & 1) == 1;
 
