@@ -19,7 +19,7 @@ namespace KIWIMonitor
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
             // An unknown size falls back to index 0.
-            int? index = BOSSizes.GetIndexBySize((int)value);
+            int? index = BOSSizes.GetIndexBySize((int)System.Convert.ToDouble(value, culture));
             if (index == null)
             {
                 index = 0;
