@@ -103,13 +103,13 @@ namespace KIWIMonitor.StationElements
         }
 
         /// <summary>
-        /// Name is read from the "Hint" attribute, while ToXElement writes it as "Name". Missing
+        /// Name is read from the "Name" attribute that ToXElement writes, or else from "Hint". Missing
         /// attributes leave the current values unchanged.
         /// </summary>
         public override void FromXElement(XElement xelement)
         {
             base.FromXElement(xelement);
-            var attr = xelement.Attribute("Hint");
+            var attr = xelement.Attribute("Name") ?? xelement.Attribute("Hint");
             if (attr != null)
                 this.Name = attr.Value;
             attr = xelement.Attribute("Notes");
