@@ -225,11 +225,21 @@ namespace KIWIMonitor.ViewModels
                 }
             }
 
-            XAttributes1 = xelement.Attribute(FontSizeAttributeName);
+            XAttributes1 = xelement.Attribute(TextDirectionIndexAttributeName);
             if (XAttributes1 != null)
             {
                 int val;
                 if (int.TryParse(XAttributes1.Value, out val))
+                {
+                    TextDirectionIndex = val;
+                }
+            }
+
+            XAttributes1 = xelement.Attribute(FontSizeAttributeName);
+            if (XAttributes1 != null)
+            {
+                double val;
+                if (double.TryParse(XAttributes1.Value, out val))
                 {
                     FontSize = val;
                 }
@@ -285,6 +295,7 @@ namespace KIWIMonitor.ViewModels
             // does not duplicate attributes.
             xelement = base.ToXElement(xelement);
 
+            xelement.SetAttributeValue("PortId", PortId.ToString());
             xelement.SetAttributeValue(TextColorIndexAttributeName, TextColorIndex.ToString());
             xelement.SetAttributeValue(FontSizeAttributeName, FontSize.ToString());
             // A null FontName makes SetAttributeValue remove the attribute instead of writing an
