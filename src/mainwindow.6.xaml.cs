@@ -114,9 +114,9 @@ namespace KIWIMonitor
             BinaryWriter Writer = null;
             try
             {
-                // File.OpenWrite does not truncate, so a shorter buffer written over a longer
-                // existing file leaves the old tail bytes in place.
-                Writer = new BinaryWriter(File.OpenWrite(FileName));
+                // File.Create truncates an existing file, so a shorter buffer written over a
+                // longer existing file leaves no old tail bytes in place.
+                Writer = new BinaryWriter(File.Create(FileName));
                 Writer.Write(Data);
                 Writer.Flush();
                 Writer.Close();
