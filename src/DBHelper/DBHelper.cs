@@ -203,8 +203,6 @@ namespace DBHelper
     public DataSet getJournal(long start, long end)
     {
       DataSet ds = new DataSet();
-      var s1 = start.ToString();
-      var s2 = end.ToString();
       MySqlDataAdapter adapter = new MySqlDataAdapter("SELECT "
                 + "MetricRef as mId, "
                 + "Id,"
@@ -217,7 +215,7 @@ namespace DBHelper
                 + "Id, "
                 + "Reason "
                 + " FROM journal where (journal.TimeStamp > "
-                + s1 + " and journal.TimeStamp < " + s2 + ") " +
+                + start.ToString() + " and journal.TimeStamp < " + end.ToString() + ") " +
                 " order by Id DESC ", conn);
       
       // The connection is closed after the fill only if it was not open before, the same as in getMetricList.
@@ -372,11 +370,11 @@ namespace DBHelper
     /// Matches Guid and Name together; a null name is searched as "". Returns false when the
     /// connection cannot be opened. Query errors propagate.
     /// </summary>
-    public bool FindScheme(Guid serial, string _name)
+    public bool FindScheme(Guid guid, string _name)
     {
       MySqlCommand cmd = new MySqlCommand();
       cmd.Connection = conn;
-      cmd.CommandText = "SELECT Id FROM schemes WHERE Guid=\"" + serial.ToString() + "\" and Name=@Name;";
+      cmd.CommandText = "SELECT Id FROM schemes WHERE Guid=\"" + guid.ToString() + "\" and Name=@Name;";
       cmd.Parameters.Add("@Name", MySqlDbType.String).Value = _name ?? "";
 
       if (conn.State != ConnectionState.Open)
@@ -406,11 +404,11 @@ namespace DBHelper
       return false;
     }
 
-    public bool FindScheme(Guid serial)
+    public bool FindScheme(Guid guid)
     {
       MySqlCommand cmd = new MySqlCommand();
       cmd.Connection = conn;
-      cmd.CommandText = "SELECT Id FROM schemes WHERE Guid=\"" + serial.ToString() + "\";";
+      cmd.CommandText = "SELECT Id FROM schemes WHERE Guid=\"" + guid.ToString() + "\";";
 
       if (conn.State != ConnectionState.Open)
       {
@@ -442,11 +440,11 @@ namespace DBHelper
     /// <summary>
     /// Does not reopen the connection. A closed connection gives false, the same as not found.
     /// </summary>
-    public bool FindDevice(Guid serial)
+    public bool FindDevice(Guid guid)
     {
       MySqlCommand cmd = new MySqlCommand();
       cmd.Connection = conn;
-      cmd.CommandText = "SELECT Id FROM devices WHERE Guid=\"" + serial.ToString() + "\";";
+      cmd.CommandText = "SELECT Id FROM devices WHERE Guid=\"" + guid.ToString() + "\";";
 
       if (conn.State != ConnectionState.Open)
         return false;

@@ -101,12 +101,11 @@ namespace KIWIMonitor.Modbus {
 
 		public byte[] CloseFile(DeviceItem dev, PortItem port, ushort addrMb, byte id) {
 			// The function-65 subfunction that closes a file by its id.
-			ushort count = 0x22;
+			ushort subFunction = 0x22;
 			byte[] val = new byte[1];
 			val[0] = id;
-			byte[] result = SendRequest_fun65(dev,port, addrMb, MB_Functions.MB_USER_FUNCTION_65,
-						   count, val.Length, val);
-			return result;
+			return SendRequest_fun65(dev,port, addrMb, MB_Functions.MB_USER_FUNCTION_65,
+						   subFunction, val.Length, val);
 		}
 
 		#region Oscill
@@ -121,18 +120,16 @@ namespace KIWIMonitor.Modbus {
 		/// <returns></returns>
 		public byte[] OpenFile(DeviceItem dev, PortItem port, uint addrMb,string pathFile, byte typeOpen) {
 
-			ushort count = 0x1F;
+			ushort subFunction = 0x1F;
 			// The path is encoded as ASCII, so non-ASCII characters become '?'.
-			Encoding win1251 = Encoding.ASCII;
-			byte[] bytePath = win1251.GetBytes(pathFile);
+			byte[] bytePath = Encoding.ASCII.GetBytes(pathFile);
 			// The payload is the open-mode byte, the path bytes and a terminating zero byte.
 			byte[] val = new byte[1 + bytePath.Length + 1];
 			val[0] =typeOpen;
 			Array.Copy(bytePath, 0, val, 1, bytePath.Length);
 			val[val.Length-1] =0;
 
-			byte[] result = SendRequest_fun65(dev,port, addrMb, MB_Functions.MB_USER_FUNCTION_65, count, val.Length, val);
-			return result;
+			return SendRequest_fun65(dev,port, addrMb, MB_Functions.MB_USER_FUNCTION_65, subFunction, val.Length, val);
 		}
 
 		/// <summary>
@@ -151,7 +148,7 @@ namespace KIWIMonitor.Modbus {
 		/// <returns></returns>
 		public byte[] GetBlockFile(DeviceItem dev, PortItem port, uint addrMb, byte id, int offset,byte lenghtData) {
 
-			ushort count = 0x21;
+			ushort subFunction = 0x21;
 			byte[] val = new byte[6];
 
 			val[0] =id;
@@ -160,9 +157,8 @@ namespace KIWIMonitor.Modbus {
 			Array.Copy(offsetByte, 0, val, 1, offsetByte.Length);
 
 			val[5]=lenghtData;
-			byte[] result = SendRequest_fun65(dev,port, addrMb, MB_Functions.MB_USER_FUNCTION_65,
-						   count, val.Length, val);
-			return result;
+			return SendRequest_fun65(dev,port, addrMb, MB_Functions.MB_USER_FUNCTION_65,
+						   subFunction, val.Length, val);
 		}
 
 		/// <summary>
@@ -173,13 +169,11 @@ namespace KIWIMonitor.Modbus {
 		/// <param name="addrMb"></param>
 		/// <returns></returns>
 		public byte[] GetOscCount(DeviceItem dev, PortItem port, uint addrMb) {
-			byte[] result;
-			ushort count = 0x17;
+			ushort subFunction = 0x17;
 			byte[] val = new byte[1];
 			val[0] = 4;
-			result = SendRequest_fun65(dev,port, addrMb, MB_Functions.MB_USER_FUNCTION_65,
-						   count,1, val);
-			return result;
+			return SendRequest_fun65(dev,port, addrMb, MB_Functions.MB_USER_FUNCTION_65,
+						   subFunction,1, val);
 		}
 
 		/// <summary>
@@ -193,16 +187,15 @@ namespace KIWIMonitor.Modbus {
 		public byte[] GetNOscInfo(DeviceItem dev, PortItem port, uint addrMb, short N) {
             //7 byte request
 
-            ushort count = 0x16;
+            ushort subFunction = 0x16;
 			byte[] request = new byte[4];
 			request[0] = 0x00;
 			request[1] = 0x00;
 			//Сколько файлов получить
 			request[2] = (byte)(N >> 8);
 			request[3] = (byte)(N & 0x00FF);
-			byte[] result = SendRequest_fun65(dev,port, addrMb, MB_Functions.MB_USER_FUNCTION_65,
-						   count, 4, request);
-			return result;
+			return SendRequest_fun65(dev,port, addrMb, MB_Functions.MB_USER_FUNCTION_65,
+						   subFunction, 4, request);
 		}
 
 		/// <summary>
@@ -210,16 +203,16 @@ namespace KIWIMonitor.Modbus {
 		/// </summary>
 		/// <param name="dev"></param>
 		/// <param name="port"></param>
-		/// <param name="AddMb"></param>
+		/// <param name="addrMb"></param>
 		/// <param name="count"></param>
 		/// <param name="idxBaseOscil"></param>
 		/// <param name="isNewVer"></param>
 		/// <returns></returns>
-		public ObservableCollection<Osc> GetOscillsList(DeviceItem dev, PortItem port, uint AddMb, ushort count, ushort idxBaseOscil, bool isNewVer = false) {
+		public ObservableCollection<Osc> GetOscillsList(DeviceItem dev, PortItem port, uint addrMb, ushort count, ushort idxBaseOscil, bool isNewVer = false) {
 			ObservableCollection<Osc> ocs = new ObservableCollection<Osc>();
 			//7 byte request
 
-			ushort count1 = 0x16;
+			ushort subFunction = 0x16;
 			ushort cur = 0;
 
 			while(count > cur) {
@@ -228,15 +221,15 @@ namespace KIWIMonitor.Modbus {
 				///<summary>Расчет количества (10 шт) или остаток от 10 шт</summary>
 				ushort num = (ushort)( count - cur < 10 ? count - cur : 10);
 
-                byte[] ii = ModbusConverter.GetByte(idx);
-				byte[] num1= ModbusConverter.GetByte(num);
+                byte[] idxBytes = ModbusConverter.GetByte(idx);
+				byte[] numBytes= ModbusConverter.GetByte(num);
 
-                byte[] request = new byte[]{ ii[0],
-											 ii[1],//индекс с которого запросить список осц файлов
-											 num1[0],//count  -  число осц файлов
-											 num1[1]};//count
+                byte[] request = new byte[]{ idxBytes[0],
+											 idxBytes[1],//индекс с которого запросить список осц файлов
+											 numBytes[0],//count  -  число осц файлов
+											 numBytes[1]};//count
 				
-				byte[] response = SendRequest_fun65(dev,port, AddMb, MB_Functions.MB_USER_FUNCTION_65,count1, request.Length, request);
+				byte[] response = SendRequest_fun65(dev,port, addrMb, MB_Functions.MB_USER_FUNCTION_65,subFunction, request.Length, request);
 						   
 				// Any failed block discards everything collected so far and returns null.
 				if(response == null  || response.Length == 0) return null;
@@ -270,15 +263,15 @@ namespace KIWIMonitor.Modbus {
 			_adu[n++] = (byte)addrMb;
 
 			int catLen = manualRequest.Length;
-			string[] res11 = new string[(int)Math.Round((float)(catLen / 2))];
+			string[] hexPairs = new string[(int)Math.Round((float)(catLen / 2))];
 			ushort[] res = new ushort[(int)Math.Round((float)(catLen / 2))];
 
 			for(int i = 0; i < catLen / 2; i++)
 			{
-                res11[i] = manualRequest.Substring(i * 2, 2);
+                hexPairs[i] = manualRequest.Substring(i * 2, 2);
                 // Each pair is parsed as hex, so a non-hex character throws FormatException to the
                 // caller.
-                res[i] = System.UInt16.Parse(res11[i], NumberStyles.HexNumber);
+                res[i] = System.UInt16.Parse(hexPairs[i], NumberStyles.HexNumber);
                 _adu[n++] = (byte)(res[i] & 0xFF);
 			}
 			MbCount = ManualReplyLength(res);
@@ -316,18 +309,18 @@ namespace KIWIMonitor.Modbus {
 			byte[] _adu = new byte[lenManReq];
 			byte[] _pdu = new byte[lenManReq-1];
 			int n = 0;
-			int n11 = 0;
+			int nPdu = 0;
 
 			int catLen = manualRequest.Length;
-			string[] res11 = new string[(int)Math.Round((float)(catLen / 2))];
+			string[] hexPairs = new string[(int)Math.Round((float)(catLen / 2))];
 			ushort[] res = new ushort[(int)Math.Round((float)(catLen / 2))];
 
 			for(int i = 0; i < catLen / 2; i++)
 			{
-				res11[i] = manualRequest.Substring(i * 2, 2);
-				res[i] = System.UInt16.Parse(res11[i], NumberStyles.HexNumber);
+				hexPairs[i] = manualRequest.Substring(i * 2, 2);
+				res[i] = System.UInt16.Parse(hexPairs[i], NumberStyles.HexNumber);
 				_adu[n++] = (byte)(res[i] & 0xFF);
-				_pdu[n11++] = (byte)(res[i] & 0xFF);
+				_pdu[nPdu++] = (byte)(res[i] & 0xFF);
 
 			}
 			// The TCP reply has the 7-byte header in place of the address and the CRC.
@@ -526,7 +519,7 @@ namespace KIWIMonitor.Modbus {
 			byte[] _adu = new byte[lenBuff];
 			byte[] _pdu = new byte[lenBuff-3];
 			int n;
-			int n11;
+			int nPdu;
 
 			switch (mB_Functions)
 			{
@@ -560,11 +553,11 @@ namespace KIWIMonitor.Modbus {
 			MbFuncReq = mB_Functions;
 			AddrMMReq = addrMM;
 			n = 0;
-			n11 = 0;
+			nPdu = 0;
 			#region MbСreateFrame - Тут формируем запрос по modbus 
 			_adu[n++] = (byte)addrMb;
 			_adu[n++] = (byte)mB_Functions;
-			_pdu[n11++] = (byte)mB_Functions;
+			_pdu[nPdu++] = (byte)mB_Functions;
 
 			switch(mB_Functions) {
 
@@ -573,14 +566,14 @@ namespace KIWIMonitor.Modbus {
 					{ //reg
 						_adu[n++] = (byte)((addrMM & 0xFF00) >> 8);
 						_adu[n++] = (byte)((addrMM & 0x00FF) >> 0);
-						_pdu[n11++] = (byte)((addrMM & 0xFF00) >> 8);
-						_pdu[n11++] = (byte)((addrMM & 0x00FF) >> 0);
+						_pdu[nPdu++] = (byte)((addrMM & 0xFF00) >> 8);
+						_pdu[nPdu++] = (byte)((addrMM & 0x00FF) >> 0);
 					}
 					{ //cnt
 						_adu[n++] = (byte)((count & 0xFF00) >> 8);
 						_adu[n++] = (byte)((count & 0x00FF) >> 0);
-						_pdu[n11++] = (byte)((count & 0xFF00) >> 8);
-						_pdu[n11++] = (byte)((count & 0x00FF) >> 0);
+						_pdu[nPdu++] = (byte)((count & 0xFF00) >> 8);
+						_pdu[nPdu++] = (byte)((count & 0x00FF) >> 0);
 					}
 				} break;
 				case MB_Functions.MB_WRITE_SINGLE_COIL:
@@ -592,14 +585,14 @@ namespace KIWIMonitor.Modbus {
 					{ //reg
 						_adu[n++] = (byte)((addrMM & 0xFF00) >> 8);
 						_adu[n++] = (byte)((addrMM & 0x00FF) >> 0);
-						_pdu[n11++] = (byte)((addrMM & 0xFF00) >> 8);
-						_pdu[n11++] = (byte)((addrMM & 0x00FF) >> 0);
+						_pdu[nPdu++] = (byte)((addrMM & 0xFF00) >> 8);
+						_pdu[nPdu++] = (byte)((addrMM & 0x00FF) >> 0);
 					}
 					{ //val
 						_adu[n++] = (byte)((val[0] & 0xFF00) >> 8);
 						_adu[n++] = (byte)((val[0] & 0x00FF) >> 0);
-						_pdu[n11++] = (byte)((val[0] & 0xFF00) >> 8);
-						_pdu[n11++] = (byte)((val[0] & 0x00FF) >> 0);
+						_pdu[nPdu++] = (byte)((val[0] & 0xFF00) >> 8);
+						_pdu[nPdu++] = (byte)((val[0] & 0x00FF) >> 0);
 					}
 				} break;
 				case MB_Functions.MB_WRITE_MULTIPLE_REGISTERS: {
@@ -610,22 +603,22 @@ namespace KIWIMonitor.Modbus {
 					{ //reg
 						_adu[n++] = (byte)((addrMM & 0xFF00) >> 8);
 						_adu[n++] = (byte)((addrMM & 0x00FF) >> 0);
-						_pdu[n11++] = (byte)((addrMM & 0xFF00) >> 8);
-						_pdu[n11++] = (byte)((addrMM & 0x00FF) >> 0);
+						_pdu[nPdu++] = (byte)((addrMM & 0xFF00) >> 8);
+						_pdu[nPdu++] = (byte)((addrMM & 0x00FF) >> 0);
 					}
 					{ //cnt
 						_adu[n++] = (byte)((count & 0xFF00) >> 8);
 						_adu[n++] = (byte)((count & 0x00FF) >> 0);
-						_pdu[n11++] = (byte)((count & 0xFF00) >> 8);
-						_pdu[n11++] = (byte)((count & 0x00FF) >> 0);
+						_pdu[nPdu++] = (byte)((count & 0xFF00) >> 8);
+						_pdu[nPdu++] = (byte)((count & 0x00FF) >> 0);
 					}
 					_adu[n++] = (byte)(count * 2); //byte count
-					_pdu[n11++] = (byte)(count * 2);
+					_pdu[nPdu++] = (byte)(count * 2);
 					for (int i=0;i<val.Length;i++)  {
 						_adu[n++] =(byte)((val[i] & 0xFF00) >> 8);
 						_adu[n++] = (byte)((val[i] & 0x00FF) >> 0);
-						_pdu[n11++] = (byte)((val[i] & 0xFF00) >> 8);
-						_pdu[n11++] = (byte)((val[i] & 0x00FF) >> 0);
+						_pdu[nPdu++] = (byte)((val[i] & 0xFF00) >> 8);
+						_pdu[nPdu++] = (byte)((val[i] & 0x00FF) >> 0);
 					}
 				} break;
 				case MB_Functions.MB_READ_HOLDING_REGISTERS:
@@ -633,14 +626,14 @@ namespace KIWIMonitor.Modbus {
 					{ //reg
 						_adu[n++] = (byte)((addrMM & 0xFF00) >> 8);
 						_adu[n++] = (byte)((addrMM & 0x00FF) >> 0);
-						_pdu[n11++] = (byte)((addrMM & 0xFF00) >> 8);
-						_pdu[n11++] = (byte)((addrMM & 0x00FF) >> 0);
+						_pdu[nPdu++] = (byte)((addrMM & 0xFF00) >> 8);
+						_pdu[nPdu++] = (byte)((addrMM & 0x00FF) >> 0);
 					}
 					{ //cnt
 						_adu[n++] = (byte)((count & 0xFF00) >> 8);
 						_adu[n++] = (byte)((count & 0x00FF) >> 0);
-						_pdu[n11++] = (byte)((count & 0xFF00) >> 8);
-						_pdu[n11++] = (byte)((count & 0x00FF) >> 0);
+						_pdu[nPdu++] = (byte)((count & 0xFF00) >> 8);
+						_pdu[nPdu++] = (byte)((count & 0x00FF) >> 0);
 					}
 				} break;
 				case MB_Functions.MB_USER_FUNCTION_65:
@@ -826,14 +819,14 @@ namespace KIWIMonitor.Modbus {
 			//Метод приостанавливает выполнение текущего потока, до того момента, пока
 			//другой поток не вызовет метод Set
 			MutexIOMb_.WaitOne();
-			byte[] address;
+			byte[] request;
 
-			if(mB_Functions == MB_Functions.MB_USER_FUNCTION_65) address = GenerateRequest_Fun65(addrMb, mB_Functions, addrMM, count, val65, true);
-			else if(!hasManualRequest) address = GenerateRequestTCP(addrMb, mB_Functions, addrMM, count, val);
-			else address = GenerateRequestManualTCP(addrMb, manualRequest);
+			if(mB_Functions == MB_Functions.MB_USER_FUNCTION_65) request = GenerateRequest_Fun65(addrMb, mB_Functions, addrMM, count, val65, true);
+			else if(!hasManualRequest) request = GenerateRequestTCP(addrMb, mB_Functions, addrMM, count, val);
+			else request = GenerateRequestManualTCP(addrMb, manualRequest);
 
 			//копия массива для логирования
-			var reqCopy = address;
+			var reqCopy = request;
 
 			byte[] result = null;
 			byte[] reqRead;
@@ -847,8 +840,8 @@ namespace KIWIMonitor.Modbus {
                 {
                     try
                     {
-                        int tmpTCP = port.TCPPort;
-                        object tmpUrl = port.URL;
+                        int tcpPort = port.TCPPort;
+                        string url = port.URL;
                         
                         // The primary endpoint is tried first, and the extended endpoint only when
                         // IsTCPExt is set.
@@ -863,13 +856,13 @@ namespace KIWIMonitor.Modbus {
                         {
                             if(port.IsTCPExt)
                             {
-                                tmpTCP = port.TCPPortExt;
-                                tmpUrl = port.URLExt;
+                                tcpPort = port.TCPPortExt;
+                                url = port.URLExt;
 
-                                port.logURL = (string)tmpUrl;
-                                port.logPort = tmpTCP;
+                                port.logURL = url;
+                                port.logPort = tcpPort;
 
-                                if(ConnectWithTimeout(ref port.client, (string)tmpUrl, tmpTCP))
+                                if(ConnectWithTimeout(ref port.client, url, tcpPort))
                                 {
                                     port.stream = port.client.GetStream();
                                     port.stream.ReadTimeout = 5000;
@@ -947,7 +940,7 @@ namespace KIWIMonitor.Modbus {
                     ModbusLogger.WriteLine(port, directionStr);
                 }
                 //Опрос и отправка
-                if(CheckTCPConnect(port.client)) port.stream.Write(address, 0, address.Length);
+                if(CheckTCPConnect(port.client)) port.stream.Write(request, 0, request.Length);
                 else
                 {
                     port.client.Close();
@@ -1522,14 +1515,14 @@ namespace KIWIMonitor.Modbus {
 									// The byte at index 4 is the payload length echoed by the
 									// device; the byte at index 5 is its status, and only zero
 									// means the command succeeded.
-									int cc_2 = res[4];
+									int payloadLength = res[4];
 									if(res[5] == 0) //==0 - команда прошла успешно - >0 - ошибка в командах или в их параметрах
 									{
 										//вырезка результирующего массива
 										//длина минус 5 ( начало- адрес, тип, длина, => ...=> crc)
 										//4
-										result = new byte[cc_2 - 1];
-										Buffer.BlockCopy(res, 6, result, 0, cc_2 - 1);
+										result = new byte[payloadLength - 1];
+										Buffer.BlockCopy(res, 6, result, 0, payloadLength - 1);
 									}
 									else
 										result = null;
@@ -1560,38 +1553,32 @@ namespace KIWIMonitor.Modbus {
 		}
 		#endregion
 
-		public byte[] SendRequest_fun65(DeviceItem dev, PortItem port, uint addrMb, MB_Functions mB_Functions, ushort addrMM, int count, byte[] val = null) {
+		public byte[] SendRequest_fun65(DeviceItem dev, PortItem port, uint addrMb, MB_Functions mB_Functions, ushort subFunction, int count, byte[] val = null) {
 			byte[] result;
 			// Over TCP the reply is the RTU one after 6 MBAP bytes and without its CRC: the length
 			// at 10, the status at 11, the data from 12.
 			if(port.IsTCP) {
-				result = SendRequestToTCPPort(ref dev, ref port, addrMb, mB_Functions, addrMM, count, null, false, "", val);
+				result = SendRequestToTCPPort(ref dev, ref port, addrMb, mB_Functions, subFunction, count, null, false, "", val);
 				return result != null && result.Length > 11 && result[11] == 0 ? result.Skip(12).Take(result[10] - 1).ToArray() : null;
 			}
-			result = SendRequestToPort_fun65(ref dev,ref port,addrMb, mB_Functions, addrMM, count, val);
+			result = SendRequestToPort_fun65(ref dev,ref port,addrMb, mB_Functions, subFunction, count, val);
 			return result;
 		}
 
 		public byte[] SendRequest(DeviceItem dev, PortItem port, uint addrMb, MB_Functions mB_Functions,
 								  ushort addrMM, int count, ushort[] val = null, bool hasManualRequest = false, string manualRequest = "") {
-			byte[] result;
-			result = SendRequestToPort(ref dev,ref port,addrMb, mB_Functions, addrMM, count, val,hasManualRequest, manualRequest);
-			return result;
+			return SendRequestToPort(ref dev,ref port,addrMb, mB_Functions, addrMM, count, val,hasManualRequest, manualRequest);
 		}
 
 		public byte[] SendRequestManual(DeviceItem dev, PortItem port, uint addrMb, string manualRequest)
 		{
-			byte[] result;
-			result = SendRequestToPortManual(ref dev, ref port, addrMb, manualRequest);
-			return result;
+			return SendRequestToPortManual(ref dev, ref port, addrMb, manualRequest);
 		}
 
 		public byte[] SendRequestTCP(DeviceItem dev, PortItem port, uint addrMb, MB_Functions mB_Functions,
 						  ushort addrMM, int count, ushort[] val = null, bool hasManualRequest = false, string manualRequest = "")
 		{
-			byte[] result;
-			result = SendRequestToTCPPort(ref dev, ref port, addrMb, mB_Functions, addrMM, count, val, hasManualRequest, manualRequest);
-			return result;
+			return SendRequestToTCPPort(ref dev, ref port, addrMb, mB_Functions, addrMM, count, val, hasManualRequest, manualRequest);
 		}
 
 		/// <summary> 

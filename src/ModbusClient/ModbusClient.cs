@@ -48,9 +48,9 @@ namespace KIWIMonitor.ModbusClient
             return modbus_.GetNOscInfo(dev, port, addrMb, N);
         }
 
-        public ObservableCollection<Osc> GetOscillsList(DeviceItem dev, PortItem port, uint addMb, ushort count, ushort idxBaseOscil)
+        public ObservableCollection<Osc> GetOscillsList(DeviceItem dev, PortItem port, uint addrMb, ushort count, ushort idxBaseOscil)
         {
-            return modbus_.GetOscillsList(dev, port, addMb, count, idxBaseOscil, false);
+            return modbus_.GetOscillsList(dev, port, addrMb, count, idxBaseOscil, false);
         }
 
         /// <summary>
@@ -160,15 +160,14 @@ namespace KIWIMonitor.ModbusClient
             return resArr != null ? new FileInfomations(resArr) : null;
         }
 
-        public byte[] CloseFile(DeviceItem dev, PortItem port, ushort AddrMb_, byte id)
+        public byte[] CloseFile(DeviceItem dev, PortItem port, ushort addrMb, byte id)
         {
-            var res = modbus_.CloseFile(dev, port, AddrMb_, id);
-            return res;
+            return modbus_.CloseFile(dev, port, addrMb, id);
         }
 
-        public byte[] SendRequest_fun65(DeviceItem dev, PortItem port, Modbus.MB_Functions mB_Functions, ushort addrMM, int count, byte[] val = null)
+        public byte[] SendRequest_fun65(DeviceItem dev, PortItem port, Modbus.MB_Functions mB_Functions, ushort subFunction, int count, byte[] val = null)
         {
-            return modbus_.SendRequest_fun65(dev, port, (uint)dev.ModbusAddr, mB_Functions, addrMM, count, val);
+            return modbus_.SendRequest_fun65(dev, port, (uint)dev.ModbusAddr, mB_Functions, subFunction, count, val);
         }
 
         public byte[] SendRequest(DeviceItem dev, PortItem port, ushort addr, Modbus.MB_Functions mB_Functions, ushort addrMM, int count, ushort[] val = null, bool hasManualRequest = false, string manualRequest = "")

@@ -194,7 +194,7 @@ namespace KIWIMonitor.Oscill
 
                     // The coefficient goes through float before widening, so it carries float
                     // precision into the file.
-                    double k = (float)oscillogram.signalK[sId];
+                    double k = oscillogram.signalK[sId];
 
                     double multiplier = 1;
                     // Fields: index, name, phase and circuit left empty, units, multiplier k,

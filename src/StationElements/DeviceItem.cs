@@ -456,7 +456,7 @@ namespace KIWIMonitor.StationElements
             ModbusAddr = 1;
             FacilityId = "";
             ThingId = "";
-            TypeConnection = 0;
+            TypeConnection = dRTUConnection;
 			Hint = "";
             scanDiap = new ObservableCollection<ScanDiap>();
             manualTU = new ObservableCollection<Command>();
@@ -530,8 +530,8 @@ namespace KIWIMonitor.StationElements
                     int nValue = 3;
                     if (xa.Value.IndexOf("$") >= 0)
                     {
-                        string deKrakoziabra = xa.Value.Replace("$", "0x");
-                        nValue = Convert.ToInt32(deKrakoziabra, 16);
+                        string hex = xa.Value.Replace("$", "0x");
+                        nValue = Convert.ToInt32(hex, 16);
                     }
                     else if (xa.Value.IndexOf("0x") >= 0)
                     {
@@ -606,7 +606,7 @@ namespace KIWIMonitor.StationElements
             c = 0;
             foreach (XElement xel in sTUs)
             {
-                Command sig = new Command();
+                Command command = new Command();
                 XAttribute xa;
                 // FuncCommand is hex cast to byte, so "1FF" becomes 0xFF. DataCommand, AddrCommand
                 // and AddrPassw are hex cast to ushort.
@@ -615,28 +615,28 @@ namespace KIWIMonitor.StationElements
                 {
                     int nValue = 0;
                     nValue = Convert.ToInt32(xa.Value, 16);
-                    sig.funcCommand = (byte)nValue;
+                    command.funcCommand = (byte)nValue;
                 }
                 xa = xel.Attribute("DataCommand");
                 if (xa != null)
                 {
                     int nValue = 0;
                     nValue = Convert.ToInt32(xa.Value, 16);
-                    sig.dataCommand = (ushort)nValue;
+                    command.dataCommand = (ushort)nValue;
                 }
                 xa = xel.Attribute("AddrCommand");
                 if (xa != null)
                 {
                     int nValue = 0;
                     nValue = Convert.ToInt32(xa.Value, 16);
-                    sig.addrCommand = (ushort)nValue;
+                    command.addrCommand = (ushort)nValue;
                 }
                 xa = xel.Attribute("AddrPassw");
                 if (xa != null)
                 {
                     int nValue = 0;
                     nValue = Convert.ToInt32(xa.Value, 16);
-                    sig.addrPassw = (ushort)nValue;
+                    command.addrPassw = (ushort)nValue;
                 }
                 // A value that bool.TryParse rejects leaves the default. It accepts only "true" or
                 // "false" in any letter case, with surrounding spaces allowed.
@@ -645,7 +645,7 @@ namespace KIWIMonitor.StationElements
                 {
                     bool bValue = false;
                     if (bool.TryParse(xa.Value, out bValue))
-                        sig.HasPassw = bValue;
+                        command.HasPassw = bValue;
                 }
                 // HasManualRequest and HasManualRequest0 both fill HasManualRequest0. The second
                 // is read later, so it wins when both are present.
@@ -654,27 +654,27 @@ namespace KIWIMonitor.StationElements
                 {
                     bool bValue = false;
                     if (bool.TryParse(xa.Value, out bValue))
-                        sig.HasManualRequest0 = bValue;
+                        command.HasManualRequest0 = bValue;
                 }
                 xa = xel.Attribute("HasManualRequest0");
                 if (xa != null)
                 {
                     bool bValue = false;
                     if (bool.TryParse(xa.Value, out bValue))
-                        sig.HasManualRequest0 = bValue;
+                        command.HasManualRequest0 = bValue;
                 }
                 xa = xel.Attribute("HasManualRequest1");
                 if (xa != null)
                 {
                     bool bValue = false;
                     if (bool.TryParse(xa.Value, out bValue))
-                        sig.HasManualRequest1 = bValue;
+                        command.HasManualRequest1 = bValue;
                 }
 
                 xa = xel.Attribute("RequestName");
                 if (xa != null)
                 {
-                    sig.RequestName = xa.Value.ToString();
+                    command.RequestName = xa.Value.ToString();
                 }
 
                 // ManualRequest and ManualRequest0 both fill ManualRequest0, and ManualRequest0
@@ -682,20 +682,20 @@ namespace KIWIMonitor.StationElements
                 xa = xel.Attribute("ManualRequest");
                 if (xa != null)
                 {
-                    sig.ManualRequest0 = xa.Value.ToString();
+                    command.ManualRequest0 = xa.Value.ToString();
                 }
                 xa = xel.Attribute("ManualRequest0");
                 if (xa != null)
                 {
-                    sig.ManualRequest0 = xa.Value.ToString();
+                    command.ManualRequest0 = xa.Value.ToString();
                 }
                 xa = xel.Attribute("ManualRequest1");
                 if (xa != null)
                 {
-                    sig.ManualRequest1 = xa.Value.ToString();
+                    command.ManualRequest1 = xa.Value.ToString();
                 }
                 c++;
-                stud.Add(sig);
+                stud.Add(command);
             }
             if (stud.Count() > 0)
             {
@@ -762,15 +762,15 @@ namespace KIWIMonitor.StationElements
                     opened = portref.OpenState;
                 else
                     opened = false;
-                bool opened2 = false;
+                bool anyDisconnected = false;
                 foreach (DeviceItem dev in DevicesViewModel.DevicesCollection)
                     if (dev.PortId == portId)
                         if (!dev.Connected)
-                            opened2 = true;
+                            anyDisconnected = true;
 				if (!opened)
 					return 0x00;
 				else
-					if (opened & !opened2)
+					if (opened & !anyDisconnected)
 					return 0x02;
 				else
 					return 0x01;
@@ -786,41 +786,41 @@ namespace KIWIMonitor.StationElements
 		{
 			get
 			{
-				bool xyz = false;
-                bool xyz2 = true;
+				bool anyDisconnected = false;
+                bool noneConnected = true;
 
                 foreach (DeviceItem dev in DevicesViewModel.DevicesCollection)
                     if (dev.DiagId == DiagId)
                         if (!dev.Connected)
-                            xyz = true;
+                            anyDisconnected = true;
                         else
-                            xyz2 = false;
+                            noneConnected = false;
 
-                bool zybbc = false;
+                bool anyAlarm = false;
                 foreach (DeviceItem dev in DevicesViewModel.DevicesCollection)
                     if (dev.DiagId == DiagId)
                         if (dev.IsFlagAlarm)
-                            zybbc = true;
+                            anyAlarm = true;
 
-                bool zybbc1 = false;
+                bool anyWarning = false;
                 foreach (DeviceItem dev in DevicesViewModel.DevicesCollection)
                     if (dev.DiagId == DiagId)
                         if (dev.IsFlagWarning)
-                            zybbc1 = true;
+                            anyWarning = true;
 
  
                 // The order of these tests sets the priority. Swapping two of them changes the
                 // status reported for groups with mixed states.
-                if (xyz2)
+                if (noneConnected)
                     return 0x00;
                 else
-                    if (zybbc)
+                    if (anyAlarm)
                         return 0x02;
                     else
-                        if (xyz)
+                        if (anyDisconnected)
                             return 0x01;
                         else
-                            if (zybbc1)
+                            if (anyWarning)
                                 return 0x03;
                             else
                             return 0x04;
@@ -1864,7 +1864,7 @@ namespace KIWIMonitor.StationElements
                                         // IsUpdating is set to true here, and this setter never
                                         // sets it back to false.
                                         IsUpdating = true;
-                                        TypeConnection = 1;
+                                        TypeConnection = dAgaveConnection;
                                         MainWindow.TestWebPort(port, this, true);
                                     }
 
@@ -1872,13 +1872,13 @@ namespace KIWIMonitor.StationElements
                                     if (DevicesViewModel.FacilityCollection.Count == 0)
                                     {
                                         IsUpdating = true;
-                                        TypeConnection = 0;
+                                        TypeConnection = dRTUConnection;
                                     }
                                 if (port.IsTCP)
                                     if (DevicesViewModel.FacilityCollection.Count == 0)
                                     {
                                         IsUpdating = true;
-                                        TypeConnection = 2;
+                                        TypeConnection = dTCPConnection;
                                     }
 
 
@@ -1965,7 +1965,7 @@ namespace KIWIMonitor.StationElements
             }
         }
 
-        bool isUpdatong;
+        bool isUpdating;
 
         /// <summary>
         /// Every assignment raises a notice, even when the value is unchanged.
@@ -1974,11 +1974,11 @@ namespace KIWIMonitor.StationElements
         {
             get
             {
-                return isUpdatong;
+                return isUpdating;
             }
             set
             {
-                isUpdatong = value;
+                isUpdating = value;
                 NotifyPropertyChanged("IsUpdating");
             }
         }
@@ -2004,9 +2004,9 @@ namespace KIWIMonitor.StationElements
                     NotifyPropertyChanged(FacilityIdAttributeName);
                     NotifyPropertyChanged("_ThingCollection");
                     if ((FacilityId != "") & (ThingId != "") & ((FacilityId != null) & (ThingId != null)))
-                        TypeConnection = 1;
+                        TypeConnection = dAgaveConnection;
                     else
-                        TypeConnection = 0;
+                        TypeConnection = dRTUConnection;
                 }
             }
         }
@@ -2130,9 +2130,9 @@ namespace KIWIMonitor.StationElements
                                         Signature = x.Signature;
                             }
                         }
-                        TypeConnection = 1;
+                        TypeConnection = dAgaveConnection;
                     } else
-                        TypeConnection = 0;
+                        TypeConnection = dRTUConnection;
                 }
             }
         }
@@ -3307,17 +3307,17 @@ namespace KIWIMonitor.StationElements
             xelement.SetAttributeValue(DevTypeAttributeName, Signature);
             xelement.SetAttributeValue(OscDownloadingAttributeName, OscDownloading);
             xelement.SetAttributeValue(JournalsDownloadingAttributeName, JournalsDownloading);
-            if (TypeConnection == 0)
+            if (TypeConnection == dRTUConnection)
             {
                 xelement.SetAttributeValue(ModbusAddrAttributeName, ModbusAddr);
                 xelement.SetAttributeValue(PortIdAttributeName, PortId);
             }
-            if (TypeConnection == 2)
+            if (TypeConnection == dTCPConnection)
             {
                 xelement.SetAttributeValue(ModbusAddrAttributeName, ModbusAddr);
                 xelement.SetAttributeValue(PortIdAttributeName, PortId);
             }
-            if (TypeConnection == 1)
+            if (TypeConnection == dAgaveConnection)
             {
                xelement.SetAttributeValue(FacilityIdAttributeName, FacilityId);
                 xelement.SetAttributeValue(ThingIdAttributeName, ThingId);
@@ -3356,10 +3356,10 @@ namespace KIWIMonitor.StationElements
             {
                 if (attr.Value.IndexOf("$") >= 0)
                 {
-                    string deKrakoziabra = attr.Value.Replace("$", "0x");
-                    if (deKrakoziabra.IndexOf("0x") >= 0)
+                    string hex = attr.Value.Replace("$", "0x");
+                    if (hex.IndexOf("0x") >= 0)
                     {
-                        DevType = Convert.ToInt32(deKrakoziabra, 16);
+                        DevType = Convert.ToInt32(hex, 16);
                     }
                     else
                     {
@@ -3393,9 +3393,9 @@ namespace KIWIMonitor.StationElements
             {
                 if (attr != null)
                 {
-                    bool dsds;
-                    if (bool.TryParse(attr.Value, out dsds))
-                        OscDownloading = dsds;
+                    bool downloading;
+                    if (bool.TryParse(attr.Value, out downloading))
+                        OscDownloading = downloading;
                 }
             }
 
@@ -3403,18 +3403,18 @@ namespace KIWIMonitor.StationElements
             {
                 if (attr != null)
                 {
-                    System.Guid gddgddg;
-                    if (Guid.TryParse(attr.Value, out gddgddg))
-                        Id = gddgddg;
+                    System.Guid guid;
+                    if (Guid.TryParse(attr.Value, out guid))
+                        Id = guid;
                 }
             }
             attr = xelement.Attribute(JournalsDownloadingAttributeName);
             {
                 if (attr != null)
                 {
-                    bool dsds;
-                    if (bool.TryParse(attr.Value, out dsds))
-                        JournalsDownloading = dsds;
+                    bool downloading;
+                    if (bool.TryParse(attr.Value, out downloading))
+                        JournalsDownloading = downloading;
                 }
             }
             attr = xelement.Attribute(DiagIdAttributeName);
@@ -3460,7 +3460,7 @@ namespace KIWIMonitor.StationElements
             // This applies the cloud-connection rule again. When either id is missing,
             // TypeConnection keeps whatever the PortId setter or the earlier setters left.
             if ((FacilityId != "") & (ThingId != "") & ((FacilityId != null) & (ThingId != null)))
-                TypeConnection = 1;
+                TypeConnection = dAgaveConnection;
             // A file without a parsable Guid gets a fresh one here.
             if (Id == System.Guid.Empty)
                 Id = System.Guid.NewGuid();
@@ -3473,8 +3473,7 @@ namespace KIWIMonitor.StationElements
         public int Protocol = 0;
         /// <summary>
         /// These match the TypeConnection values: 0 is serial, 1 is the cloud service addressed by
-        /// FacilityId and ThingId, and 2 is TCP. ToXElement and the PortId setter use the literal
-        /// numbers, so both must stay in step with these constants.
+        /// FacilityId and ThingId, and 2 is TCP.
         /// </summary>
         public const int dRTUConnection = 0;
         public const int dAgaveConnection = 1;
@@ -3597,9 +3596,7 @@ namespace KIWIMonitor.StationElements
                 if (Frequency != 1000 && Frequency != 1200 && Frequency != 2000 && Frequency != 2400 && Frequency != 250 && Frequency != 300 && Frequency != 500 && Frequency != 600)
                     throw new Exception("Incorrect frequency.");
 
-                // This must equal OscillogramDataOffset, because the counting loop starts here
-                // while the copy loop below starts from the constant.
-                int startrecordnum = 512;
+                int startrecordnum = OscillogramDataOffset;
                 // A record holds one word per 16 digital channels (rounded up), one word per
                 // analog channel and a trailing marker word, at 2 bytes each. Example: 16 digital
                 // and 8 analog give (1 + 8 + 1) × 2 = 20 bytes, and 0 digital with 3 analog give

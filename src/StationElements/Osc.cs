@@ -40,7 +40,7 @@ namespace KIWIMonitor.StationElements
                 offset += sizeof(UInt32);
 
                 SourceType = data[offset++];
-                oscNum = (ushort)ModbusConverter.GetWord(data, offset);
+                oscNum = ModbusConverter.GetWord(data, offset);
                 offset += sizeof(UInt16);
             }
         }

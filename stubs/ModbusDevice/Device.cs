@@ -149,7 +149,7 @@ public class Device
                 break;
             case 0x21:
                 if (!files.TryGetValue(p[0], out var file)) { status = 2; break; }
-                int off = (int)W(p, 1) << 16 | W(p, 3);
+                int off = W(p, 1) << 16 | W(p, 3);
                 data.AddRange(file.Skip(off).Take(p[5]));
                 break;
             case 0x22:
