@@ -149,7 +149,7 @@ namespace KIWIMonitor.Helpers
                     if (rslt.Length > 0)
                     {
                         Debug.Write("<-");
-                        Debug.Write((String)rslt);
+                        Debug.Write(rslt);
                     }
                 }
             }
@@ -192,7 +192,7 @@ namespace KIWIMonitor.Helpers
                                 if(!Char.IsControl((Char)buffer[i]) || Char.IsWhiteSpace((Char)buffer[i]))
                                     Debug.Write((Char)buffer[i]);
                                 else
-                                    Debug.Write((byte)buffer[i]);
+                                    Debug.Write(buffer[i]);
                             }
                             
                         

@@ -474,42 +474,42 @@ namespace KIWIMonitor.Helpers
             {
                 string colorValue = val.Replace("$", "");
                 byte i = 0;
-                string tmp = val.Replace("$", "");
+                string hexDigits = val.Replace("$", "");
                 byte A = System.Convert.ToByte("ff", 16);
                 // An 8-digit value has a leading alpha byte that is skipped; alpha plays no part
                 // in the match.
-                if (tmp.Length == 8)
+                if (hexDigits.Length == 8)
                 {
-                    A = System.Convert.ToByte(tmp.Substring(i, 2), 16);
+                    A = System.Convert.ToByte(hexDigits.Substring(i, 2), 16);
                     i += 2;
                 }
                 // Example: "$0000FF" gives B=00, G=00, R=FF, which is pure red and matches
                 // Brushes.Red.
-                B = System.Convert.ToByte(tmp.Substring(i, 2), 16);
+                B = System.Convert.ToByte(hexDigits.Substring(i, 2), 16);
                 i += 2;
-                G = System.Convert.ToByte(tmp.Substring(i, 2), 16);
+                G = System.Convert.ToByte(hexDigits.Substring(i, 2), 16);
                 i += 2;
-                R = System.Convert.ToByte(tmp.Substring(i, 2), 16);
-                System.Windows.Media.Brush backcolor = new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromArgb((byte)255, (byte)R, (byte)G, (byte)B));
+                R = System.Convert.ToByte(hexDigits.Substring(i, 2), 16);
+                System.Windows.Media.Brush backcolor = new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromArgb((byte)255, R, G, B));
                 
             }
             else if (val.IndexOf("#") >= 0)
             {
                 string colorValue = val.Replace("#", "");
                 byte i = 0;
-                string tmp = val.Replace("#", "");
+                string hexDigits = val.Replace("#", "");
                 byte A = System.Convert.ToByte("ff", 16);
-                if (tmp.Length == 8)
+                if (hexDigits.Length == 8)
                 {
-                    A = System.Convert.ToByte(tmp.Substring(i, 2), 16);
+                    A = System.Convert.ToByte(hexDigits.Substring(i, 2), 16);
                     i += 2;
                 }
-                B = System.Convert.ToByte(tmp.Substring(i, 2), 16);
+                B = System.Convert.ToByte(hexDigits.Substring(i, 2), 16);
                 i += 2;
-                G = System.Convert.ToByte(tmp.Substring(i, 2), 16);
+                G = System.Convert.ToByte(hexDigits.Substring(i, 2), 16);
                 i += 2;
-                R = System.Convert.ToByte(tmp.Substring(i, 2), 16);
-                System.Windows.Media.Brush backcolor = new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromArgb((byte)255, (byte)R, (byte)G, (byte)B));
+                R = System.Convert.ToByte(hexDigits.Substring(i, 2), 16);
+                System.Windows.Media.Brush backcolor = new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromArgb((byte)255, R, G, B));
                 
             }
             else
@@ -519,14 +519,14 @@ namespace KIWIMonitor.Helpers
                         R = 0;
                         G = 255;
                         B = 0;
-                        System.Windows.Media.Brush backcolor = new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromArgb((byte)255, (byte)R, (byte)G, (byte)B));
+                        System.Windows.Media.Brush backcolor = new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromArgb((byte)255, R, G, B));
 
                         break;
                     case "clBlack":
                         R = 0;
                         G = 0;
                         B = 0;
-                        backcolor = new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromArgb((byte)255, (byte)R, (byte)G, (byte)B));
+                        backcolor = new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromArgb((byte)255, R, G, B));
 
                         break;
 

@@ -34,8 +34,8 @@ namespace KIWIMonitor.Helpers
                 {
                     // Throws InvalidCastException when ItemsSource is not an ObservableCollection
                     // of ScanDiap, and a null ItemsSource fails here.
-                    ObservableCollection<ScanDiap> item = (ObservableCollection<ScanDiap>)lb.ItemsSource;
-                    item.Add(new ScanDiap());
+                    ObservableCollection<ScanDiap> items = (ObservableCollection<ScanDiap>)lb.ItemsSource;
+                    items.Add(new ScanDiap());
                 }));
             }
         }

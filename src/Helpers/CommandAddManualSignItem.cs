@@ -34,8 +34,8 @@ namespace KIWIMonitor.Helpers
                 {
                     // Throws InvalidCastException when ItemsSource is not an ObservableCollection
                     // of SignItem, and a null ItemsSource fails here.
-                    ObservableCollection<SignItem> item = (ObservableCollection<SignItem>)lb.ItemsSource;
-                    item.Add(new SignItem());
+                    ObservableCollection<SignItem> items = (ObservableCollection<SignItem>)lb.ItemsSource;
+                    items.Add(new SignItem());
                 }));
                 }
 

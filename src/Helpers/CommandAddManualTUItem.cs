@@ -34,8 +34,8 @@ namespace KIWIMonitor.Helpers
                 {
                     // Throws InvalidCastException when ItemsSource is not an ObservableCollection
                     // of Command, and a null ItemsSource fails here.
-                    ObservableCollection<Command> item = (ObservableCollection<Command>)lb.ItemsSource;
-                    item.Add(new Command());
+                    ObservableCollection<Command> items = (ObservableCollection<Command>)lb.ItemsSource;
+                    items.Add(new Command());
                 }));
 
 

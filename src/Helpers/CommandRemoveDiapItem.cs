@@ -38,8 +38,8 @@ namespace KIWIMonitor.Helpers
                     // disappears.
                     Dispatcher.CurrentDispatcher.BeginInvoke(new Action(() =>
                     {
-                        ObservableCollection<ScanDiap> item = (ObservableCollection<ScanDiap>)lb.ItemsSource;
-                        item.Remove(selected);
+                        ObservableCollection<ScanDiap> items = (ObservableCollection<ScanDiap>)lb.ItemsSource;
+                        items.Remove(selected);
                     }));
                 }
                 else

@@ -39,10 +39,10 @@ namespace KIWIMonitor.Helpers
                     // disappears.
                     Dispatcher.CurrentDispatcher.BeginInvoke(new Action(() =>
                     {
-                        ObservableCollection<SignItem> item = (ObservableCollection<SignItem>)lb.ItemsSource;
+                        ObservableCollection<SignItem> items = (ObservableCollection<SignItem>)lb.ItemsSource;
                         // With no selection, selected is null and Remove finds nothing, yet the
                         // message below is still shown.
-                        item.Remove(selected);
+                        items.Remove(selected);
                     }));
                 }
                 else

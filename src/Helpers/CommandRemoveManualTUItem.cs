@@ -39,10 +39,10 @@ namespace KIWIMonitor.Helpers
                     // disappears.
                     Dispatcher.CurrentDispatcher.BeginInvoke(new Action(() =>
                     {
-                        ObservableCollection<Command> item = (ObservableCollection<Command>)lb.ItemsSource;
+                        ObservableCollection<Command> items = (ObservableCollection<Command>)lb.ItemsSource;
                         // With no selection, selected is null and Remove finds nothing, yet the
                         // message below is still shown.
-                        item.Remove(selected);
+                        items.Remove(selected);
                     }));
                 }
                 else

@@ -32,7 +32,7 @@ namespace KIWIMonitor.SCADAElements
         const string DirectionIndexAttribute = "DirectionIndex";
         const string FontSizeAttribute = "FontSize";
         const string UnitsColorIndexAttribute = "UnitsColorIndex";
-        const string ValueColorABGRAttribute = "ValueColorIndex";
+        const string ValueColorIndexAttribute = "ValueColorIndex";
         const string TextAttributeName = "LabelText";
         const string UnitsAttributeName = "Units";
         const string IntervalArchEnableAttributeName = "IntervalArchEnable";
@@ -863,9 +863,9 @@ namespace KIWIMonitor.SCADAElements
             {
                 if (valueColorIndex != value)
                 {
-                    ParentEntity.NotifyPropertyChanging(ValueColorABGRAttribute);
+                    ParentEntity.NotifyPropertyChanging(ValueColorIndexAttribute);
                     valueColorIndex = value;
-                    NotifyPropertyChanged(ValueColorABGRAttribute);
+                    NotifyPropertyChanged(ValueColorIndexAttribute);
                 }
             }
         }
@@ -969,7 +969,7 @@ namespace KIWIMonitor.SCADAElements
 
             }
 
-            attribute = xelement.Attribute(ValueColorABGRAttribute);
+            attribute = xelement.Attribute(ValueColorIndexAttribute);
             if (attribute != null)
             {
                 int v;
@@ -1127,7 +1127,7 @@ namespace KIWIMonitor.SCADAElements
             // survive the int parse on load.
             xelement.SetAttributeValue(FontSizeAttribute, FontSize.ToString());
             xelement.SetAttributeValue(UnitsColorIndexAttribute, unitsColorIndex.ToString());
-            xelement.SetAttributeValue(ValueColorABGRAttribute, ValueColorIndex.ToString());
+            xelement.SetAttributeValue(ValueColorIndexAttribute, ValueColorIndex.ToString());
             xelement.SetAttributeValue(TextAttributeName, Text.ToString());
             xelement.SetAttributeValue(UnitsAttributeName, Units.ToString());
             

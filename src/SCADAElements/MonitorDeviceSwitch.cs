@@ -48,9 +48,9 @@ namespace KIWIMonitor.SCADAElements {
                     // Any device whose IdDev matches fills in the register addresses and bit
                     // numbers for its relay type. Types with an empty case keep whatever addresses
                     // and bits were set before.
-                    foreach (DeviceItem z in DevicesViewModel.DevicesCollection) {
-                        if (z.IdDev == IdDev) {
-                            switch (z.DeviceNameString) {
+                    foreach (DeviceItem device in DevicesViewModel.DevicesCollection) {
+                        if (device.IdDev == IdDev) {
+                            switch (device.DeviceNameString) {
                                 case "Лютик":
                                     // Here both bits sit in the same register: bit 7 for RPV and
                                     // bit 8 for RPO.

@@ -82,18 +82,18 @@ namespace KIWIMonitor.SCADAElements
                     // 0 or less, the width is left unchanged.
                     if (Size > 0)
                     {
-                        double o = 0;
-                        FormattedText n_text = new FormattedText(
+                        double width = 0;
+                        FormattedText formattedText = new FormattedText(
                             Hint,
                             CultureInfo.CurrentUICulture,
                             FlowDirection.LeftToRight,
                             new Typeface("Arial"),
                             Size,
                             Brushes.White);
-                        o += n_text.Width;
+                        width += formattedText.Width;
 
-                        o += Size;
-                        ((DiagramBOSViewModel)ParentEntity).Width = o + 30;
+                        width += Size;
+                        ((DiagramBOSViewModel)ParentEntity).Width = width + 30;
                     }
                 }
             }
@@ -114,18 +114,18 @@ namespace KIWIMonitor.SCADAElements
                     // skips the measurement.
                     if (Size > 0 && caption != null)
                     {
-                        double n_length = 0;
-                        FormattedText n_text = new FormattedText(
+                        double width = 0;
+                        FormattedText formattedText = new FormattedText(
                             caption,
                             CultureInfo.CurrentUICulture,
                             FlowDirection.LeftToRight,
                             new Typeface("Arial"),
                             Size,
                             Brushes.White);
-                        n_length += n_text.Width;
+                        width += formattedText.Width;
 
-                        n_length += Size;
-                        ((DiagramBOSViewModel)ParentEntity).Width = n_length + 30;
+                        width += Size;
+                        ((DiagramBOSViewModel)ParentEntity).Width = width + 30;
                     }
                 }
             }
@@ -152,18 +152,18 @@ namespace KIWIMonitor.SCADAElements
                     // one currently shown.
                     if (Size > 0)
                     {
-                        double l = 0;
-                        FormattedText l_text = new FormattedText(
+                        double width = 0;
+                        FormattedText formattedText = new FormattedText(
                             HintTrue,
                             CultureInfo.CurrentUICulture,
                             FlowDirection.LeftToRight,
                             new Typeface("Arial"),
                             Size,
                             Brushes.White);
-                        l += l_text.Width;
+                        width += formattedText.Width;
 
-                        l += Size;
-                        ((DiagramBOSViewModel)ParentEntity).Width = l + 30;
+                        width += Size;
+                        ((DiagramBOSViewModel)ParentEntity).Width = width + 30;
 
                     }
                 }
@@ -188,18 +188,18 @@ namespace KIWIMonitor.SCADAElements
 
                     if (Size > 0)
                     {
-                        double w = 0;
-                        FormattedText w_text = new FormattedText(
+                        double width = 0;
+                        FormattedText formattedText = new FormattedText(
                             HintFalse,
                             CultureInfo.CurrentUICulture,
                             FlowDirection.LeftToRight,
                             new Typeface("Arial"),
                             Size,
                             Brushes.White);
-                        w += w_text.Width;
+                        width += formattedText.Width;
 
-                        w += Size;
-                        ((DiagramBOSViewModel)ParentEntity).Width = w + 30;
+                        width += Size;
+                        ((DiagramBOSViewModel)ParentEntity).Width = width + 30;
                     }
                 }
             }
@@ -224,18 +224,18 @@ namespace KIWIMonitor.SCADAElements
 
                     if(Size > 0)
                     {
-                        double l = 0;
-                        FormattedText l_text = new FormattedText(
+                        double width = 0;
+                        FormattedText formattedText = new FormattedText(
                             CaptionTrue,
                             CultureInfo.CurrentUICulture,
                             FlowDirection.LeftToRight,
                             new Typeface("Arial"),
                             Size,
                             Brushes.White);
-                        l += l_text.Width;
+                        width += formattedText.Width;
 
-                        l += Size;
-                        ((DiagramBOSViewModel)ParentEntity).Width = l + 30;
+                        width += Size;
+                        ((DiagramBOSViewModel)ParentEntity).Width = width + 30;
                     }
                 }
             }
@@ -257,18 +257,18 @@ namespace KIWIMonitor.SCADAElements
 
                     if (Size > 0)
                     {
-                        double e = 0;
-                        FormattedText e_text = new FormattedText(
+                        double width = 0;
+                        FormattedText formattedText = new FormattedText(
                             CaptionFalse,
                             CultureInfo.CurrentUICulture,
                             FlowDirection.LeftToRight,
                             new Typeface("Arial"),
                             Size,
                             Brushes.White);
-                        e += e_text.Width;
+                        width += formattedText.Width;
 
-                        e += Size;
-                        ((DiagramBOSViewModel)ParentEntity).Width = e + 30;
+                        width += Size;
+                        ((DiagramBOSViewModel)ParentEntity).Width = width + 30;
                     }
                 }
             }
@@ -359,11 +359,11 @@ namespace KIWIMonitor.SCADAElements
             set
             {
                 // CheckHex is passed the current address alongside the text.
-                int n_hex = Utils.CheckHex(value, addrModbus);
-                if (AddrModbus != n_hex)
+                int newAddr = Utils.CheckHex(value, addrModbus);
+                if (AddrModbus != newAddr)
                 {
                     ParentEntity.NotifyPropertyChanging("AddrModbusHex");
-                    addrModbus = n_hex;
+                    addrModbus = newAddr;
                     NotifyPropertyChanged(AddrModbusAttribute);
                     NotifyPropertyChanged("AddrModbusHex");
                 }
@@ -505,101 +505,101 @@ namespace KIWIMonitor.SCADAElements
             base.FromXElement(xelement);
 
             // Malformed blink and colour values are ignored, and the defaults stay.
-            XAttribute n_attr = xelement.Attribute(BlinkModeAttribute);
-            if (n_attr != null)
+            XAttribute attribute = xelement.Attribute(BlinkModeAttribute);
+            if (attribute != null)
             {
-                if (int.TryParse(n_attr.Value, out int n_mode))
+                if (int.TryParse(attribute.Value, out int mode))
                 {
-                    BlinkMode = n_mode;
+                    BlinkMode = mode;
                 }
             }
 
-            n_attr = xelement.Attribute(FalseColorIndexAttribute);
-            if (n_attr != null)
+            attribute = xelement.Attribute(FalseColorIndexAttribute);
+            if (attribute != null)
             {
-                if (int.TryParse(n_attr.Value, out int m_color))
+                if (int.TryParse(attribute.Value, out int falseColor))
                 {
-                    FalseColorIndex = m_color;
+                    FalseColorIndex = falseColor;
                 }
             }
 
-            n_attr = xelement.Attribute(TrueColorIndexAttribute);
-            if (n_attr != null)
+            attribute = xelement.Attribute(TrueColorIndexAttribute);
+            if (attribute != null)
             {
-                if (int.TryParse(n_attr.Value, out int l_color))
+                if (int.TryParse(attribute.Value, out int trueColor))
                 {
-                    TrueColorIndex = l_color;
+                    TrueColorIndex = trueColor;
                 }
             }
 
             // A single Hint attribute seeds all six texts. The specific True/False attributes read
             // below then replace the ones they name.
-            n_attr = xelement.Attribute(HintAttribute);
-            if (n_attr != null)
+            attribute = xelement.Attribute(HintAttribute);
+            if (attribute != null)
             {
-                Hint = n_attr.Value;
-                Caption = n_attr.Value;
-                HintTrue = n_attr.Value;
-                CaptionTrue = n_attr.Value;
-                HintFalse = n_attr.Value;
-                CaptionFalse = n_attr.Value;
+                Hint = attribute.Value;
+                Caption = attribute.Value;
+                HintTrue = attribute.Value;
+                CaptionTrue = attribute.Value;
+                HintFalse = attribute.Value;
+                CaptionFalse = attribute.Value;
             }
 
-            n_attr = xelement.Attribute(HintTrueAttribute);
-            if (n_attr != null)
+            attribute = xelement.Attribute(HintTrueAttribute);
+            if (attribute != null)
             {
-                HintTrue = n_attr.Value;
+                HintTrue = attribute.Value;
             }
 
             // HintFalse also sets the shown hint, because the element has not received a value yet
             // and Value starts false.
-            n_attr = xelement.Attribute(HintFalseAttribute);
-            if (n_attr != null)
+            attribute = xelement.Attribute(HintFalseAttribute);
+            if (attribute != null)
             {
-                HintFalse = n_attr.Value;
-                Hint = n_attr.Value;
+                HintFalse = attribute.Value;
+                Hint = attribute.Value;
             }
 
-            n_attr = xelement.Attribute(CaptionTrueAttribute);
-            if (n_attr != null)
+            attribute = xelement.Attribute(CaptionTrueAttribute);
+            if (attribute != null)
             {
-                CaptionTrue = n_attr.Value;
+                CaptionTrue = attribute.Value;
             }
 
             // For the same reason, CaptionFalse also becomes the shown caption.
-            n_attr = xelement.Attribute(CaptionFalseAttribute);
-            if (n_attr != null)
+            attribute = xelement.Attribute(CaptionFalseAttribute);
+            if (attribute != null)
             {
-                CaptionFalse = n_attr.Value;
-                Caption = n_attr.Value;
+                CaptionFalse = attribute.Value;
+                Caption = attribute.Value;
             }
 
             // Unlike the colour values, a non-numeric IdDev, BitModbus or Size throws a
             // FormatException from int.Parse, and loading stops at that attribute.
-            n_attr = xelement.Attribute(IdDevAttribute);
-            if (n_attr != null)
+            attribute = xelement.Attribute(IdDevAttribute);
+            if (attribute != null)
             {
-                IdDev = int.Parse(n_attr.Value);
+                IdDev = int.Parse(attribute.Value);
             }
 
-            n_attr = xelement.Attribute(BitModbusAttribute);
-            if (n_attr != null)
+            attribute = xelement.Attribute(BitModbusAttribute);
+            if (attribute != null)
             {
-                BitModbus = int.Parse(n_attr.Value);
+                BitModbus = int.Parse(attribute.Value);
             }
 
             // The address goes through AddrModbusHex, so it is stored in "0x…" form and parsed by
             // CheckHex.
-            n_attr = xelement.Attribute(AddrModbusAttribute);
-            if (n_attr != null)
+            attribute = xelement.Attribute(AddrModbusAttribute);
+            if (attribute != null)
             {
-                AddrModbusHex = n_attr.Value;
+                AddrModbusHex = attribute.Value;
             }
 
-            n_attr = xelement.Attribute(SizeAttribute);
-            if (n_attr != null)
+            attribute = xelement.Attribute(SizeAttribute);
+            if (attribute != null)
             {
-                Size = int.Parse(n_attr.Value);
+                Size = int.Parse(attribute.Value);
             }
         }
 

@@ -414,10 +414,10 @@ namespace KIWIMonitor.SCADAElements
             var attribute = xelement.Attribute("DirectionIndex");
             if (attribute != null)
             {
-                int tmpint;
-                if (int.TryParse(attribute.Value, out tmpint))
+                int direction;
+                if (int.TryParse(attribute.Value, out direction))
                 {
-                    DirectionIndex = tmpint;
+                    DirectionIndex = direction;
                 }
             }
             attribute = xelement.Attribute("IdDev");

@@ -184,11 +184,11 @@ namespace KIWIMonitor.SCADAElements
             get => "0x" + addrModbusState.ToString("X4");
             set
             {
-                var tempModbus = Utils.CheckHex(value, addrModbusState);
-                if (AddrModbusState != tempModbus)
+                var newAddr = Utils.CheckHex(value, addrModbusState);
+                if (AddrModbusState != newAddr)
                 {
                     ParentEntity.NotifyPropertyChanging("AddrModbusStateHex");
-                    addrModbusState = tempModbus; NotifyPropertyChanged("AddrModbusState"); NotifyPropertyChanged("AddrModbusStateHex");
+                    addrModbusState = newAddr; NotifyPropertyChanged("AddrModbusState"); NotifyPropertyChanged("AddrModbusStateHex");
                 }
             }
         }
@@ -314,9 +314,9 @@ namespace KIWIMonitor.SCADAElements
             var valueDataR = dev.regdatar[addr_Modbus];
             var value = ((((valueDataR >> bitModbus) & 0x01) == 1) ? true : false) ^ ((Device as DiagramSOPTContactorViewModel).Attributes as SOPTContactor).StateInverse;
 
-            var num = ((Device as DiagramSOPTContactorViewModel).Attributes as SOPTContactor).SourceTypeState;
-            if (num == 0) (((Device as DiagramSOPTContactorViewModel).Attributes as SOPTContactor)).State = false;
-            else if (num == 1) (((Device as DiagramSOPTContactorViewModel).Attributes as SOPTContactor)).State = true;
+            var sourceType = ((Device as DiagramSOPTContactorViewModel).Attributes as SOPTContactor).SourceTypeState;
+            if (sourceType == 0) (((Device as DiagramSOPTContactorViewModel).Attributes as SOPTContactor)).State = false;
+            else if (sourceType == 1) (((Device as DiagramSOPTContactorViewModel).Attributes as SOPTContactor)).State = true;
             else ((Device as DiagramSOPTContactorViewModel).Attributes as SOPTContactor).State = value;
 
         }

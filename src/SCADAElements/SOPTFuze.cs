@@ -193,11 +193,11 @@ namespace KIWIMonitor.SCADAElements
                 // Utils.CheckHex receives the current address as its second argument. The setter
                 // then stores whatever it returns, and an unchanged result raises no
                 // notifications.
-                var tempModbus = Utils.CheckHex(value, addrModbusState);
-                if (AddrModbusState != tempModbus)
+                var newAddr = Utils.CheckHex(value, addrModbusState);
+                if (AddrModbusState != newAddr)
                 {
                     ParentEntity.NotifyPropertyChanging("AddrModbusStateHex");
-                    addrModbusState = tempModbus;                    NotifyPropertyChanged("AddrModbusState");                    NotifyPropertyChanged("AddrModbusStateHex");
+                    addrModbusState = newAddr;                    NotifyPropertyChanged("AddrModbusState");                    NotifyPropertyChanged("AddrModbusStateHex");
                 }
             }
         }
@@ -281,11 +281,11 @@ namespace KIWIMonitor.SCADAElements
             get => "0x" + addrModbusAlarm.ToString("X4");
             set
             {
-                var tempModbus = Utils.CheckHex(value, addrModbusAlarm);
-                if (AddrModbusAlarm != tempModbus)
+                var newAddr = Utils.CheckHex(value, addrModbusAlarm);
+                if (AddrModbusAlarm != newAddr)
                 {
                     ParentEntity.NotifyPropertyChanging("AddrModbusAlarmHex");
-                    addrModbusAlarm = tempModbus;
+                    addrModbusAlarm = newAddr;
                     NotifyPropertyChanged("AddrModbusAlarm");
                     NotifyPropertyChanged("AddrModbusAlarmHex");
                 }
@@ -426,9 +426,9 @@ namespace KIWIMonitor.SCADAElements
             // with bit 2 gives (0x14 >> 2) & 1 = 1, so the value is true.
             var value = ((((valueDataR >> bitModbus) & 0x01) == 1) ? true : false) ^ ((Device as DiagramSOPTFuzeViewModel).Attributes as SOPTFuze).StateInverse;
 
-            var num = ((Device as DiagramSOPTFuzeViewModel).Attributes as SOPTFuze).SourceTypeState;
-            if (num == 0) (((Device as DiagramSOPTFuzeViewModel).Attributes as SOPTFuze)).State = false;
-            else if (num == 1) (((Device as DiagramSOPTFuzeViewModel).Attributes as SOPTFuze)).State = true;
+            var sourceType = ((Device as DiagramSOPTFuzeViewModel).Attributes as SOPTFuze).SourceTypeState;
+            if (sourceType == 0) (((Device as DiagramSOPTFuzeViewModel).Attributes as SOPTFuze)).State = false;
+            else if (sourceType == 1) (((Device as DiagramSOPTFuzeViewModel).Attributes as SOPTFuze)).State = true;
             else ((Device as DiagramSOPTFuzeViewModel).Attributes as SOPTFuze).State = value;
 
             addr_Modbus = ((Device as DiagramSOPTFuzeViewModel).Attributes as SOPTFuze).AddrModbusAlarm;
@@ -439,9 +439,9 @@ namespace KIWIMonitor.SCADAElements
             valueDataR = dev.regdatar[addr_Modbus];
             value = (((valueDataR >> bitModbus) & 0x01) == 1) ? true : false;
 
-            var numy = ((Device as DiagramSOPTFuzeViewModel).Attributes as SOPTFuze).SourceTypeAlarm;
-            if (numy == 0) (((Device as DiagramSOPTFuzeViewModel).Attributes as SOPTFuze)).Alarm = false;
-            else if (numy == 1) (((Device as DiagramSOPTFuzeViewModel).Attributes as SOPTFuze)).Alarm = true;
+            var sourceTypeAlarmValue = ((Device as DiagramSOPTFuzeViewModel).Attributes as SOPTFuze).SourceTypeAlarm;
+            if (sourceTypeAlarmValue == 0) (((Device as DiagramSOPTFuzeViewModel).Attributes as SOPTFuze)).Alarm = false;
+            else if (sourceTypeAlarmValue == 1) (((Device as DiagramSOPTFuzeViewModel).Attributes as SOPTFuze)).Alarm = true;
             else ((Device as DiagramSOPTFuzeViewModel).Attributes as SOPTFuze).Alarm = value;
 
         }

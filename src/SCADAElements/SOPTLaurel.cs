@@ -827,9 +827,7 @@ namespace KIWIMonitor.SCADAElements
             b1[1] = (byte)(dev.regdatar[addr] >> 8);
             b1[2] = (byte)(dev.regdatar[addr + 1] & 0xFF);
             b1[3] = (byte)(dev.regdatar[addr + 1] >> 8);
-            // BitConverter.ToSingle already returns a float, so Convert.ToSingle returns the same
-            // value unchanged.
-            var a1 = Convert.ToSingle(BitConverter.ToSingle(b1, 0));
+            var a1 = BitConverter.ToSingle(b1, 0);
 
             (((DiagramSOPTLaurelViewModel)Device).Attributes as SOPTLaurel).Value_Uin = a1.ToString(format) + " В";
 
@@ -841,7 +839,7 @@ namespace KIWIMonitor.SCADAElements
             b2[1] = (byte)(dev.regdatar[addr] >> 8);
             b2[2] = (byte)(dev.regdatar[addr + 1] & 0xFF);
             b2[3] = (byte)(dev.regdatar[addr + 1] >> 8);
-            var a2 = Convert.ToSingle(BitConverter.ToSingle(b2, 0));
+            var a2 = BitConverter.ToSingle(b2, 0);
 
             (((DiagramSOPTLaurelViewModel)Device).Attributes as SOPTLaurel).Value_Uout = a2.ToString(format) + " В";
 
@@ -853,7 +851,7 @@ namespace KIWIMonitor.SCADAElements
             b3[1] = (byte)(dev.regdatar[addr] >> 8);
             b3[2] = (byte)(dev.regdatar[addr + 1] & 0xFF);
             b3[3] = (byte)(dev.regdatar[addr + 1] >> 8);
-            var a3 = Convert.ToSingle(BitConverter.ToSingle(b3, 0));
+            var a3 = BitConverter.ToSingle(b3, 0);
 
             (((DiagramSOPTLaurelViewModel)Device).Attributes as SOPTLaurel).Value_Iout = a3.ToString(format) + " А";
 
@@ -865,7 +863,7 @@ namespace KIWIMonitor.SCADAElements
             b4[1] = (byte)(dev.regdatar[addr] >> 8);
             b4[2] = (byte)(dev.regdatar[addr + 1] & 0xFF);
             b4[3] = (byte)(dev.regdatar[addr + 1] >> 8);
-            var a4 = Convert.ToSingle(BitConverter.ToSingle(b4, 0));
+            var a4 = BitConverter.ToSingle(b4, 0);
 
             (((DiagramSOPTLaurelViewModel)Device).Attributes as SOPTLaurel).Value_Tmax = a4.ToString(format) + " °C";
         }

@@ -206,7 +206,7 @@ namespace KIWIMonitor.ViewModels
             // tree are dropped.
             foreach (Metric metric in metrics)
             {
-                bool bb = false;
+                bool alreadyInTree = false;
                 foreach (Metric sch in schemes)
                 {
                     foreach (Metric mt in sch.Metrics)
@@ -216,17 +216,17 @@ namespace KIWIMonitor.ViewModels
                             foreach (Metric t in mt.Metrics)
                                 if (t.guid == metric.guid)
                                 {
-                                    bb = true;
+                                    alreadyInTree = true;
                                 }
                         }
                     }
                 }
 
-                if (!bb)
+                if (!alreadyInTree)
                 {
-                    Metric gg = getDevMetricByGuid(metric.GuidDev);
-                    if (gg != null)
-                        gg.Metrics.Add(metric);
+                    Metric device = getDevMetricByGuid(metric.GuidDev);
+                    if (device != null)
+                        device.Metrics.Add(metric);
                 }
             }
 

@@ -205,81 +205,81 @@ namespace KIWIMonitor.ViewModels
             // current value, for example FontSize 10 from the constructor.
             base.FromXElement(xelement);
 
-            var XAttributes1 = xelement.Attribute("PortId");
-            if (XAttributes1 != null)
+            var attribute = xelement.Attribute("PortId");
+            if (attribute != null)
             {
                 int val;
-                if (int.TryParse(XAttributes1.Value, out val))
+                if (int.TryParse(attribute.Value, out val))
                 {
                     PortId = val;
                 }
             }
 
-            XAttributes1 = xelement.Attribute(TextColorIndexAttributeName);
-            if (XAttributes1 != null)
+            attribute = xelement.Attribute(TextColorIndexAttributeName);
+            if (attribute != null)
             {
                 int val;
-                if (int.TryParse(XAttributes1.Value, out val))
+                if (int.TryParse(attribute.Value, out val))
                 {
                     TextColorIndex = val;
                 }
             }
 
-            XAttributes1 = xelement.Attribute(TextDirectionIndexAttributeName);
-            if (XAttributes1 != null)
+            attribute = xelement.Attribute(TextDirectionIndexAttributeName);
+            if (attribute != null)
             {
                 int val;
-                if (int.TryParse(XAttributes1.Value, out val))
+                if (int.TryParse(attribute.Value, out val))
                 {
                     TextDirectionIndex = val;
                 }
             }
 
-            XAttributes1 = xelement.Attribute(FontSizeAttributeName);
-            if (XAttributes1 != null)
+            attribute = xelement.Attribute(FontSizeAttributeName);
+            if (attribute != null)
             {
                 double val;
-                if (double.TryParse(XAttributes1.Value, out val))
+                if (double.TryParse(attribute.Value, out val))
                 {
                     FontSize = val;
                 }
             }
 
-            XAttributes1 = xelement.Attribute(FontNameAttributeName);
-            if (XAttributes1 != null)
+            attribute = xelement.Attribute(FontNameAttributeName);
+            if (attribute != null)
             {
                 // The name is taken as written, even an empty one, and is not checked against
                 // FontNameList.
-                FontName = XAttributes1.Value;
+                FontName = attribute.Value;
             }
 
-            XAttributes1 = xelement.Attribute(IsBoldAttributeName);
-            if (XAttributes1 != null)
+            attribute = xelement.Attribute(IsBoldAttributeName);
+            if (attribute != null)
             {
                 bool val;
                 // bool.TryParse ignores case, so it reads the True and False that bool.ToString
                 // writes in ToXElement.
-                if (bool.TryParse(XAttributes1.Value, out val))
+                if (bool.TryParse(attribute.Value, out val))
                 {
                     IsBold = val;
                 }
             }
 
-            XAttributes1 = xelement.Attribute(IsItalicAttributeName);
-            if (XAttributes1 != null)
+            attribute = xelement.Attribute(IsItalicAttributeName);
+            if (attribute != null)
             {
                 bool val;
-                if (bool.TryParse(XAttributes1.Value, out val))
+                if (bool.TryParse(attribute.Value, out val))
                 {
                     IsItalic = val;
                 }
             }
 
-            XAttributes1 = xelement.Attribute(IsUnderlineAttributeName);
-            if (XAttributes1 != null)
+            attribute = xelement.Attribute(IsUnderlineAttributeName);
+            if (attribute != null)
             {
                 bool val;
-                if (bool.TryParse(XAttributes1.Value, out val))
+                if (bool.TryParse(attribute.Value, out val))
                 {
                     IsUnderline = val;
                 }

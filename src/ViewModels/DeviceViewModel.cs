@@ -151,9 +151,7 @@ namespace KIWIMonitor.ViewModels
         public string GetAttribute(string name)
         {
             XElement xelement = ToXElement();
-            var result = xelement.Attribute(name).Value;
-
-            return result;
+            return xelement.Attribute(name).Value;
         }
 
         public DiagramViewModel GetDiagram(string diagramId)
@@ -208,8 +206,7 @@ namespace KIWIMonitor.ViewModels
                 {
                     // Minor counts hundredths. Major 2 and Minor 5 give 2.05, and "V1.5" also
                     // gives 1.05. Minor 123 carries over, so Major 1 gives 2.23.
-                    double result = (Major + (Minor / 100.0));
-                    return result;
+                    return (Major + (Minor / 100.0));
                 }
             }
 

@@ -179,12 +179,12 @@ namespace KIWIMonitor.ViewModels
         public static PortItem GetPortItemByPortId(int id)
         {
             PortItem item = DefaultPort;
-            foreach (var device in PortsCollection)
+            foreach (var port in PortsCollection)
             {
                 // Ports are matched by their Group number, not by COM name.
-                if (device.Group == id)
+                if (port.Group == id)
                 {
-                    return device;
+                    return port;
                 }
             }
             return item;
@@ -373,10 +373,10 @@ namespace KIWIMonitor.ViewModels
         {
             // For example, 081.5.0 gives LAUREL-12. An unknown signature gives Неизвестно.
             string defName = "Неизвестно";
-            foreach (var name in SignatureCollection)
+            foreach (var sign in SignatureCollection)
             {
-                if (name.Signature == signature)
-                    return name.Name;
+                if (sign.Signature == signature)
+                    return sign.Name;
             }
             return defName;
         }

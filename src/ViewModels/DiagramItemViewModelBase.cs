@@ -218,8 +218,7 @@ namespace KIWIMonitor.ViewModels
         /// </summary>
         public static DiagramItemViewModelBase CreateIncomplete(XElement xelement, DiagramViewModel parentDiagram)
         {
-            var item = CreateByName(xelement.Name.ToString(), parentDiagram);
-            return item;
+            return CreateByName(xelement.Name.ToString(), parentDiagram);
         }
 
         protected virtual void OnDiagramItemPropertyChangingEvent(DiagramItemPropertyChangingEventArgs e)

@@ -263,7 +263,7 @@ namespace KIWIMonitor.ViewModels
         {
 
             // Falls back to DefaultDiag when no diagram in PublicDiagramCollection has this Id.
-            DiagramViewModel retult = DiagramViewModel.DefaultDiag;
+            DiagramViewModel result = DiagramViewModel.DefaultDiag;
             foreach (DiagramViewModel item in DeviceViewModel.PublicDiagramCollection)
             {
                 if (item.Id == id)
@@ -271,7 +271,7 @@ namespace KIWIMonitor.ViewModels
                     return item;
                 }
             }
-            return retult;
+            return result;
         }
 
 
@@ -672,10 +672,10 @@ namespace KIWIMonitor.ViewModels
         {
             // Items are snapshotted before clearing. If AnewCheckAllSignals throws, the snapshot
             // is put back and a generic exception replaces the original one.
-            var temp = new ObservableCollection<DiagramItemViewModelBase>();
+            var oldItems = new ObservableCollection<DiagramItemViewModelBase>();
             foreach (var item in this.Items)
             {
-                temp.Add(item);
+                oldItems.Add(item);
             }
             this.Items.Clear();
 
@@ -688,7 +688,7 @@ namespace KIWIMonitor.ViewModels
             catch
             {
                 this.Items.Clear();
-                foreach (var item in temp)
+                foreach (var item in oldItems)
                 {
                     this.Items.Add(item);
                 }
@@ -703,7 +703,7 @@ namespace KIWIMonitor.ViewModels
             // the command left in Items. Undoing the update therefore takes two steps.
             var delaction = new DiagramActionUnit() { Type = DiagramActionType.Delete, Old = new List<XElement>() };
             var addaction = new DiagramActionUnit() { Type = DiagramActionType.Add, New = new List<XElement>() };
-            foreach (var item in temp)
+            foreach (var item in oldItems)
             {
                 delaction.Old.Add(item.ToXElement());
             }
@@ -965,8 +965,7 @@ namespace KIWIMonitor.ViewModels
             if (!(item is null))
             {
                 var itemList = new List<DiagramItemViewModelBase>() { item };
-                bool checkResult = this.CheckOverlayElementsToDrag(itemList);
-                if (checkResult)
+                if (this.CheckOverlayElementsToDrag(itemList))
                 {
                     item.Parent = this;
 
@@ -1050,7 +1049,7 @@ namespace KIWIMonitor.ViewModels
             // low indices and selected ones the top indices, each keeping its relative order.
             // Example: 5 items with 2 selected gives the others 0, 1, 2 and the selected 3, 4.
             // Every item's old state is recorded because any index may change.
-            List<DiagramItemViewModelBase> orderList = this.Items.Cast<DiagramItemViewModelBase>().OrderBy(
+            List<DiagramItemViewModelBase> orderList = this.Items.OrderBy(
                 item => item.ZIndex).Select(item => item).ToList();
 
             int i = 0;
@@ -1379,9 +1378,9 @@ namespace KIWIMonitor.ViewModels
             // ends. The item under the cursor is kept separately to tell whether anything moved.
             this._draggableItemUnderCursor = item.ToXElement();
             this._draggableItems.Clear();
-            foreach (DiagramItemViewModelBase temp in this.SelectedItems)
+            foreach (DiagramItemViewModelBase selectedItem in this.SelectedItems)
             {
-                this._draggableItems.Add(temp.ToXElement());
+                this._draggableItems.Add(selectedItem.ToXElement());
             }
         }
 
@@ -1399,11 +1398,11 @@ namespace KIWIMonitor.ViewModels
             // The start snapshot is rebuilt into a temporary view model only to compare geometry.
             // If Left, Top, Width and Height are exactly equal, no history entry is made and the
             // method returns true.
-            var _draggableItem = DiagramItemViewModelBase.Create(this._draggableItemUnderCursor, this) as DiagramEntityViewModel;
-            if (_draggableItem.Left == item.Left &&
-                _draggableItem.Top == item.Top &&
-                _draggableItem.Width == item.Width &&
-                _draggableItem.Height == item.Height)
+            var startItem = DiagramItemViewModelBase.Create(this._draggableItemUnderCursor, this) as DiagramEntityViewModel;
+            if (startItem.Left == item.Left &&
+                startItem.Top == item.Top &&
+                startItem.Width == item.Width &&
+                startItem.Height == item.Height)
             {
                 return true;
             }
@@ -1414,10 +1413,10 @@ namespace KIWIMonitor.ViewModels
 
 
             // Регистрируем старый набор свойств
-            foreach (var temp in this._draggableItems)
+            foreach (var snapshot in this._draggableItems)
             {
                 // New stays empty here; Undo fills it.
-                unit.Old.Add(temp);
+                unit.Old.Add(snapshot);
             }
 
             // основной метод
@@ -1426,8 +1425,7 @@ namespace KIWIMonitor.ViewModels
 
             ((MainWindow)System.Windows.Application.Current.MainWindow).currdata.HasUnsavedData = true;
 
-            bool checkResult = this.CheckOverlayElementsToDrag(this.SelectedItems);
-            if (!checkResult)
+            if (!this.CheckOverlayElementsToDrag(this.SelectedItems))
             {
                 // An Undo right after FixAction reverts the entry just recorded.
                 this.Undo();
@@ -1446,8 +1444,7 @@ namespace KIWIMonitor.ViewModels
             bool checkResult = true;
             if (this.SelectedItems.Count != 0)
             {
-                DiagramEntityViewModel temp = this.SelectedItems[0] as DiagramEntityViewModel;
-                if (temp.Height != oldHeight)
+                if ((this.SelectedItems[0] as DiagramEntityViewModel).Height != oldHeight)
                 {
                     checkResult = true;
                 }
@@ -1503,9 +1500,9 @@ namespace KIWIMonitor.ViewModels
                     // Properties entries are recorded with an empty New list. The item's current
                     // XML is captured here, before Old is restored, so Redo has a state to
                     // reapply.
-                    foreach (var temp in unit.Old)
+                    foreach (var oldElement in unit.Old)
                     {
-                        var item = this.GetItem(new Guid(temp.Attribute(DiagramViewModel.IdAttributeName).Value));
+                        var item = this.GetItem(new Guid(oldElement.Attribute(DiagramViewModel.IdAttributeName).Value));
                         unit.New.Add(item.ToXElement());
                     }
                     this.DoModification(unit.Old);
@@ -1603,22 +1600,22 @@ namespace KIWIMonitor.ViewModels
 
             foreach (var item in this._pasteListElementsVM)
             {
-                // cloneditem is the preview view model itself, not a copy. It gets a fresh Id
+                // pasteditem is the preview view model itself, not a copy. It gets a fresh Id
                 // because clipboard elements carry the Ids of their source items. The old-to-new
                 // map lets ParentId links inside the pasted group follow the new Ids.
-                var cloneditem = item;
+                var pasteditem = item;
 
-                var oldid = cloneditem.Id;
+                var oldid = pasteditem.Id;
                 var newid = Guid.NewGuid();
-                cloneditem.Id = newid;
+                pasteditem.Id = newid;
                 newids[oldid] = newid;
 
-                cloneditem.Left = cloneditem.Left + xclick;
-                cloneditem.Top = cloneditem.Top + yclick;
+                pasteditem.Left = pasteditem.Left + xclick;
+                pasteditem.Top = pasteditem.Top + yclick;
 
-                if (ExecuteAddItemCommandWithResult(cloneditem))
+                if (ExecuteAddItemCommandWithResult(pasteditem))
                 {
-                    newitems.Add(cloneditem);
+                    newitems.Add(pasteditem);
                 }
                 else
                 {
@@ -1673,9 +1670,9 @@ namespace KIWIMonitor.ViewModels
         /// <summary>
         /// метод проверки элементов на предмет выхода за границу схемы при перетаскивании и добавлении
         /// </summary>
-        /// <param name="SelectItemsFunc">список выбранных объектов на форме схемы</param>
+        /// <param name="items">список выбранных объектов на форме схемы</param>
         /// <returns>true, если координаты объекта не исчезают при вставке</returns>
-        private bool CheckOverlayElementsToDrag(List<DiagramItemViewModelBase> SelectItemsFunc)
+        private bool CheckOverlayElementsToDrag(List<DiagramItemViewModelBase> items)
         {
             return true;
 
@@ -1684,18 +1681,18 @@ namespace KIWIMonitor.ViewModels
         /// <summary>
         /// метод сдвига вставляемых элементов на заданное смещение
         /// </summary>
-        /// <param name="SelectItemsFunc">список выбранных объектов на форме схемы</param>
+        /// <param name="items">список выбранных объектов на форме схемы</param>
         /// <param name="Xclick">смещение по оси X</param>
         /// <param name="Yclick">смещение по оси Y</param>
         /// <returns>true, если координаты объекта не исчезают при вставке</returns>
-        private bool CheckOverlayElementsToPaste(List<DiagramEntityViewModel> SelectItemsFunc, double Xclick, double Yclick)
+        private bool CheckOverlayElementsToPaste(List<DiagramEntityViewModel> items, double Xclick, double Yclick)
         {
             int t = 0;
-            while (t < SelectItemsFunc.Count)
+            while (t < items.Count)
             {
                 try
                 {
-                    DiagramEntityViewModel item = SelectItemsFunc[t];
+                    DiagramEntityViewModel item = items[t];
                     item.Left += Xclick;
                     item.Top += Yclick;
                 }
@@ -1972,28 +1969,28 @@ namespace KIWIMonitor.ViewModels
 
 
 
-                    PastePreview tempelement = new PastePreview();
+                    PastePreview preview = new PastePreview();
                     double windowX, windowY;
                     Utils.BindingToCursorCoordinate(out windowX, out windowY);
                     if (_pasteListElementsVM.Count > 0)
                     {
-                        tempelement.Width = _pasteListElementsVM[0].Left + _pasteListElementsVM[0].Width;
-                        tempelement.Height = _pasteListElementsVM[0].Top + _pasteListElementsVM[0].Height;
+                        preview.Width = _pasteListElementsVM[0].Left + _pasteListElementsVM[0].Width;
+                        preview.Height = _pasteListElementsVM[0].Top + _pasteListElementsVM[0].Height;
                     }
                     // The preview copies the editor canvas transform, so it is drawn at the
                     // editor's zoom.
-                    tempelement.LayoutTransform = ((MainWindow)System.Windows.Application.Current.MainWindow).CurrentEditor.DiagramEditorZoomBox.EditorCanvas.LayoutTransform;
-                    List<DiagramItemViewModelBase> tempelementItems = new List<DiagramItemViewModelBase>();
+                    preview.LayoutTransform = ((MainWindow)System.Windows.Application.Current.MainWindow).CurrentEditor.DiagramEditorZoomBox.EditorCanvas.LayoutTransform;
+                    List<DiagramItemViewModelBase> previewItems = new List<DiagramItemViewModelBase>();
                     foreach (var item in _pasteListElementsVM)
                     {
-                        tempelement.Width = Math.Max(tempelement.Width, item.Left + item.Width);
-                        tempelement.Height = Math.Max(tempelement.Height, item.Top + item.Height);
-                        tempelementItems.Add(item);
+                        preview.Width = Math.Max(preview.Width, item.Left + item.Width);
+                        preview.Height = Math.Max(preview.Height, item.Top + item.Height);
+                        previewItems.Add(item);
                     }
                     // The width reaches the rightmost item edge plus one grid cell; the height
                     // reaches the lowest bottom edge.
-                    tempelement.Width = tempelement.Width + GridCellWidth;
-                    tempelement.DataContext = tempelementItems;
+                    preview.Width = preview.Width + GridCellWidth;
+                    preview.DataContext = previewItems;
 
                     // The window is borderless, transparent, topmost and not hit-testable, so
                     // mouse input passes through to the editor. DeletePastePreview closes it.
@@ -2007,7 +2004,7 @@ namespace KIWIMonitor.ViewModels
                         SizeToContent = SizeToContent.WidthAndHeight,
                         Topmost = true,
                         ShowInTaskbar = false,
-                        Content = tempelement
+                        Content = preview
                     };
                     // The window is placed at the cursor coordinates returned by
                     // Utils.BindingToCursorCoordinate.
@@ -2107,24 +2104,24 @@ namespace KIWIMonitor.ViewModels
                     }
 
 
-                    PastePreview tempelement = new PastePreview();
+                    PastePreview preview = new PastePreview();
                     double windowX, windowY;
                     Utils.BindingToCursorCoordinate(out windowX, out windowY);
                     if (_pasteListElementsVM.Count > 0)
                     {
-                        tempelement.Width = _pasteListElementsVM[0].Left + _pasteListElementsVM[0].Width;
-                        tempelement.Height = _pasteListElementsVM[0].Top + _pasteListElementsVM[0].Height;
+                        preview.Width = _pasteListElementsVM[0].Left + _pasteListElementsVM[0].Width;
+                        preview.Height = _pasteListElementsVM[0].Top + _pasteListElementsVM[0].Height;
                     }
-                    tempelement.LayoutTransform = ((MainWindow)System.Windows.Application.Current.MainWindow).CurrentEditor.DiagramEditorZoomBox.EditorCanvas.LayoutTransform;
-                    List<DiagramItemViewModelBase> tempelementItems = new List<DiagramItemViewModelBase>();
+                    preview.LayoutTransform = ((MainWindow)System.Windows.Application.Current.MainWindow).CurrentEditor.DiagramEditorZoomBox.EditorCanvas.LayoutTransform;
+                    List<DiagramItemViewModelBase> previewItems = new List<DiagramItemViewModelBase>();
                     foreach (var item in _pasteListElementsVM)
                     {
-                        tempelement.Width = Math.Max(tempelement.Width, item.Left + item.Width);
-                        tempelement.Height = Math.Max(tempelement.Height, item.Top + item.Height);
-                        tempelementItems.Add(item);
+                        preview.Width = Math.Max(preview.Width, item.Left + item.Width);
+                        preview.Height = Math.Max(preview.Height, item.Top + item.Height);
+                        previewItems.Add(item);
                     }
-                    tempelement.Width = tempelement.Width + GridCellWidth;
-                    tempelement.DataContext = tempelementItems;
+                    preview.Width = preview.Width + GridCellWidth;
+                    preview.DataContext = previewItems;
 
                     this.pastePreviewWindow = new Window()
                     {
@@ -2136,7 +2133,7 @@ namespace KIWIMonitor.ViewModels
                         SizeToContent = SizeToContent.WidthAndHeight,
                         Topmost = true,
                         ShowInTaskbar = false,
-                        Content = tempelement
+                        Content = preview
                     };
                     this.pastePreviewWindow.Left = windowX;
                     this.pastePreviewWindow.Top = windowY;
@@ -2216,9 +2213,9 @@ namespace KIWIMonitor.ViewModels
                 return;
             }
             DiagramItemViewModelBase item;
-            foreach (XElement temp in list)
+            foreach (XElement element in list)
             {
-                item = this.GetItem(new Guid(temp.Attribute(IdAttributeName).Value));
+                item = this.GetItem(new Guid(element.Attribute(IdAttributeName).Value));
                 this.Items.Remove(item);
             }
         }
@@ -2234,9 +2231,9 @@ namespace KIWIMonitor.ViewModels
                 return;
             }
             DiagramItemViewModelBase item;
-            foreach (XElement temp in list)
+            foreach (XElement element in list)
             {
-                item = DiagramItemViewModelBase.Create(temp, this);
+                item = DiagramItemViewModelBase.Create(element, this);
                 item.DiagramItemPropertyChangingEvent += this.HandleDiagramItemPropertyChangingEvent;
                 this.Items.Add(item);
             }
@@ -2255,11 +2252,11 @@ namespace KIWIMonitor.ViewModels
                 return;
             }
             DiagramItemViewModelBase item;
-            foreach (XElement temp in list)
+            foreach (XElement element in list)
             {
-                item = this.GetItem(new Guid(temp.Attribute(DiagramViewModel.IdAttributeName).Value));
+                item = this.GetItem(new Guid(element.Attribute(DiagramViewModel.IdAttributeName).Value));
                 this.Items.Remove(item);
-                item = DiagramItemViewModelBase.Create(temp, this);
+                item = DiagramItemViewModelBase.Create(element, this);
                 item.DiagramItemPropertyChangingEvent += this.HandleDiagramItemPropertyChangingEvent;
                 this.Items.Add(item);
             }

@@ -623,7 +623,7 @@ namespace KIWIMonitor.ViewModels
 				// WEB or TCP are left out of the file.
 				if (portItem.Protocol == "RTU")
 				{
-					XElement deviceItem = new XElement("Port"
+					XElement portElemItem = new XElement("Port"
 						, new XAttribute("Protocol", portItem.Protocol)
 						, new XAttribute("Group", portItem.Group)
 						, new XAttribute("Port", portItem.Port)
@@ -633,11 +633,11 @@ namespace KIWIMonitor.ViewModels
 						, new XAttribute("ScanRate", portItem.ScanRate)
 						);
 
-					portElem.Add(deviceItem);
+					portElem.Add(portElemItem);
 				}
 				if (portItem.Protocol == "WEB")
 				{
-					XElement deviceItem = new XElement("Port"
+					XElement portElemItem = new XElement("Port"
 						, new XAttribute("Protocol", portItem.Protocol)
 						, new XAttribute("Group", portItem.Group)
 						, new XAttribute("URL", portItem.URL)
@@ -645,7 +645,7 @@ namespace KIWIMonitor.ViewModels
 						, new XAttribute("Password", portItem.Password)
 						);
 
-					portElem.Add(deviceItem);
+					portElem.Add(portElemItem);
 				}
 				if (portItem.Protocol == "TCP")
 				{
@@ -653,7 +653,7 @@ namespace KIWIMonitor.ViewModels
 					// and URL are kept.
 					if (portItem.IsTCPExt == true)
 					{
-						var deviceItem = new XElement("Port"
+						var portElemItem = new XElement("Port"
 							, new XAttribute("Protocol", portItem.Protocol)
 							, new XAttribute("Group", portItem.Group)
 							, new XAttribute("TCPPort", portItem.TCPPort)
@@ -663,18 +663,18 @@ namespace KIWIMonitor.ViewModels
 							, new XAttribute("URLExt", portItem.URLExt)
 							);
 
-						portElem.Add(deviceItem);
+						portElem.Add(portElemItem);
 					}
 					else
 					{
-						XElement deviceItem = new XElement("Port"
+						XElement portElemItem = new XElement("Port"
 							, new XAttribute("Protocol", portItem.Protocol)
 							, new XAttribute("Group", portItem.Group)
 							, new XAttribute("TCPPort", portItem.TCPPort)
 							, new XAttribute("URL", portItem.URL)
 							);
 
-						portElem.Add(deviceItem);
+						portElem.Add(portElemItem);
 					}
 				}
 			}
