@@ -25,8 +25,7 @@ namespace KIWIMonitor
             // key makes FindResource throw.
             DrawingGroup resourceDrawing = (DrawingGroup)Application.Current.FindResource(value.ToString());           
             DrawingGroup newDrawing = ApplyPenAndBrushToDrawingGroup(resourceDrawing, (Brush)Application.Current.Resources["NormalFunctionalElementBackgroundBrush"]);
-            ImageSource imageSource = new DrawingImage(newDrawing);
-            return imageSource;
+            return new DrawingImage(newDrawing);
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)

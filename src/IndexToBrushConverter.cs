@@ -20,8 +20,7 @@ namespace KIWIMonitor
         }
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-           Brush byIndex = Helpers.Colors.GetBrushByIndex((int) value);
-           return byIndex;
+           return Helpers.Colors.GetBrushByIndex((int) value);
         }
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {

@@ -818,11 +818,11 @@ namespace KIWIMonitor
             // through the Dispatcher below, because it belongs to the UI thread.
             return await Task.Run(() =>
             {
-                AuthorizationPsw auto = new AuthorizationPsw();
-                auto.email = port.Login;
-                auto.password = port.Password;
+                AuthorizationPsw credentials = new AuthorizationPsw();
+                credentials.email = port.Login;
+                credentials.password = port.Password;
                 string sURL = port.URL;
-                port.resultAuthorizationPsw = Exchange.authorizationpsw(port, sURL, auto);
+                port.resultAuthorizationPsw = Exchange.authorizationpsw(port, sURL, credentials);
                 //Авторизация
                 if (port.resultAuthorizationPsw == null)
                 {//Все! Проблема!!!
@@ -870,7 +870,7 @@ namespace KIWIMonitor
                 else
                 {
                     int i=0, j=0;
-                    foreach (var tmp in Exchange.resultFacilities.result.items)
+                    foreach (var facilityItem in Exchange.resultFacilities.result.items)
                     {
                         if (Exchange.resultFacilities != null)
                         {
@@ -882,21 +882,21 @@ namespace KIWIMonitor
                                 // A facility is added only if its id is not already listed, so
                                 // signing in again does not create duplicates. The device list of
                                 // every returned facility is still rebuilt.
-                                if (facil.facility.id == tmp.facility.id) flag = true;
+                                if (facil.facility.id == facilityItem.facility.id) flag = true;
                             }
                             if (!(flag))//Добавить объект, если он отсутствует в списке
                             {
                                 Application.Current.Dispatcher.Invoke(new System.Action(() =>
                                 {
-                                    DevicesViewModel.FacilityCollection.Add(tmp);
+                                    DevicesViewModel.FacilityCollection.Add(facilityItem);
                                 }));
                             }
 
 
                             // The device list is replaced on each sign-in, so devices from earlier
                             // sign-ins do not pile up.
-                            tmp.things = new ObservableCollection<ResponseJsonEquipmentsResultItem>();
-                            string id = tmp.facility.id;
+                            facilityItem.things = new ObservableCollection<ResponseJsonEquipmentsResultItem>();
+                            string id = facilityItem.facility.id;
                             string strResult1 = Exchange.SendRequestAgave(port, "GET", sURL + "facilities/" + id + "/things", "", null);
                             if (strResult1 != null)
                             {
@@ -907,7 +907,7 @@ namespace KIWIMonitor
                                     // count j.
                                     if (equipment.type.id != "AgaveHub")
                                     {
-                                        tmp.things.Add(equipment);
+                                        facilityItem.things.Add(equipment);
                                         j++;
                                     }
                                 }

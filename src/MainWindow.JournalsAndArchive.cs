@@ -130,32 +130,32 @@ namespace KIWIMonitor
 
         private void BtnDloadOsc_Click(object sender, RoutedEventArgs e)
         {
-            ResponseJsonGetJournalResultItem lines = ((System.Windows.FrameworkElement)sender as Button).Tag as ResponseJsonGetJournalResultItem;
-            string url = lines.devref.portref.URL + "files/" + lines.id;
-            string responsestring = Exchange.SendRequestAgave(lines.devref.portref, "GET", url);
+            ResponseJsonGetJournalResultItem oscItem = ((System.Windows.FrameworkElement)sender as Button).Tag as ResponseJsonGetJournalResultItem;
+            string url = oscItem.devref.portref.URL + "files/" + oscItem.id;
+            string responsestring = Exchange.SendRequestAgave(oscItem.devref.portref, "GET", url);
             if (responsestring == null)
                 return;
             ResponseJsonGetJournalResultMain fileReply = JsonSerializer.Deserialize<ResponseJsonGetJournalResultMain>(responsestring);
             // The oscillogram arrives as base64 in the journal result; invalid text throws here
             // before any folder is created.
             byte[] buffer = Convert.FromBase64String(fileReply.result.base64);
-            string sDir1csv = Environment.GetFolderPath(System.Environment.SpecialFolder.MyDocuments);
-            string sDir1 = sDir1csv + @"\KIWI-Monitor\Oscs\";
-            if (!Directory.Exists(sDir1))
+            string documentsDir = Environment.GetFolderPath(System.Environment.SpecialFolder.MyDocuments);
+            string oscDir = documentsDir + @"\KIWI-Monitor\Oscs\";
+            if (!Directory.Exists(oscDir))
             {
                 // CreateDirectory builds every missing parent, so these nested checks add nothing
                 // beyond the final call.
-                if (!Directory.Exists(sDir1csv + @"\KIWI-Monitor\"))
-                    Directory.CreateDirectory(sDir1csv + @"\KIWI-Monitor\");
-                if (!Directory.Exists(sDir1csv + @"\KIWI-Monitor\Oscs\"))
-                    Directory.CreateDirectory(sDir1csv + @"\KIWI-Monitor\Oscs\");
-                Directory.CreateDirectory(sDir1);
+                if (!Directory.Exists(documentsDir + @"\KIWI-Monitor\"))
+                    Directory.CreateDirectory(documentsDir + @"\KIWI-Monitor\");
+                if (!Directory.Exists(documentsDir + @"\KIWI-Monitor\Oscs\"))
+                    Directory.CreateDirectory(documentsDir + @"\KIWI-Monitor\Oscs\");
+                Directory.CreateDirectory(oscDir);
             }
 
             // The file name comes from the device response, so it is checked against the Oscs
             // folder before anything is written.
-            string file = sDir1 + lines.res_message;
-            if (!IsInsideFolder(sDir1, file))
+            string file = oscDir + oscItem.res_message;
+            if (!IsInsideFolder(oscDir, file))
             {
                 return;
             }
@@ -202,21 +202,21 @@ namespace KIWIMonitor
         private void BtnDloadAll_Click(object sender, RoutedEventArgs e)
         {
             DeviceItem device = JournalDev;
-            string sDir1csv = Environment.GetFolderPath(System.Environment.SpecialFolder.MyDocuments);
-            string sDir1 = sDir1csv + @"\KIWI-Monitor\Journals\";
+            string documentsDir = Environment.GetFolderPath(System.Environment.SpecialFolder.MyDocuments);
+            string journalsDir = documentsDir + @"\KIWI-Monitor\Journals\";
 
-            if (!Directory.Exists(sDir1csv + @"\KIWI-Monitor\"))
-                Directory.CreateDirectory(sDir1csv + @"\KIWI-Monitor\");
-            if (!Directory.Exists(sDir1csv + @"\KIWI-Monitor\Journals\"))
-                Directory.CreateDirectory(sDir1csv + @"\KIWI-Monitor\Journals\");
-            Directory.CreateDirectory(sDir1);
+            if (!Directory.Exists(documentsDir + @"\KIWI-Monitor\"))
+                Directory.CreateDirectory(documentsDir + @"\KIWI-Monitor\");
+            if (!Directory.Exists(documentsDir + @"\KIWI-Monitor\Journals\"))
+                Directory.CreateDirectory(documentsDir + @"\KIWI-Monitor\Journals\");
+            Directory.CreateDirectory(journalsDir);
 
             string file = "";
             // Only WEB devices have journals written; for other protocols the file name stays
             // empty, File.Exists returns false and nothing is shown.
             if (device.portref.Protocol == "WEB")
             {
-                file = sDir1 + device.Hint + "_events.txt";
+                file = journalsDir + device.Hint + "_events.txt";
                 // The second argument false overwrites an earlier export of the same device.
                 StreamWriter streamWriterevents = new StreamWriter(file, false);
                 foreach (ResponseJsonGetJournalResultItem message in device.EventLog)
@@ -227,7 +227,7 @@ namespace KIWIMonitor
 
                 // The same variable is reused, so Explorer highlights the messages file, the last
                 // one written.
-                file = sDir1 + device.Hint + "_message.txt";
+                file = journalsDir + device.Hint + "_message.txt";
                 StreamWriter streamWritermessages = new StreamWriter(file, false);
                 foreach (ResponseJsonGetJournalResultItem message in device.MessageLog)
                 {

@@ -328,10 +328,10 @@ namespace KIWIMonitor
             var model = DataContext as MainWindowViewModel;
             if (_project.HasUnsavedChanges)
             {
-                // Save_Executed(true) returning true means the user backed out, so the application
+                // Save_Executed(true) returning false means the user backed out, so the application
                 // keeps running. Any other result shuts it down.
-                bool done = !Save_Executed(true);
-                if (!done)
+                bool cancelled = !Save_Executed(true);
+                if (!cancelled)
                 {
                     // Worker threads are aborted before shutdown so they cannot keep the process
                     // alive. The KIWI-Monitor scheduled task is then deleted through schtasks.
@@ -422,8 +422,7 @@ namespace KIWIMonitor
             // The canvas is re-laid out and redrawn so elements that depend on the edit mode
             // update their look immediately.
             CurrentEditor.UpdateLayout();
-            var control = (Application.Current.MainWindow as MainWindow).CurrentEditor.DiagramEditorZoomBox.EditorCanvas;
-            control.InvalidateVisual();
+            (Application.Current.MainWindow as MainWindow).CurrentEditor.DiagramEditorZoomBox.EditorCanvas.InvalidateVisual();
         }
 
         private void Help_Click(object sender, RoutedEventArgs e)
@@ -559,8 +558,7 @@ namespace KIWIMonitor
         }
         static public async void TestWebPort(PortItem port, bool test)
         {
-            var m1 = LogIn(port, test);
-            MessageBox.Show(await m1);
+            MessageBox.Show(await LogIn(port, test));
         }
         static public async void TestTCPPort(PortItem port, bool test)
         {
@@ -579,8 +577,7 @@ namespace KIWIMonitor
         /// </summary>
         static public async void TestWebPort(PortItem port, DeviceItem dev, bool test)
         {
-            var m1 = LogIn(port, test);
-            await m1;
+            await LogIn(port, test);
             dev.IsUpdating = false;
         }
         private void ApplicationToolbar_Loaded(object sender, RoutedEventArgs e)
@@ -630,13 +627,13 @@ namespace KIWIMonitor
         static public void CreateLink(string ShortcutPath, string TargetPath, string FileName)
         {
             IShellLink link = (IShellLink)new ShellLink();
-            string userFolder = "";
-            userFolder = Assembly.GetExecutingAssembly().Location;
+            string exePath = "";
+            exePath = Assembly.GetExecutingAssembly().Location;
             // The shortcut starts this executable with a fresh random -tag on every call and -url
             // set to the station file path, quoted so paths with spaces stay one argument.
             string argsString = " -tag=" + Guid.NewGuid().ToString() + " -url=\"" + FileName + "\"";
             link.SetDescription("Ярлык запуска KIWI-Monitor c файлом схемы " + FileName);
-            link.SetPath(userFolder);
+            link.SetPath(exePath);
             link.SetArguments(argsString);
             System.Runtime.InteropServices.ComTypes.IPersistFile file = (System.Runtime.InteropServices.ComTypes.IPersistFile)link;
             string desktopPath = Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory);

@@ -171,8 +171,7 @@ namespace KIWIMonitor
             var handler = PropertyChanged; 
             if (handler != null)
             {
-                var e = new PropertyChangedEventArgs(prop);
-                handler(this, e);
+                handler(this, new PropertyChangedEventArgs(prop));
             }
         }
 
@@ -361,8 +360,7 @@ namespace KIWIMonitor
 
                 DeviceEditor.SelectedIndex = 0;
                 FillHeaderToolBar.Visibility = Visibility.Visible;
-                var n = Assembly.GetExecutingAssembly().GetName().Version;
-                var verstr = n.ToString();
+                var verstr = Assembly.GetExecutingAssembly().GetName().Version.ToString();
                 Title = "KIWI-Monitor (версия " + verstr + "). Проект \"" + _project.FileName + "\"";
 
                 // Alarms and warnings from the previous project are dropped before the new device
@@ -467,8 +465,7 @@ namespace KIWIMonitor
 
                 DeviceEditor.SelectedIndex = 0;
                 FillHeaderToolBar.Visibility = Visibility.Visible;
-                var n = Assembly.GetExecutingAssembly().GetName().Version;
-                var verstr = n.ToString();
+                var verstr = Assembly.GetExecutingAssembly().GetName().Version.ToString();
                 Title = "KIWI-Monitor (версия " + verstr + "). Проект \"" + _project.FileName+"\"";
 
                 DevicesViewModel.AlarmSignalizationCollection.Clear();

@@ -122,12 +122,12 @@ namespace KIWIMonitor
                 {
                     DiagramAOSViewModel diagItem = (DiagramAOSViewModel)item;
                     SCADAElements.AOS aos = diagItem.Attributes as SCADAElements.AOS;
-                    // satm is read once, before either archive branch runs. A periodic write later
-                    // in this tick updates aos.LastArchValue, but the aperture check below still
+                    // lastArchived is read once, before either archive branch runs. A periodic write
+                    // later in this tick updates aos.LastArchValue, but the aperture check below still
                     // compares against this older value, so both branches can write a record in
                     // the same tick.
-                    double satm = aos.LastArchValue;
-                    double atm = aos.ApertureArchMax;
+                    double lastArchived = aos.LastArchValue;
+                    double aperture = aos.ApertureArchMax;
                     sValue = aos.ValueStr;
                     dvalue = aos.Value;
 
@@ -240,7 +240,7 @@ namespace KIWIMonitor
                                     // An aperture of zero or less turns aperture archiving off for
                                     // this signal.
                                     if (((AOS)((DiagramAOSViewModel)item).Attributes).ApertureArchMax > 0)
-                                        if (atm <= Math.Abs(satm - dvalue))
+                                        if (aperture <= Math.Abs(lastArchived - dvalue))
                                         {
                                             Guid iddiag = ((DiagramAOSViewModel)item).Id;
                                             StationElements.DeviceItem devItem = GetDeviceCollectionItemByid(aos.idDev);
@@ -544,11 +544,11 @@ namespace KIWIMonitor
         //обновление свойств элемента на диаграмме
         private void UpdateItemAttributeEditor_Executed(object sender, ExecutedRoutedEventArgs e)
         {
-            var devì = e.Parameter as DiagramEntityViewModel;
-            if (devì != null)
+            var entity = e.Parameter as DiagramEntityViewModel;
+            if (entity != null)
             {
-                PropertyEditorContent.DataContext = devì;
-                PropertyEditorContent.Content = devì.Attributes;
+                PropertyEditorContent.DataContext = entity;
+                PropertyEditorContent.Content = entity.Attributes;
 
                 // When keyboard focus is inside the property editor, focus is moved on after its
                 // content is replaced.
@@ -814,9 +814,7 @@ namespace KIWIMonitor
 
                 WindowMultyCopy wmc = new WindowMultyCopy(mcp);
                 wmc.DataContext = mcp;
-                var dgres = wmc.ShowDialog();
-
-                if (dgres == true)
+                if (wmc.ShowDialog() == true)
                 {
                     // A field that cannot be parsed leaves its value at 0.
                     int xCount;

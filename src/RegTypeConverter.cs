@@ -20,7 +20,7 @@ namespace KIWIMonitor
         {
             // Any value is passed as its ToString text, so numbers and strings both work; null
             // throws.
-            int? index = RegTypes.GetIndexByString((string)value.ToString());
+            int? index = RegTypes.GetIndexByString(value.ToString());
             // An unknown type string falls back to index 0 rather than leaving the selection
             // empty.
             if (index == null)
@@ -33,8 +33,7 @@ namespace KIWIMonitor
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
             // Whatever GetStringByIndex returns for the index, null included, goes back unchanged.
-            string def = RegTypes.GetStringByIndex((int)value);              
-            return def;
+            return RegTypes.GetStringByIndex((int)value);
         }
     }
 }

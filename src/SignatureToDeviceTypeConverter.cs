@@ -19,8 +19,7 @@ namespace KIWIMonitor
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
             // The signature string picks a SignatureItem; a non-string value throws.
-            SignatureItem m = DevicesViewModel.GetSignatureItemBySignature((string)value);
-            return m;
+            return DevicesViewModel.GetSignatureItemBySignature((string)value);
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)

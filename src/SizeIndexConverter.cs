@@ -30,12 +30,12 @@ namespace KIWIMonitor
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
             // An unknown index falls back to size 1.
-            double? def = BOSSizes.GetSizeByIndex((int)value);
-            if (def == null)
+            double? size = BOSSizes.GetSizeByIndex((int)value);
+            if (size == null)
             {
-                def = 1;
+                size = 1;
             }
-            return def;
+            return size;
         }
     }
 }

@@ -27,10 +27,9 @@ namespace KIWIMonitor
         }
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            double tickDuration = TickDuration;
             int? countOfTicks = (int?)value;
             // A null tick count gives null seconds through lifted arithmetic.
-            double? seconds = countOfTicks * tickDuration;
+            double? seconds = countOfTicks * TickDuration;
             return seconds;
         }
 

@@ -128,8 +128,7 @@ namespace KIWIMonitor.Controls
 
             ((MainWindow)Application.Current.MainWindow).CurrentEditor.UpdateLayout();
             // UpdateLayout runs first so the canvas redraw sees the layout for the new mode.
-            var DiagramCanvasLocal = ((MainWindow)Application.Current.MainWindow).CurrentEditor.DiagramEditorZoomBox.EditorCanvas;
-            DiagramCanvasLocal.InvalidateVisual();
+            ((MainWindow)Application.Current.MainWindow).CurrentEditor.DiagramEditorZoomBox.EditorCanvas.InvalidateVisual();
 
         }
     }

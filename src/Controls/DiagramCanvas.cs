@@ -150,10 +150,9 @@ namespace KIWIMonitor.Controls
                             // The image is decoded again from disk on every render.
                             Uri pngUri = new Uri(fileName, UriKind.RelativeOrAbsolute);
                             BitmapImage myBitmapImage = new BitmapImage(pngUri);
-                            ImageSource imgSource = myBitmapImage;
                             // The image fills the rectangle set by the background offset and size,
                             // not the canvas size, so areas outside it are left unpainted.
-                            dc.DrawImage(imgSource, new Rect(_diagramViewModel.BgXOffset, _diagramViewModel.BgYOffset,
+                            dc.DrawImage(myBitmapImage, new Rect(_diagramViewModel.BgXOffset, _diagramViewModel.BgYOffset,
                                                                                _diagramViewModel.BgWidth, _diagramViewModel.BgHeight));
                         }
                         else
@@ -385,8 +384,7 @@ namespace KIWIMonitor.Controls
                 ScrollViewer scroll = mw.CurrentEditor.DiagramEditorZoomBox.ScrollViewer;
                 Point pos = e.GetPosition(mw);
 
-                DiagramViewModel scrollDiagramViewModel = DataContext as DiagramViewModel;
-                pos = scrollDiagramViewModel.CurrentPointZ;
+                pos = (DataContext as DiagramViewModel).CurrentPointZ;
 
                 double x = scroll.HorizontalOffset;
                 double y = scroll.VerticalOffset;

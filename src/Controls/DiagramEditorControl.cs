@@ -16,8 +16,7 @@ namespace KIWIMonitor.Controls
 
         private void EditorCanvas_Loaded(object sender, RoutedEventArgs e)
         {
-            DiagramCanvas c = sender as DiagramCanvas;
-            DiagramEditorZoomBox.EditorCanvas = c;
+            DiagramEditorZoomBox.EditorCanvas = sender as DiagramCanvas;
         }
 
         /// <summary>

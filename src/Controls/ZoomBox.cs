@@ -146,12 +146,12 @@ namespace KIWIMonitor.Controls
             // Fits the view by scaling the current value by viewport/extent, floored to a multiple
             // of 5. Slider 100, viewport 800, extent 1300: 100 × 0.615 = 61.5, giving 60. The
             // smaller of the two axes wins.
-            double xxx = ScrollViewer.ViewportWidth / ScrollViewer.ExtentWidth;
-            double yyy = ScrollViewer.ViewportHeight / ScrollViewer.ExtentHeight;
-            xxx = Math.Floor(zoomSlider.Value * xxx / 5) * 5;
-            yyy = Math.Floor(zoomSlider.Value * yyy / 5) * 5;
+            double widthFit = ScrollViewer.ViewportWidth / ScrollViewer.ExtentWidth;
+            double heightFit = ScrollViewer.ViewportHeight / ScrollViewer.ExtentHeight;
+            widthFit = Math.Floor(zoomSlider.Value * widthFit / 5) * 5;
+            heightFit = Math.Floor(zoomSlider.Value * heightFit / 5) * 5;
 
-            var ratio = Math.Min(xxx, yyy);
+            var ratio = Math.Min(widthFit, heightFit);
             zoomSlider.Value = (int)ratio;
             ((MainWindow)Application.Current.MainWindow).CurrentDiagram.Scale = (int)ratio;
         }
@@ -257,10 +257,10 @@ namespace KIWIMonitor.Controls
         /// </summary>
         private void EditorCanvas_MouseWheel(object sender, EventArgs e)
         {
-            MouseWheelEventArgs help = (MouseWheelEventArgs)e;
+            MouseWheelEventArgs wheelArgs = (MouseWheelEventArgs)e;
             // One notch (Delta 120) adds 12 and then rounds to a multiple of 10: 100 + 12 + 5 =
             // 117 → 110, and 100 − 12 + 5 = 93 → 90.
-            zoomSlider.Value = ((int)(zoomSlider.Value + (help.Delta/10) + 5) / 10) * 10;
+            zoomSlider.Value = ((int)(zoomSlider.Value + (wheelArgs.Delta/10) + 5) / 10) * 10;
             ((MainWindow)Application.Current.MainWindow).CurrentDiagram.Scale = (int)zoomSlider.Value;
         }
 

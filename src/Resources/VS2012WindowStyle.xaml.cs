@@ -45,8 +45,7 @@ namespace KIWIMonitor.Resources
 
         public static IntPtr GetWindowHandle(this Window window)
         {
-            var wih = new WindowInteropHelper(window);
-            return wih.Handle;
+            return new WindowInteropHelper(window).Handle;
         }
     }
 
