@@ -179,7 +179,7 @@ namespace DBHelper
 
     /// <summary>
     /// Inner join through WHERE: metrics whose device is missing or has no scheme are left out. The
-    /// connection is closed afterwards only if it was not open before the call.
+    /// connection is closed afterwards by Fill only if it was not open before the call.
     /// </summary>
     public DataSet getMetricList()
     {
@@ -187,10 +187,7 @@ namespace DBHelper
       MySqlDataAdapter adapter = new MySqlDataAdapter("SELECT metrics.Id, metrics.Guid as mGuid, metrics.Comment as mComment, metrics.Id as mId, metrics.Units as mUnits, metrics.DevRef mDevRef, metrics.Name as mName," +
         "devices.Id as dId,devices.Guid as dGuid,devices.Name as dName, devices.Comment as dComment, devices.schemeId as dSchemeRef," +
         "schemes.Name as sName,schemes.Guid as sGuid,schemes.Id as sId FROM metrics, devices, schemes where devices.Id = metrics.DevRef and devices.schemeId = schemes.Id ", conn);
-      bool wasOpen = conn.State == ConnectionState.Open;
       adapter.Fill(ds);
-      if (!wasOpen)
-        conn.Close();
 
       return ds;
     }
@@ -218,11 +215,8 @@ namespace DBHelper
                 + start.ToString() + " and journal.TimeStamp < " + end.ToString() + ") " +
                 " order by Id DESC ", conn);
       
-      // The connection is closed after the fill only if it was not open before, the same as in getMetricList.
-      bool wasOpen = conn.State == ConnectionState.Open;
+      // Fill closes the connection afterwards only if it was not open before, the same as in getMetricList.
       adapter.Fill(ds);
-      if (!wasOpen)
-        conn.Close();
 
       return ds;
     }

@@ -312,7 +312,7 @@ namespace KIWIMonitor.SCADAElements
 
 
             var valueDataR = dev.regdatar[addr_Modbus];
-            var value = ((((valueDataR >> bitModbus) & 0x01) == 1) ? true : false) ^ ((Device as DiagramSOPTContactorViewModel).Attributes as SOPTContactor).StateInverse;
+            var value = (((valueDataR >> bitModbus) & 0x01) == 1) ^ ((Device as DiagramSOPTContactorViewModel).Attributes as SOPTContactor).StateInverse;
 
             var sourceType = ((Device as DiagramSOPTContactorViewModel).Attributes as SOPTContactor).SourceTypeState;
             if (sourceType == 0) (((Device as DiagramSOPTContactorViewModel).Attributes as SOPTContactor)).State = false;

@@ -424,7 +424,7 @@ namespace KIWIMonitor.SCADAElements
             var valueDataR = dev.regdatar[addr_Modbus];
             // Takes bit number bitModbus of the register. For example, a register value of 0x0014
             // with bit 2 gives (0x14 >> 2) & 1 = 1, so the value is true.
-            var value = ((((valueDataR >> bitModbus) & 0x01) == 1) ? true : false) ^ ((Device as DiagramSOPTFuzeViewModel).Attributes as SOPTFuze).StateInverse;
+            var value = (((valueDataR >> bitModbus) & 0x01) == 1) ^ ((Device as DiagramSOPTFuzeViewModel).Attributes as SOPTFuze).StateInverse;
 
             var sourceType = ((Device as DiagramSOPTFuzeViewModel).Attributes as SOPTFuze).SourceTypeState;
             if (sourceType == 0) (((Device as DiagramSOPTFuzeViewModel).Attributes as SOPTFuze)).State = false;
