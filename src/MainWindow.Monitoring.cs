@@ -155,10 +155,10 @@ namespace KIWIMonitor
                     if (port.Check == 1) port.serialport.Parity = Parity.Even;
                     if (port.Check == 0) port.serialport.Parity = Parity.None;
                     if (port.Check == 2) port.serialport.Parity = Parity.Odd;
-                    // StopBits maps 0, 1 and 2 to the matching enum. Any other value leaves the
-                    // previous setting.
+                    // StopBits maps 1 and 2 to the matching enum, and 0 to one stop bit, as the port
+                    // refuses StopBits.None. Any other value leaves the previous setting.
                     if (port.StopBits == 1) port.serialport.StopBits = StopBits.One;
-                    if (port.StopBits == 0) port.serialport.StopBits = StopBits.None;
+                    if (port.StopBits == 0) port.serialport.StopBits = StopBits.One;
                     if (port.StopBits == 2) port.serialport.StopBits = StopBits.Two;
                     KIWIMonitor.Helpers.Utils.AddLogRecord("RTU порт " + (port.serialport.PortName) + " метка 3");
                     // A trial open is used to probe the port. If it fails, the port stays marked
@@ -688,10 +688,10 @@ namespace KIWIMonitor
                                         // a ".cff" suffix and replaces the device's filename.
                                         i.res_message =
                                             ModbusConverter
-                                                .FromUnixTime((ulong)i.res_timestamp_long)
+                                                .FromUnixTime((ulong)i.res_timestamp_long / 1000)
                                                 .ToString("yyyyMMdd_HHmmss") + ".cff";
-                                        // For LAUREL-12 the name uses the value as it is, but the
-                                        // displayed time divides it by 1000.
+                                        // For LAUREL-12 both the name and the displayed time divide
+                                        // the value by 1000.
                                         i.res_timestamp = ModbusConverter
                                                             .FromUnixTime(
                                                                 (ulong)i.res_timestamp_long / 1000)

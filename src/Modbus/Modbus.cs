@@ -642,6 +642,7 @@ namespace KIWIMonitor.Modbus {
 						_adu[n++] = (byte)(addrMM & 0x00FF);
 						_adu[n++] = 0; //reg
 						_adu[n++] = 0; //cnt
+						_pdu[nPdu++] = (byte)(addrMM & 0x00FF);
 					}
 				}break;
             }
@@ -823,7 +824,8 @@ namespace KIWIMonitor.Modbus {
 
 			if(mB_Functions == MB_Functions.MB_USER_FUNCTION_65) request = GenerateRequest_Fun65(addrMb, mB_Functions, addrMM, count, val65, true);
 			else if(!hasManualRequest) request = GenerateRequestTCP(addrMb, mB_Functions, addrMM, count, val);
-			else request = GenerateRequestManualTCP(addrMb, manualRequest);
+			else try { request = GenerateRequestManualTCP(addrMb, manualRequest); }
+			catch(FormatException) { MutexIOMb_.Set(); return null; }
 
 			//копия массива для логирования
 			var reqCopy = request;
@@ -916,7 +918,7 @@ namespace KIWIMonitor.Modbus {
                         port.client.Close();
                         port.client = null;
 
-                        try { port.client = new TcpClient(port.URL, port.TCPPort); port.stream = port.client.GetStream(); }
+                        try { port.client = new TcpClient(); }
                         catch (Exception) {
                             MutexIOMb_.Set();
                             port.PortConnectionStatus = "Соединение разорвано";
@@ -1119,7 +1121,8 @@ namespace KIWIMonitor.Modbus {
 			MutexIOMb_.WaitOne();
 			byte[] adu;
 
-			adu = GenerateRequestManual(addrMb, manualRequest);
+			try { adu = GenerateRequestManual(addrMb, manualRequest); }
+			catch(FormatException) { MutexIOMb_.Set(); return null; }
 
 			//копия массива для логирования
 			var reqCopy = adu;

@@ -1060,16 +1060,15 @@ namespace KIWIMonitor.SCADAElements
             attribute = xelement.Attribute(IntDevisorAttribute);
             if (attribute != null)
             {
-                // float.Parse uses the current culture, which matches the culture-dependent
-                // ToString used when saving. A file saved under a culture with a different decimal
-                // separator may not parse, or may parse to a different value.
-                Devisor = float.Parse(attribute.Value);
+                // Saved with the culture-dependent ToString; either decimal separator is read, so
+                // a file saved under another culture gives the same value.
+                Devisor = float.Parse(Utils.ReplaceSeparator(attribute.Value));
             }
 
             attribute = xelement.Attribute(IntMultiplierAttribute);
             if (attribute != null)
             {
-                Multiplier = float.Parse(attribute.Value);
+                Multiplier = float.Parse(Utils.ReplaceSeparator(attribute.Value));
             }
 
             attribute = xelement.Attribute(FloatFormatAttribute);
@@ -1100,7 +1099,7 @@ namespace KIWIMonitor.SCADAElements
             {
                 // The saved value is a double but is parsed as float, so it comes back rounded to
                 // float precision.
-                ApertureArchMax = float.Parse(attribute.Value);
+                ApertureArchMax = float.Parse(Utils.ReplaceSeparator(attribute.Value));
             }
 
         }

@@ -461,8 +461,7 @@ namespace KIWIMonitor.StationElements
             scanDiap = new ObservableCollection<ScanDiap>();
             manualTU = new ObservableCollection<Command>();
             privSignList = new ObservableCollection<SignItem>();
-            DeleteItemCommand = new SimpleCommand(x => scanDiap.Remove((ScanDiap)x));
-            DeleteItemCommand = new SimpleCommand(x => manualTU.Remove((Command)x));
+            DeleteItemCommand = new SimpleCommand(x => { if (x is Command) manualTU.Remove((Command)x); else DeleteItem(x); });
             Oscs = new ObservableCollection<Osc>();
             OscDownloading = false;
             JournalsDownloading = false;
@@ -708,12 +707,12 @@ namespace KIWIMonitor.StationElements
 		public DeviceItem(StationElement parent, int iddev, string devtype, string signature, int portid, int modbusaddr, string hint)
 			: base(parent)
 		{
-			IdDev = 0;
+			IdDev = iddev;
 			DevType = 0;
-			Signature = "";
-			PortId = 0;
-			ModbusAddr = 1;
-			Hint = "";
+			Signature = signature;
+			PortId = portid;
+			ModbusAddr = modbusaddr;
+			Hint = hint;
 		}
         /// <summary>
         /// FacilityId is assigned before ThingId so that the ThingId setter can resolve the Hint
@@ -722,14 +721,14 @@ namespace KIWIMonitor.StationElements
         public DeviceItem(StationElement parent, int iddev, string devtype, string signature, string facilityId, string thingId, string hint)
             : base(parent)
         {
-            IdDev = 0;
+            IdDev = iddev;
             DevType = 0;
-            Signature = "";
+            Signature = signature;
             PortId = 0;
             ModbusAddr = 1;
             FacilityId = facilityId;
             ThingId = thingId;
-            Hint = "";
+            Hint = hint;
         }
 
         int tryCount;
@@ -3304,7 +3303,6 @@ namespace KIWIMonitor.StationElements
             xelement.SetAttributeValue(SignatureAttributeName, Signature);
             xelement.SetAttributeValue(DevTypeAttributeName, DevType);
             xelement.SetAttributeValue(HintAttributeName, Hint);
-            xelement.SetAttributeValue(DevTypeAttributeName, Signature);
             xelement.SetAttributeValue(OscDownloadingAttributeName, OscDownloading);
             xelement.SetAttributeValue(JournalsDownloadingAttributeName, JournalsDownloading);
             if (TypeConnection == dRTUConnection)

@@ -145,13 +145,12 @@ namespace KIWIMonitor.ViewModels
         }
 
         /// <summary>
-        /// Attribute returns null when the name is absent, and then reading Value throws
-        /// NullReferenceException.
+        /// Null when the device element has no attribute of that name.
         /// </summary>
         public string GetAttribute(string name)
         {
             XElement xelement = ToXElement();
-            return xelement.Attribute(name).Value;
+            return (string)xelement.Attribute(name);
         }
 
         public DiagramViewModel GetDiagram(string diagramId)

@@ -159,7 +159,8 @@ namespace KIWIMonitor.ViewModels
                 xelement.SetAttributeValue(ParentIdAttributeName, ParentId.ToString());
             }
 
-            // Left and Top are written and parsed with the current culture. A value that fails to
+            // Left and Top are written with the current culture; on load either decimal separator
+            // is read, so a file from another culture keeps its positions. A value that fails to
             // parse leaves the property unchanged.
             xelement.SetAttributeValue(LeftAttributeName, Left.ToString());
             xelement.SetAttributeValue(TopAttributeName, Top.ToString());
@@ -182,7 +183,7 @@ namespace KIWIMonitor.ViewModels
             double left;
             if (attribute != null)
             {
-                if (double.TryParse(attribute.Value, out left))
+                if (double.TryParse(Helpers.Utils.ReplaceSeparator(attribute.Value), out left))
                 {
                     Left = left;
                 }
@@ -192,7 +193,7 @@ namespace KIWIMonitor.ViewModels
             double top;
             if (attribute != null)
             {
-                if (double.TryParse(attribute.Value, out top))
+                if (double.TryParse(Helpers.Utils.ReplaceSeparator(attribute.Value), out top))
                 {
                     Top = top;
                 }

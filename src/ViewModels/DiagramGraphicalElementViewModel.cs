@@ -54,7 +54,7 @@ namespace KIWIMonitor.ViewModels
             double width;
             if (attribute != null)
             {
-                if (double.TryParse(attribute.Value, out width))
+                if (double.TryParse(Utils.ReplaceSeparator(attribute.Value), out width))
                 {
                     // A stored zero is skipped, so the value set by the constructor stays.
                     if (width != 0)  this.Width = width;
@@ -65,7 +65,7 @@ namespace KIWIMonitor.ViewModels
             double height;
             if (attribute != null)
             {
-                if (double.TryParse(attribute.Value, out height))
+                if (double.TryParse(Utils.ReplaceSeparator(attribute.Value), out height))
                 {
                     if (height != 0)  this.Height = height;
                 }

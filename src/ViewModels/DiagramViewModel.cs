@@ -973,7 +973,7 @@ namespace KIWIMonitor.ViewModels
                     // the undo history.
                     item.DiagramItemPropertyChangingEvent += this.HandleDiagramItemPropertyChangingEvent;
                     this.Items.Add(item);
-                    // All items are renumbered 1..Count after every add, so a multi-item paste
+                    // All items are renumbered 0..Count-1 after every add, so a multi-item paste
                     // renumbers once per element.
                     UpdateZIndex();
                 }
@@ -2146,10 +2146,10 @@ namespace KIWIMonitor.ViewModels
 
         private void UpdateZIndex()
         {
-            // Renumbers from 1 in the current order. OrderBy is stable, so items with equal ZIndex
-            // keep their order in Items.
+            // Renumbers from 0 in the current order, as the layer commands do. OrderBy is stable, so
+            // items with equal ZIndex keep their order in Items.
             List<DiagramItemViewModelBase> list = this.Items.OrderBy(item => item.ZIndex).ToList();
-            int index = 1;
+            int index = 0;
             foreach (DiagramItemViewModelBase item in list)
             {
                 item.ZIndex = index++;
